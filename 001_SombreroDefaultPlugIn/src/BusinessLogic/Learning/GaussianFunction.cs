@@ -1,0 +1,88 @@
+using System;
+using Sombrero.PlugIn.BusinessLogic.Learning;
+using Sombrero.PlugIn.BusinessLogic.Configuration;
+using Sombrero.PlugIn.BusinessLogic;
+
+namespace Sombrero.DefaultPlugIn.BusinessLogic.Learning {
+	/// <summary>
+	/// Implementation of the Gaussian function
+	/// </summary>
+	public class GaussianFunction : NeighborFunctionBase {
+		/// <summary>
+		/// Constructor
+		/// </summary>
+		public GaussianFunction(IApplicationContext context) : base(context) {}
+
+		/// <summary>
+		/// Computes the influence factor for each element
+		/// </summary>
+		/// <param name="radius">the current radius (>=0.0)</param>
+		/// <param name="distances">An array with the distances</param>
+		/// <returns>An array with the influence factors in the interval [0.0, 1.0]</returns>
+		public override double[] GetFactors(double radius, double[] distances) {
+			// With a radius of 0, distance 0 gives NaN and every other distance gives 0.
+			double[] influenceFactors = new double[distances.Length];
+			for(int i = 0; i < distances.Length; i++) {
+				double d = distances[i];
+				// The distance is scaled so that distance == radius gives exp(-4) ≈ 0.018.
+				// Example: radius 4, distance 2 gives frac = 1 and a factor of exp(-1) ≈ 0.368.
+				double frac = 2*d/radius;
+				// Squaring keeps the exponent non-positive, so factors stay in (0, 1] for any
+				// finite radius above zero.
+				frac *= frac;
+				influenceFactors[i] = Math.Exp(-frac);
+			}
+			return influenceFactors;
+		}
+
+		/// <summary>
+		/// Configures the function
+		/// </summary>
+		/// <returns>Whether the configuration was successful</returns>
+		public override bool Configure() { return true; }
+
+		/// <summary>
+		/// Gets the current configuration of the function
+		/// </summary>
+		/// <returns>The current configuration (null if the function is not configured)</returns>
+		public override PropertyList GetConfiguration() { return null; }
+
+		/// <summary>
+		/// Applies a configuration to the function
+		/// </summary>
+		/// <param name="configuration">The configuration to apply</param>
+		/// <returns>True if the configuration is valid and could be applied, false otherwise</returns>
+		public override bool ApplyConfiguration(PropertyList configuration) { return true; }
+
+		/// <summary>
+		/// Gets whether the neighborhood function supports configuration
+		/// </summary>
+		/// <returns>true if the function supports configuration, false otherwise</returns>
+		public override bool IsConfigurable {
+			get { return false; }
+		}
+
+		/// <summary>
+		/// Whether the neighborhood function is in a configured state, i.e. whether
+		/// it can be used immediately
+		/// </summary>
+		/// <returns>true if the function is configured, false otherwise</returns>
+		/// <remarks>
+		/// If the function is not configurable then its initial state is configured, i.e.
+		/// this property returns true
+		/// </remarks>
+		public override bool IsConfigured {
+			get { return true; }
+		}
+
+		/// <summary>
+		/// Name and Id identify this function to the host, so changing the Id string can break
+		/// lookups of stored selections.
+		/// </summary>
+		private static readonly string NAME = "Gauss";
+		public override string Name { get { return NAME; } }
+
+		private static readonly string ID = "6CAB6816-EFCE-455e-879F-CE7654BD5610";
+    	public override string Id { get { return ID; } }
+	}
+}

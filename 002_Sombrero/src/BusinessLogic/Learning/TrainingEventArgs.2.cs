@@ -1,0 +1,9 @@
+using Sombrero.PlugIn.BusinessLogic;
+
+namespace Sombrero.BusinessLogic.Learning
+{
+    /// <summary>
+    /// Signature of Trainer.StepComplete; MainForm reads e.SnapShot to update shown visualizations.
+    /// </summary>
+    public delegate void TrainingEventHandler(object sender, TrainingEventArgs e);
+}
