@@ -8,7 +8,6 @@ using Microsoft.DirectX.Direct3D;
 using System.Threading;
 
 using Sombrero.PlugIn.BusinessLogic;
-using Sombrero.PlugIn.BusinessLogic.Neurons;
 using Sombrero.PlugIn.BusinessLogic.Som;
 using Sombrero.PlugIn.Gui;
 using Sombrero.PlugIn.DataAccess;
@@ -187,7 +186,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 
 			Histogram = h;
 			Hashtable list = new Hashtable();
-			INameColumn nc = snapShot.NameColumn;
+			int nc = snapShot.NameColumn;
 
 			// Cell size that spreads the grid over x from -10 to 10. The z offset keeps the grid's
 			// aspect. Example: width 10 and height 5 give 2-unit cells with rows starting at z =

@@ -13,6 +13,7 @@ using Sombrero.PlugIn.BusinessLogic.Som;
 using Sombrero.PlugIn.BusinessLogic.Som.Topology;
 using Sombrero.PlugIn.DataAccess.Logging;
 using Sombrero.PlugIn.Gui;
+using Font = Microsoft.DirectX.Direct3D.Font;
 
 namespace Sombrero.DefaultPlugIn.Gui
 {

@@ -10,6 +10,7 @@ using Microsoft.DirectX.Direct3D;
 using Sombrero.PlugIn.BusinessLogic;
 using Sombrero.PlugIn.Gui;
 using Sombrero.PlugIn.DataAccess.Logging;
+using Font = Microsoft.DirectX.Direct3D.Font;
 
 namespace Sombrero.DefaultPlugIn.Gui {
     /// <summary>
@@ -120,7 +121,7 @@ namespace Sombrero.DefaultPlugIn.Gui {
 
             // create list of labels
             Hashtable labels = new Hashtable();
-            string namecolname = snapShot.NameColumn;
+            int namecolname = snapShot.NameColumn;
             // The grid is always scaled to 20 world units wide: with width 10 each cell is 2
             // units, with width 40 it is 0.5.
             float scalingFactor  = 20f / width;

@@ -203,7 +203,7 @@ namespace Sombrero.DefaultPlugIn.Gui {
 			this.Histogram =  histogram;
 			Hashtable list = new Hashtable();
 
-			string nameColumn = snapShot.NameColumn;
+			int nameColumn = snapShot.NameColumn;
 			int max = histogram.Maximum;
 
 			// The grid spans x from -10 to +10 whatever the map width, so one cell is 20/width

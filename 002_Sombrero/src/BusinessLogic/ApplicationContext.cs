@@ -94,7 +94,7 @@ namespace Sombrero.BusinessLogic
 		/// <param name="title"></param>
 		/// <param name="attributes"></param>
 		/// <returns></returns>
-		public IConfigDialog CreateConfigDialog (string title, ConfigAttrib[] attributes)
+		public IConfigDialog CreateConfigDialog (string title, params ConfigAttrib[] attributes)
 		{
 			return new ConfigDialog (title, attributes);
 		}

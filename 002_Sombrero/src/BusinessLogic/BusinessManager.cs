@@ -13,11 +13,7 @@ using Sombrero.PlugIn.BusinessLogic.Learning;
 using Sombrero.PlugIn.BusinessLogic.Distance;
 using Sombrero.DataAccess.PlugIns;
 using Sombrero.BusinessLogic.Learning;
-using Sombrero.DataAccess.DataSource;
-using Sombrero.DataAccess.Factories;
-using Sombrero.DataAccess.Standardization;
-using Sombrero.BusinessLogic.Som.Initialization;
-using Sombrero.BusinessLogic.Som.Topology;
+using Sombrero.BusinessLogic.Som;
 
 namespace Sombrero.BusinessLogic
 {

@@ -1,5 +1,6 @@
 using System.Data;
 
+using Sombrero.PlugIn.BusinessLogic;
 using Sombrero.PlugIn.BusinessLogic.Learning;
 using Sombrero.PlugIn.BusinessLogic.Som;
 

@@ -17,7 +17,7 @@ namespace Sombrero.PlugIn.BusinessLogic {
 		/// <summary>
 		/// Creates a default configuration dialog using the given attribute list.
 		/// </summary>
-		IConfigDialog CreateConfigDialog(string title, ConfigAttrib[] attributes);
+		IConfigDialog CreateConfigDialog(string title, params ConfigAttrib[] attributes);
 
 		/// <summary>
 		/// Creates a 3d-device with the given presentation parameters and assigns

@@ -1,0 +1,43 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Text;
+using Sombrero.DefaultPlugIn.DataAccess.Arff;
+using Sombrero.DefaultPlugIn.DataAccess.Arff.Format;
+using Xunit;
+
+namespace Sombrero.Tests
+{
+	public class ArffTests
+	{
+		/// <summary>Writes an ARFF text to a new temporary .arff file and returns its path.</summary>
+		internal static string WriteArff(string text)
+		{
+			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".arff");
+			File.WriteAllText(path, text, Encoding.ASCII);
+			return path;
+		}
+
+		[Fact]
+		public void ParserReadsTableAndColumnTypesWithMissingValues()
+		{
+			string path = WriteArff("% animals\n@relation animals\n\n@attribute name string\n" +
+				"@attribute size numeric % metres\n@attribute type {mammal,bird}\n\n@data\n" +
+				"dog,0.6,mammal\nsparrow,?,bird\ncat , 0.45 , fish\n");
+			ArffRelation relation = new ArffParser(path, Encoding.ASCII).Parse();
+			Assert.Equal("animals", relation.Name);
+			Assert.IsType<StringAttribute>(relation.Attributes[0]);
+			Assert.IsType<NumericAttribute>(relation.Attributes[1]);
+			Assert.Equal(new[] { "mammal", "bird" }, ((NominalAttribute)relation.Attributes[2]).Values);
+
+			DataTable table = relation.CreateTable();
+			Assert.Equal(typeof(double), table.Columns["size"].DataType);
+			Assert.Equal(typeof(string), table.Columns["type"].DataType);
+			Assert.Equal(3, table.Rows.Count);
+			Assert.Equal(0.6, (double)table.Rows[0]["size"]);
+			Assert.True(double.IsNaN((double)table.Rows[1]["size"]));
+			Assert.Equal("cat", table.Rows[2]["name"]);
+			Assert.Equal("", table.Rows[2]["type"]);
+		}
+	}
+}
