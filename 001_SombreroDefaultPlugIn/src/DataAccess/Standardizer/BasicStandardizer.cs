@@ -899,8 +899,8 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 				ns = "None";
 			}
 			configuration.Add("BasicStandardizer.numericMethod", ns);
-			((Hashtable)configuration).Add("BasicStandardizer.numericFrom", numericRange[0]);
-			((Hashtable)configuration).Add("BasicStandardizer.numericTo", numericRange[1]);
+			configuration.Add("BasicStandardizer.numericFrom", numericRange[0].ToString(NumberFormatInfo.InvariantInfo));
+			configuration.Add("BasicStandardizer.numericTo", numericRange[1].ToString(NumberFormatInfo.InvariantInfo));
 			String nnm;
 			switch(nominalMethod)
 			{
@@ -917,8 +917,8 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 					break;
 			}
 			configuration.Add("BasicStandardizer.nominalMethod", nnm);
-			((Hashtable)configuration).Add("BasicStandardizer.nominalFrom", nominalRange[0]);
-			((Hashtable)configuration).Add("BasicStandardizer.nominalTo", nominalRange[1]);
+			configuration.Add("BasicStandardizer.nominalFrom", nominalRange[0].ToString(NumberFormatInfo.InvariantInfo));
+			configuration.Add("BasicStandardizer.nominalTo", nominalRange[1].ToString(NumberFormatInfo.InvariantInfo));
 			String ssm;
 			if (stringMethod == StandardizeMethod.CountStandardize)
 			{
@@ -929,8 +929,8 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 				ssm = "Count";
 			}
 			configuration.Add("BasicStandardizer.stringMethod", ssm);
-			((Hashtable)configuration).Add("BasicStandardizer.stringFrom", stringRange[0]);
-			((Hashtable)configuration).Add("BasicStandardizer.stringTo", stringRange[1]);
+			configuration.Add("BasicStandardizer.stringFrom", stringRange[0].ToString(NumberFormatInfo.InvariantInfo));
+			configuration.Add("BasicStandardizer.stringTo", stringRange[1].ToString(NumberFormatInfo.InvariantInfo));
 		}
 	}
 }
