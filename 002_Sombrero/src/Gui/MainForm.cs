@@ -2,15 +2,19 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
+using System.Xml;
 using Sombrero.BusinessLogic;
 using Sombrero.BusinessLogic.Learning;
 using Sombrero.Gui;
 using Sombrero.Gui.Dialogs;
+using Sombrero.PlugIn;
 using Sombrero.PlugIn.DataAccess.DataSource;
 using Sombrero.PlugIn.DataAccess.Standardization;
 using Sombrero.PlugIn.BusinessLogic;
 using Sombrero.PlugIn.BusinessLogic.Som;
+using Sombrero.PlugIn.BusinessLogic.Configuration;
 using Sombrero.PlugIn.BusinessLogic.Distance;
 using Sombrero.PlugIn.BusinessLogic.Som.Initialization;
 using Sombrero.PlugIn.BusinessLogic.Som.Topology;
@@ -51,6 +55,12 @@ namespace Sombrero.Gui
         private InitSomDialog       dlgInitSom;
         private LearnParamDialog    dlgLearnParams;
         private TrainingDialog      dlgTraining;
+        /// <summary>
+        /// Elementnamen der Plug-ins in einer Kartendatei: Topologie, Distanz, Datenquelle,
+        /// Normierer.
+        /// </summary>
+        private static readonly string[] plugInTags = { "Topology", "Distance", "DataSource",
+            "Standardizer" };
         #endregion
         #region Konstruktor
         public MainForm()
@@ -353,60 +363,50 @@ namespace Sombrero.Gui
                                                             source, standardizer,
                                                             initializer);
             }
-           
-            // Describes the new map, so each visualization can decide whether it supports it.
-            VisualizationInfo   info        = new VisualizationInfo(som, source);
-            // loop through all visualization menu items
-            foreach (DictionaryEntry entry in visualizations)
-            {
-                MenuItem             item    = (MenuItem)entry.Key;
-                VisualizationBase    ctrl    = (VisualizationBase)entry.Value;
-                // Every visualization is reset, even hidden or unsupported ones, so none keeps
-                // state from the previous map.
-                ctrl.Reset();
-                if (ctrl.IsSupported(info))
-                {
-                    // available and enabled
-                    item.Enabled    = true;
-                    // Only shown visualizations are redrawn now; hidden ones redraw when shown.
-                    if (item.Checked)
-                    {
-                        ISnapShot snapShot = context.GetSnapShot();
-                        // Without a snapshot nothing is drawn.
-                        if (snapShot != null)
-                        {
-                            ctrl.Refresh();
-                            ctrl.Update(snapShot);
-                            ctrl.DrawDisplay();
-                        }
-                    }
-                }
-                else
-                {
-                    item.Enabled    = false;
-                    if (item.Checked)
-                    {
-                        // Hiding raises VisibleChanged, which unchecks the menu item.
-                        ctrl.Hide();
-                    }
-                }
-            }
-            // The buttons stay disabled from startup until the first map exists.
-            dlgTraining.EnableButtons();
+            ShowSom(som, source);
         }
         /// <summary>
         /// Karte wird geöffnet.
         /// </summary>
         private void itemOpen_Click(object sender, EventArgs e)
         {
-
+            OpenFileDialog dlg  = new OpenFileDialog();
+            dlg.Filter          = "SOM-Karte|*.som";
+            if (dlg.ShowDialog(this) != DialogResult.OK)
+            {
+                return;
+            }
+            try
+            {
+                OpenSom(dlg.FileName);
+            }
+            catch (Exception ex)
+            {
+                // Die aktuelle Karte bleibt erhalten.
+                MessageBox.Show(this, "Die Karte konnte nicht geöffnet werden:\n" + ex.Message,
+                    "Öffnen", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
         /// <summary>
         /// Karte wird gespeichert.
         /// </summary>
         private void itemSave_Click(object sender, EventArgs e)
         {
-
+            SaveFileDialog dlg  = new SaveFileDialog();
+            dlg.Filter          = "SOM-Karte|*.som";
+            if (dlg.ShowDialog(this) != DialogResult.OK)
+            {
+                return;
+            }
+            try
+            {
+                SaveSom(dlg.FileName);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, "Die Karte konnte nicht gespeichert werden:\n" + ex.Message,
+                    "Speichern", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
         /// <summary>
         /// Anwendung wird beendet.
@@ -567,6 +567,222 @@ namespace Sombrero.Gui
         }
         #endregion
         #region Hilfsmethoden
+        /// <summary>
+        /// Setzt die Visualisierungen auf eine neue oder geöffnete Karte zurück und gibt das
+        /// Training frei.
+        /// </summary>
+        private void ShowSom(ISom som, IDataSource source)
+        {
+            // Describes the new map, so each visualization can decide whether it supports it.
+            VisualizationInfo   info        = new VisualizationInfo(som, source);
+            // loop through all visualization menu items
+            foreach (DictionaryEntry entry in visualizations)
+            {
+                MenuItem             item    = (MenuItem)entry.Key;
+                VisualizationBase    ctrl    = (VisualizationBase)entry.Value;
+                // Every visualization is reset, even hidden or unsupported ones, so none keeps
+                // state from the previous map.
+                ctrl.Reset();
+                if (ctrl.IsSupported(info))
+                {
+                    // available and enabled
+                    item.Enabled    = true;
+                    // Only shown visualizations are redrawn now; hidden ones redraw when shown.
+                    if (item.Checked)
+                    {
+                        ISnapShot snapShot = context.GetSnapShot();
+                        // Without a snapshot nothing is drawn.
+                        if (snapShot != null)
+                        {
+                            ctrl.Refresh();
+                            ctrl.Update(snapShot);
+                            ctrl.DrawDisplay();
+                        }
+                    }
+                }
+                else
+                {
+                    item.Enabled    = false;
+                    if (item.Checked)
+                    {
+                        // Hiding raises VisibleChanged, which unchecks the menu item.
+                        ctrl.Hide();
+                    }
+                }
+            }
+            // The buttons stay disabled from startup until the first map exists.
+            dlgTraining.EnableButtons();
+            itemSave.Enabled    = true;
+        }
+        /// <summary>
+        /// Schreibt die aktuelle Karte als XML in eine Datei: die Plug-ins mit Id und
+        /// Einstellungen, die Eingabedimension und die Gewichte jedes Neurons.
+        /// </summary>
+        internal void SaveSom(string fileName)
+        {
+            ISom        som         = context.Som;
+            IPlugIn[]   plugIns     = { (IPlugIn)som.Topology, (IPlugIn)som.Distance,
+                (IPlugIn)context.DataSource, (IPlugIn)context.Standardizer };
+            XmlDocument doc         = new XmlDocument();
+            XmlElement  root        = doc.CreateElement("Som");
+            root.SetAttribute("Dimension",
+                som.NumInputNeurons.ToString(CultureInfo.InvariantCulture));
+            doc.AppendChild(root);
+            for (int i = 0; i < plugIns.Length; i++)
+            {
+                XmlElement      element         = doc.CreateElement(plugInTags[i]);
+                element.SetAttribute("Id", plugIns[i].Id);
+                IConfigurable   configurable    = plugIns[i] as IConfigurable;
+                // Ohne Einstellungen (z.B. die benutzerdefinierte Tabelle) wird nur die Id
+                // geschrieben.
+                PropertyList    configuration   = configurable == null ? null
+                    : configurable.GetConfiguration();
+                if (configuration != null)
+                {
+                    foreach (DictionaryEntry entry in configuration)
+                    {
+                        XmlElement property = doc.CreateElement("Property");
+                        property.SetAttribute("Key", (string)entry.Key);
+                        property.SetAttribute("Value", (string)entry.Value);
+                        element.AppendChild(property);
+                    }
+                }
+                root.AppendChild(element);
+            }
+            for (int n = 0; n < som.NumNeurons; n++)
+            {
+                string[]    weights = new string[som.NumInputNeurons];
+                for (int w = 0; w < weights.Length; w++)
+                {
+                    weights[w]      = som[n, w].ToString("R", CultureInfo.InvariantCulture);
+                }
+                XmlElement  neuron  = doc.CreateElement("Neuron");
+                neuron.InnerText    = String.Join(" ", weights);
+                root.AppendChild(neuron);
+            }
+            doc.Save(fileName);
+        }
+        /// <summary>
+        /// Liest eine mit SaveSom geschriebene Karte und macht sie zur aktuellen Karte. Bei einem
+        /// Fehler wird eine Ausnahme geworfen und die aktuelle Karte bleibt erhalten.
+        /// </summary>
+        internal void OpenSom(string fileName)
+        {
+            // Die Datei wird ganz gelesen, bevor sich etwas ändert.
+            XmlDocument     doc             = new XmlDocument();
+            doc.Load(fileName);
+            XmlElement      root            = doc.DocumentElement;
+            BusinessManager businessManager = BusinessManager.Instance;
+            IPlugIn[][]     lists           = { businessManager.Topologies,
+                businessManager.Distances, businessManager.DataSources,
+                businessManager.Standardizers };
+            IPlugIn[]       plugIns         = new IPlugIn[lists.Length];
+            PropertyList[]  configurations  = new PropertyList[lists.Length];
+            for (int i = 0; i < lists.Length; i++)
+            {
+                XmlElement  element = root[plugInTags[i]];
+                if (element == null)
+                {
+                    throw new FormatException("Element " + plugInTags[i] + " fehlt.");
+                }
+                string      id      = element.GetAttribute("Id");
+                foreach (IPlugIn plugIn in lists[i])
+                {
+                    if (plugIn.Id == id)
+                    {
+                        plugIns[i]  = plugIn;
+                    }
+                }
+                if (plugIns[i] == null)
+                {
+                    throw new FormatException("Unbekanntes Plug-in: " + id);
+                }
+                configurations[i]   = new PropertyList();
+                foreach (XmlElement property in element.GetElementsByTagName("Property"))
+                {
+                    configurations[i].Add(property.GetAttribute("Key"),
+                        property.GetAttribute("Value"));
+                }
+            }
+            int             dim             = Int32.Parse(root.GetAttribute("Dimension"),
+                CultureInfo.InvariantCulture);
+            XmlNodeList     neurons         = root.GetElementsByTagName("Neuron");
+            double[][]      weights         = new double[neurons.Count][];
+            for (int n = 0; n < weights.Length; n++)
+            {
+                string[]    values  = neurons[n].InnerText.Split(' ');
+                if (values.Length != dim)
+                {
+                    throw new FormatException("Neuron " + n + " hat nicht " + dim + " Gewichte.");
+                }
+                weights[n]          = new double[dim];
+                for (int w = 0; w < dim; w++)
+                {
+                    weights[n][w]   = Double.Parse(values[w], CultureInfo.InvariantCulture);
+                }
+            }
+            ITopology           topology        = (ITopology)plugIns[0];
+            IDataSource         source          = (IDataSource)plugIns[2];
+            StandardizerBase    standardizer    = (StandardizerBase)plugIns[3];
+            businessManager.Trainer.Stop();
+            // Die Plug-ins gehören auch zur aktuellen Karte: ihre Einstellungen werden gemerkt
+            // und bei einem Fehler wiederhergestellt.
+            PropertyList[]  previous        = new PropertyList[lists.Length];
+            for (int i = 0; i < lists.Length; i++)
+            {
+                IConfigurable   configurable    = plugIns[i] as IConfigurable;
+                if (configurable != null && configurable.IsConfigured)
+                {
+                    previous[i]     = configurable.GetConfiguration();
+                }
+            }
+            try
+            {
+                for (int i = 0; i < lists.Length; i++)
+                {
+                    IConfigurable   configurable    = plugIns[i] as IConfigurable;
+                    if (configurable != null
+                        && !configurable.ApplyConfiguration(configurations[i]))
+                    {
+                        throw new FormatException(plugIns[i].Name
+                            + " lehnt die gespeicherten Einstellungen ab.");
+                    }
+                }
+                // Der Normierer bestimmt die Länge der Gewichtsvektoren.
+                standardizer.Initialize(source);
+                if (topology.NumNeurons != weights.Length || standardizer.OutputDim != dim)
+                {
+                    throw new FormatException("Die Gewichte passen nicht zu Topologie und Daten.");
+                }
+            }
+            catch
+            {
+                for (int i = 0; i < lists.Length; i++)
+                {
+                    if (previous[i] != null)
+                    {
+                        ((IConfigurable)plugIns[i]).ApplyConfiguration(previous[i]);
+                    }
+                }
+                if (context.Standardizer != null)
+                {
+                    ((StandardizerBase)context.Standardizer).Initialize(context.DataSource);
+                }
+                throw;
+            }
+            IWritableSom    som             = (IWritableSom)businessManager.CreateSom(topology,
+                (IDistanceMetric)plugIns[1], source, standardizer);
+            for (int n = 0; n < weights.Length; n++)
+            {
+                for (int w = 0; w < dim; w++)
+                {
+                    som[n, w]       = weights[n][w];
+                }
+            }
+            // Die Gewinner gleich berechnen, damit Beschriftungen und Histogramme die Karte zeigen.
+            ((Sombrero.BusinessLogic.Som.Som)som).UpdateWinners(standardizer);
+            ShowSom(som, source);
+        }
 
         /// <summary>
         /// Initialisiert die Dialoge.
@@ -607,7 +823,7 @@ namespace Sombrero.Gui
             {
                 // add entry to menu
                 MenuItem item   = new MenuItem(ctrl.Name);
-                // Stays disabled until itemNew_Click finds the visualization supports a created
+                // Stays disabled until ShowSom finds the visualization supports a created or opened
                 // map.
                 item.Enabled    = false;
                 item.Click     += new EventHandler(itemVisualization_Click);
