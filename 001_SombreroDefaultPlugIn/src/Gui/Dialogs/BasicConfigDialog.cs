@@ -505,10 +505,10 @@ namespace Sombrero.DefaultPlugIn.Gui.Dialogs
 				// never validated or highlighted.
 				try
 				{
-					// Invariant culture means a dot is the decimal separator, so "0,5" fails even
-					// on a German system.
-					double from = double.Parse(tbxNumFrom.Text, NumberFormatInfo.InvariantInfo);
-					double to = double.Parse(tbxNumTo.Text, NumberFormatInfo.InvariantInfo);
+					// Invariant culture without thousands separators means a dot is the decimal
+					// separator, so "0,5" fails even on a German system.
+					double from = double.Parse(tbxNumFrom.Text, NumberStyles.Float, NumberFormatInfo.InvariantInfo);
+					double to = double.Parse(tbxNumTo.Text, NumberStyles.Float, NumberFormatInfo.InvariantInfo);
 					// An empty or reversed range is rejected; for example 1.0 to 1.0 fails, while
 					// 0.0 to 1.0 passes.
 					if (from >= to) {
@@ -531,8 +531,8 @@ namespace Sombrero.DefaultPlugIn.Gui.Dialogs
 			if (rdbNomCountStand.Checked) {
 				try
 				{
-					double from = double.Parse(tbxNomFrom.Text, NumberFormatInfo.InvariantInfo);
-					double to = double.Parse(tbxNomTo.Text, NumberFormatInfo.InvariantInfo);
+					double from = double.Parse(tbxNomFrom.Text, NumberStyles.Float, NumberFormatInfo.InvariantInfo);
+					double to = double.Parse(tbxNomTo.Text, NumberStyles.Float, NumberFormatInfo.InvariantInfo);
 					if (from >= to) {
 						throw new Exception("Invalid range!");
 					}
@@ -551,8 +551,8 @@ namespace Sombrero.DefaultPlugIn.Gui.Dialogs
 			if (rdbStrCountStand.Checked) {
 				try
 				{
-					double from = double.Parse(tbxStrFrom.Text, NumberFormatInfo.InvariantInfo);
-					double to = double.Parse(tbxStrTo.Text, NumberFormatInfo.InvariantInfo);
+					double from = double.Parse(tbxStrFrom.Text, NumberStyles.Float, NumberFormatInfo.InvariantInfo);
+					double to = double.Parse(tbxStrTo.Text, NumberStyles.Float, NumberFormatInfo.InvariantInfo);
 					if (from >= to) {
 						throw new Exception("Invalid range!");
 					}

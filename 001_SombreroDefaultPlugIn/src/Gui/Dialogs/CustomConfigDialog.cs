@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
@@ -534,13 +535,13 @@ namespace Sombrero.DefaultPlugIn.Gui.Dialogs
           string[] dataRow;
           foreach( DataRow row in table.Rows )
           {
-           // Each row is written as strings from exactly columnTypes.Count columns; cells are
-           // converted with ToString(), so a DBNull cell is written as an empty string and a
-           // double uses the current culture's number format.
+           // Each row is written as strings from exactly columnTypes.Count columns; a DBNull cell
+           // is written as an empty string and a double with the invariant culture, as the
+           // reader parses it.
            dataRow = new string[ columnTypes.Count ];
 
            for(int i = 0; i < columnTypes.Count; i++)
-            dataRow[i] = row[i].ToString();
+            dataRow[i] = Convert.ToString( row[i], CultureInfo.InvariantCulture );
 
            // Hinzufügen der Tabellenwerte in die Relation
            relation.AddDataRow( dataRow );
