@@ -1,0 +1,232 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.DirectX.Direct3D;
+using ApplicationContext = Sombrero.BusinessLogic.ApplicationContext;
+using Sombrero.DefaultPlugIn.DataAccess.DataSource;
+using Sombrero.DefaultPlugIn.DataAccess.Standardizer;
+using Sombrero.DefaultPlugIn.Gui.Dialogs;
+using Sombrero.Gui.Dialogs;
+using Sombrero.PlugIn.BusinessLogic;
+using Sombrero.PlugIn.BusinessLogic.Configuration;
+using Sombrero.PlugIn.BusinessLogic.Configuration.Attributes;
+using Sombrero.PlugIn.DataAccess.DataSource;
+using Sombrero.PlugIn.DataAccess.Logging;
+using Xunit;
+
+namespace Sombrero.Tests
+{
+	public class DataSourceTests
+	{
+		private const string Sample = "@relation t\n@attribute name string\n@attribute x numeric\n" +
+			"@attribute farbe {rot,gruen,blau}\n@attribute wort string\n@data\na,10,rot,eins\nb,20,blau,zwei\nc,15,gruen,eins\n";
+
+		/// <summary>Answers every sub-dialog with OK and the values in Answers, else the attribute's default.</summary>
+		private sealed class AnsweringContext : IApplicationContext
+		{
+			public readonly PropertyList Answers = new PropertyList();
+			public IConfigDialog CreateConfigDialog(string title, params ConfigAttrib[] attributes) { return new Answer(Answers, attributes); }
+			public Device CreateDevice(Control display, PresentParameters parameters) { return null; }
+			public Thread CreateThread(string id, ThreadStart threadStart) { return new Thread(threadStart); }
+			public ILogger ErrorLog { get { return null; } }
+			public ILogger OutputLog { get { return null; } }
+		}
+
+		private sealed class Answer : IConfigDialog
+		{
+			private readonly PropertyList answers;
+			private readonly ConfigAttrib[] attributes;
+			public Answer(PropertyList answers, ConfigAttrib[] attributes) { this.answers = answers; this.attributes = attributes; }
+			public DialogResult ShowDialog() { return DialogResult.OK; }
+			public PropertyList Configuration
+			{
+				get
+				{
+					PropertyList result = new PropertyList();
+					foreach (ConfigAttrib attrib in attributes)
+						result.Add(attrib.Id, answers[attrib.Id] ?? attrib.Default);
+					return result;
+				}
+			}
+		}
+
+		private static object Field(object owner, string name)
+		{
+			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+		}
+
+		private static void Click(object form, string handler)
+		{
+			form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+		}
+
+		private static ArffDataSource LoadArff(string text)
+		{
+			ArffDataSource source = new ArffDataSource(ApplicationContext.Instance);
+			PropertyList config = new PropertyList();
+			config.Add("ArffDataSource.filename", ArffTests.WriteArff(text));
+			config.Add("ArffDataSource.encoding", "ASCII");
+			config.Add("ArffDataSource.rowIndex", "-1");
+			Assert.True(source.ApplyConfiguration(config));
+			return source;
+		}
+
+		[Fact]
+		public void StreamWindowSlidesCyclicallyThroughTheFileAndThePoolFollows()
+		{
+			ArffStreamDataSource stream = new ArffStreamDataSource(ApplicationContext.Instance);
+			PropertyList config = new PropertyList();
+			string[] settings = { "filename", ArffTests.WriteArff("@relation s\n@attribute name string\n@attribute x numeric\n@data\na,0\nb,1\nc,2\nd,3\n"),
+				"encoding", "ASCII", "step", "2", "stepLength", "1", "bufferSize", "3", "numSteps", "0", "rowIndex", "-1" };
+			for (int i = 0; i < settings.Length; i += 2)
+				config.Add("ArffStreamDataSource." + settings[i], settings[i + 1]);
+			Assert.True(stream.ApplyConfiguration(config));
+			BasicStandardizer standardizer = new BasicStandardizer(ApplicationContext.Instance);
+			standardizer.Initialize(stream);
+
+			// every second row read shifts the window by one row; the file is reread from its start
+			string[] windows = { "abc", "abc", "bcd", "bcd", "cda" };
+			int[] indices = { 0, 1, 1, 2, 2 };
+			for (int step = 0; step < windows.Length; step++)
+			{
+				Assert.True(stream.Next());
+				Assert.Equal(windows[step], string.Concat(stream.DataPool.Rows.Cast<DataRow>().Select(r => r[0])));
+				Assert.Equal(indices[step], stream.CurrentIndex);
+			}
+			// the extrema only widen: 0..3 once d came in
+			Assert.Equal(new[] { 2 / 3.0, 1, 0 }, standardizer.StandardizedPool.Rows.Cast<DataRow>().Select(r => (double)r[0]), new Tolerance());
+		}
+
+		[Fact]
+		public void CustomTableRoundTripsThroughArffAndBecomesTheSource()
+		{
+			AnsweringContext context = new AnsweringContext();
+			CustomDataSource source = new CustomDataSource(context);
+			CustomConfigDialog dialog = (CustomConfigDialog)Field(source, "dlgConfig");
+			context.Answers["CustomConfigDialog.tableName"] = "tiere";
+			Click(dialog, "itemNew_Click");
+			foreach (string column in new[] { "name:String", "groesse:Numerisch", "typ:Nominal" })
+			{
+				context.Answers["CustomConfigDialog.columnName"] = column.Split(':')[0];
+				context.Answers["CustomConfigDialog.columnType"] = column.Split(':')[1];
+				Click(dialog, "itemAddColumn_Click");
+			}
+			dialog.Table.Rows.Add("hund", 0.6, "saeuger");
+			dialog.Table.Rows.Add("spatz", 0.15, "vogel");
+			dialog.Table.Rows.Add("katze", 0.45, "saeuger");
+
+			string path = ArffTests.WriteArff("");
+			context.Answers["CustomConfigDialog.exportFile"] = path;
+			context.Answers["CustomConfigDialog.importFile"] = path;
+			// exported on a German system, where 0.15 would read "0,15"
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Click(dialog, "itemExport_Click");
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+			Click(dialog, "itemNew_Click");
+			Click(dialog, "itemImport_Click");
+
+			Assert.Equal("tiere", dialog.Table.TableName);
+			Assert.Equal(new[] { typeof(StringType), typeof(NumericType), typeof(NominalType) }, dialog.ColumnTypes.Select(t => t.GetType()));
+			Assert.Equal(new[] { "saeuger", "vogel" }, ((NominalType)dialog.ColumnTypes[2]).Values);
+			Assert.Equal(new object[] { "spatz", 0.15, "vogel" }, dialog.Table.Rows[1].ItemArray);
+			Assert.Equal(3, dialog.Table.Rows.Count);
+
+			// OK hands the table and its column types to the data source
+			dialog.Shown += (sender, e) => Click(dialog, "btnOk_Click");
+			Assert.True(source.Configure());
+			Assert.Same(dialog.Table, source.DataPool);
+			Assert.Equal(3, source.ColumnTypes.Length);
+		}
+
+		[Fact]
+		public void InspectorKeepsAppliedEditsAndDropsCancelledOnesInBothPools()
+		{
+			ArffDataSource source = LoadArff(Sample);
+			BasicStandardizer standardizer = new BasicStandardizer(ApplicationContext.Instance);
+			standardizer.Initialize(source);
+			DataTable pool = source.DataPool, standardized = standardizer.StandardizedPool;
+			DataInspector inspector = new DataInspector(source, standardizer);
+
+			// a row beyond the old maximum rescales every row
+			pool.Rows.Add("d", 30.0, "blau", "drei");
+			Click(inspector, "btnApply_Click");
+			Assert.Equal(new[] { 0, 0.5, 0.25, 1 }, standardized.Rows.Cast<DataRow>().Select(r => (double)r[0]), new Tolerance());
+			Assert.Equal(1.0, (double)standardized.Rows[3][2], 9);
+
+			pool.Rows[0]["x"] = 15.0;
+			Assert.Equal(0.25, (double)standardized.Rows[0][0], 9);
+			Click(inspector, "btnCancel_Click");
+			Assert.Equal(10.0, (double)pool.Rows[0]["x"]);
+			Assert.Equal(0.0, (double)standardized.Rows[0][0], 9);
+		}
+
+		[Theory]
+		[InlineData("Standardize", "0.0", "1.0", "CountStandardize", "2.0", "4.0", "CountStandardize", "0.0", "1.0", true, new[] { 0.5, 3, 0 })]
+		[InlineData("Standardize", "-1.0", "1.0", "Count", "0.0", "1.0", "Count", "0.0", "1.0", false, new double[] { 2, 0, 1, 0 })]
+		[InlineData("None", "0.0", "1.0", "Binarize", "0.0", "1.0", "CountStandardize", "10.0", "20.0", true, new double[] { 15, 0, 1, 0, 10 })]
+		public void EachMethodStandardizesItsColumnsIntoItsRange(string numeric, string numericFrom, string numericTo,
+			string nominal, string nominalFrom, string nominalTo, string text, string textFrom, string textTo, bool ignoreNames, double[] expected)
+		{
+			BasicStandardizer standardizer = new BasicStandardizer(ApplicationContext.Instance);
+			PropertyList config = new PropertyList();
+			string[] settings = { "restandardize", "True", "ignoreNames", ignoreNames.ToString(), "nameColumn", "0",
+				"numericMethod", numeric, "numericFrom", numericFrom, "numericTo", numericTo,
+				"nominalMethod", nominal, "nominalFrom", nominalFrom, "nominalTo", nominalTo,
+				"stringMethod", text, "stringFrom", textFrom, "stringTo", textTo };
+			for (int i = 0; i < settings.Length; i += 2)
+				config.Add("BasicStandardizer." + settings[i], settings[i + 1]);
+			Assert.True(standardizer.ApplyConfiguration(config));
+
+			standardizer.Initialize(LoadArff(Sample));
+			Assert.Equal(expected.Length, standardizer.OutputDim);
+			Assert.Equal(expected, standardizer.GetData(2), new Tolerance());
+			Assert.Equal("t_genormt", standardizer.StandardizedPool.TableName);
+			if (nominal == "Binarize")
+				Assert.Equal("farbe_gruen", standardizer.StandardizedPool.Columns[2].ColumnName);
+		}
+
+		[Fact]
+		public void ConfigDialogRefusesWrongEntriesAndItsResultConfiguresTheStandardizer()
+		{
+			BasicConfigDialog dialog = new BasicConfigDialog();
+			((TextBox)Field(dialog, "tbxNumFrom")).Text = "1.0";
+			((TextBox)Field(dialog, "tbxNameColumn")).Text = "-1";
+			((TextBox)Field(dialog, "tbxStrTo")).Text = "1,5"; // a German decimal comma
+			Click(dialog, "btnOk_Click");
+			Assert.NotEqual(DialogResult.OK, dialog.DialogResult);
+			Assert.Empty(dialog.Configuration);
+			foreach (string box in new[] { "tbxNumFrom", "tbxNumTo", "tbxNameColumn", "tbxStrTo" })
+				Assert.Equal(Color.FromArgb(255, 255, 127), ((TextBox)Field(dialog, box)).BackColor);
+
+			((TextBox)Field(dialog, "tbxNumFrom")).Text = "-1.0";
+			((TextBox)Field(dialog, "tbxNameColumn")).Text = "1";
+			((TextBox)Field(dialog, "tbxStrTo")).Text = "1.5";
+			((RadioButton)Field(dialog, "rdbNomBinarize")).Checked = true;
+			Click(dialog, "btnOk_Click");
+			Assert.Equal(DialogResult.OK, dialog.DialogResult);
+			BasicStandardizer standardizer = new BasicStandardizer(ApplicationContext.Instance);
+			Assert.True(standardizer.ApplyConfiguration(dialog.Configuration));
+			standardizer.Initialize(LoadArff(Sample));
+			Assert.Equal(1, standardizer.NameColumn);
+			Assert.Equal(new[] { 1.5, 0, 1, 0, 0 }, standardizer.GetData(2), new Tolerance());
+		}
+
+		private sealed class Tolerance : System.Collections.Generic.IEqualityComparer<double>
+		{
+			public bool Equals(double a, double b) { return Math.Abs(a - b) < 1e-9; }
+			public int GetHashCode(double value) { return 0; }
+		}
+	}
+}
