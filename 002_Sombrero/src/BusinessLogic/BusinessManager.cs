@@ -13,7 +13,6 @@ using Sombrero.PlugIn.BusinessLogic.Learning;
 using Sombrero.PlugIn.BusinessLogic.Distance;
 using Sombrero.DataAccess.PlugIns;
 using Sombrero.BusinessLogic.Learning;
-using Sombrero.BusinessLogic.Som;
 
 namespace Sombrero.BusinessLogic
 {
@@ -245,8 +244,8 @@ namespace Sombrero.BusinessLogic
 			// OutputDim sets the neuron vector length. The cast requires a StandardizerBase, and
 			// any other IStandardizer throws InvalidCastException.
 			Som.Som som = new Som.Som (standardizer.OutputDim, topology, distance);
-			// Reserves one winner slot per data-pool row.
-			som.Winners = new WinnerList (dataSource.DataPool.Rows.Count);
+			// Finds one winner per data-pool row, so readers never index an empty winner list.
+			som.UpdateWinners (standardizer);
 
 			// Registers the new SOM and its inputs as current, so GetSnapShot can see them. Learn
 			// parameters are not set here.
@@ -272,6 +271,7 @@ namespace Sombrero.BusinessLogic
 			Som.Som som = CreateSom (topology, distance, dataSource, standardizer) as Som.Som;
 			// The initializer runs after the SOM is registered in the context.
 			initializer.Initialize (som);
+			som.UpdateWinners (standardizer);
 			return som;
 		}
 	}
