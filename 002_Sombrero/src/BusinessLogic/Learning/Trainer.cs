@@ -53,6 +53,10 @@ namespace Sombrero.BusinessLogic.Learning
 		/// 
 		/// </summary>
 		private bool pauseRequested;
+		/// <summary>
+		/// Set once the GUI thread has handled the last step's progress report.
+		/// </summary>
+		private AutoResetEvent stepShown;
 
 		/// <summary>
 		/// 
@@ -69,6 +73,7 @@ namespace Sombrero.BusinessLogic.Learning
 			this.dataSource		= null;
 			this.standardizer	= null;
 			this.pauseRequested	= false;
+			this.stepShown		= new AutoResetEvent (false);
 
 			// Cancellation is cooperative: DoWork polls CancellationPending between steps.
 			this.worker = new BackgroundWorker ();
@@ -423,6 +428,11 @@ namespace Sombrero.BusinessLogic.Learning
 				// The percentage is a fixed 50 and does not measure progress; the snapshot carries
 				// the data.
 				worker.ReportProgress (50, snapShot);
+				// Waits until the GUI has shown the step, so reports don't pile up in its message
+				// queue faster than it handles them; Stop's cancellation ends the wait.
+				while (!this.stepShown.WaitOne (10) && !worker.CancellationPending)
+				{
+				}
 
 				// pause request?
 				if (this.PauseRequested)
@@ -456,6 +466,7 @@ namespace Sombrero.BusinessLogic.Learning
 		{
 			TrainingEventArgs ea = new TrainingEventArgs (e.UserState as ISnapShot);
 			this.OnStepComplete (ea);
+			this.stepShown.Set ();
 		}
 
 		/// <summary>
