@@ -10,9 +10,6 @@ using Sombrero.PlugIn.DataAccess.DataSource;
 using Sombrero.PlugIn.DataAccess.Standardization;
 using Xunit;
 
-// The plug-ins are shared singletons built on first use; Mono's dialogs and forms must not be built on two threads at once.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Sombrero.Tests
 {
 	public class MapFileTests
