@@ -748,7 +748,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 
         /// <summary>
         /// The four offset copies in the background colour make an outline. The foreground copy is
-        /// drawn last, at the centre offset (7,-5).
+        /// drawn last, at the centre offset (7,-5) from pos.
         /// </summary>
         private void DrawLabel(string text, System.Drawing.Point pos)
         {
@@ -761,23 +761,23 @@ namespace Sombrero.DefaultPlugIn.Gui
             Rectangle rect = labelFont.MeasureString(labels, text,
                 DrawTextFormat.NoClip, front);
 
-            rect.Location = new Point(7, -6);
+            rect.Location = new Point(pos.X + 7, pos.Y - 6);
             labelFont.DrawText(labels, text, rect,
                 DrawTextFormat.NoClip, back);
 
-            rect.Location = new Point(6, -5);
+            rect.Location = new Point(pos.X + 6, pos.Y - 5);
             labelFont.DrawText(labels, text, rect,
                 DrawTextFormat.NoClip, back);
 
-            rect.Location = new Point(8, -5);
+            rect.Location = new Point(pos.X + 8, pos.Y - 5);
             labelFont.DrawText(labels, text, rect,
                 DrawTextFormat.NoClip, back);
 
-            rect.Location = new Point(7, -4);
+            rect.Location = new Point(pos.X + 7, pos.Y - 4);
             labelFont.DrawText(labels, text, rect,
                 DrawTextFormat.NoClip, back);
 
-            rect.Location = new Point(7, -5);
+            rect.Location = new Point(pos.X + 7, pos.Y - 5);
             labelFont.DrawText(labels, text, rect,
                 DrawTextFormat.NoClip, front);
         }

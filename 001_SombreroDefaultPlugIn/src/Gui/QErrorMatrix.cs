@@ -606,15 +606,15 @@ namespace Sombrero.DefaultPlugIn.Gui {
             // once in the front colour on top, giving an outline that stays readable on both bars
             // and background.
             rect     = labelFont.MeasureString(labels, text, DrawTextFormat.NoClip, front);
-            rect.Location = new Point(7, -6);
+            rect.Location = new Point(pos.X + 7, pos.Y - 6);
             labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, back);
-            rect.Location = new Point(6, -5);
+            rect.Location = new Point(pos.X + 6, pos.Y - 5);
             labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, back);
-            rect.Location = new Point(8, -5);
+            rect.Location = new Point(pos.X + 8, pos.Y - 5);
             labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, back);
-            rect.Location = new Point(7, -4);
+            rect.Location = new Point(pos.X + 7, pos.Y - 4);
             labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, back);
-            rect.Location = new Point(7, -5);
+            rect.Location = new Point(pos.X + 7, pos.Y - 5);
             labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, front);
 
         }

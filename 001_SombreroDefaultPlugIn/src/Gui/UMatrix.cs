@@ -736,25 +736,25 @@ namespace Sombrero.DefaultPlugIn.Gui
 
 			Rectangle rc = this.labelFont.MeasureString(this.labels, text,
 				DrawTextFormat.NoClip, front);
-			// The text is drawn in the back colour at four 1-pixel offsets around (7,-5), then in
-			// the front colour on top, giving an outline readable on any surface colour.
-			rc.Location = new Point(7, -6);
+			// The text is drawn in the back colour at four 1-pixel offsets around pos + (7,-5),
+			// then in the front colour on top, giving an outline readable on any surface colour.
+			rc.Location = new Point(pos.X + 7, pos.Y - 6);
 			this.labelFont.DrawText(this.labels, text,
 				rc, DrawTextFormat.NoClip, back);
 
-			rc.Location = new Point(6, -5);
+			rc.Location = new Point(pos.X + 6, pos.Y - 5);
 			this.labelFont.DrawText(this.labels, text,
 				rc, DrawTextFormat.NoClip, back);
 
-			rc.Location = new Point(8, -5);
+			rc.Location = new Point(pos.X + 8, pos.Y - 5);
 			this.labelFont.DrawText(this.labels, text,
 				rc, DrawTextFormat.NoClip, back);
 
-			rc.Location = new Point(7, -4);
+			rc.Location = new Point(pos.X + 7, pos.Y - 4);
 			this.labelFont.DrawText(this.labels, text,
 				rc, DrawTextFormat.NoClip, back);
 
-			rc.Location = new Point(7, -5);
+			rc.Location = new Point(pos.X + 7, pos.Y - 5);
 			this.labelFont.DrawText(this.labels, text,
 				rc, DrawTextFormat.NoClip, front);
 		}
