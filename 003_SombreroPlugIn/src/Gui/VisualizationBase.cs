@@ -38,6 +38,11 @@ namespace Sombrero.PlugIn.Gui {
 
 		// background thread to produce the designated Images
 		private Thread workerThread;
+		/// <summary>
+		/// 1 while the worker sleeps for want of a snapshot. Update takes it back to 0 when it wakes
+		/// the worker, so only that sleep is interrupted, never a wait for a lock while drawing.
+		/// </summary>
+		private int sleeping;
 
 		/// <summary>
 		/// Default constructor. 
@@ -161,7 +166,7 @@ namespace Sombrero.PlugIn.Gui {
 				} while (!workerThread.IsAlive);
 			} else {
 				// if worker is asleep, get it up
-				if (workerThread.ThreadState == ThreadState.WaitSleepJoin) {
+				if (Interlocked.Exchange(ref sleeping, 0) == 1) {
 					// Only a sleeping worker is woken. A busy worker picks up the new snapshot on
 					// its next loop.
 					workerThread.Interrupt();	// wake up the calculation process
@@ -254,6 +259,7 @@ namespace Sombrero.PlugIn.Gui {
 						try {
 							// The worker sleeps with no time limit. Only an Interrupt from Update
 							// or an abort wakes it.
+							Interlocked.Exchange(ref sleeping, 1);
 							Thread.Sleep(System.Threading.Timeout.Infinite);
 							continue;
 						} catch (ThreadInterruptedException) {
