@@ -1,0 +1,238 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.DirectX;
+using Sombrero.BusinessLogic;
+using Sombrero.BusinessLogic.Learning;
+using Sombrero.DataAccess.Logging;
+using Sombrero.DefaultPlugIn.BusinessLogic.Distance;
+using Sombrero.DefaultPlugIn.BusinessLogic.Learning;
+using Sombrero.DefaultPlugIn.BusinessLogic.Som.Initialization;
+using Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology;
+using Sombrero.DefaultPlugIn.DataAccess.DataSource;
+using Sombrero.DefaultPlugIn.DataAccess.Standardizer;
+using Sombrero.DefaultPlugIn.Gui;
+using Sombrero.PlugIn.BusinessLogic;
+using Sombrero.PlugIn.BusinessLogic.Configuration;
+using Sombrero.PlugIn.Gui;
+using Xunit;
+using ApplicationContext = Sombrero.BusinessLogic.ApplicationContext;
+using Som = Sombrero.BusinessLogic.Som.Som;
+using WinnerList = Sombrero.BusinessLogic.Som.WinnerList;
+
+// The plug-ins build Windows Forms dialogs, which Mono does not build safely on two threads at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Sombrero.Tests
+{
+	/// <summary>
+	/// A 4 x 3 torus built by BusinessManager.CreateSom and trained 100 steps by the Trainer on
+	/// five labelled points that the standardizer leaves as they are.
+	/// </summary>
+	public class TrainedMap : IDisposable
+	{
+		internal readonly Som Som;
+		internal readonly LearnParams LearnParams = new LearnParams();
+		internal readonly ArffDataSource Source;
+		internal readonly BasicStandardizer Standardizer;
+
+		public TrainedMap()
+		{
+			ApplicationContext context = ApplicationContext.Instance;
+			TorusTopology topology = new TorusTopology(context);
+			PropertyList config = new PropertyList();
+			config.Add("TorusTopology.width", "4");
+			config.Add("TorusTopology.height", "3");
+			config.Add("TorusTopology.neighborhood", "Euklidische Nachbarschaft");
+			topology.ApplyConfiguration(config);
+			Source = new ArffDataSource(context);
+			config = new PropertyList();
+			config.Add("ArffDataSource.filename", ArffTests.WriteArff("@relation p\n@attribute name string\n" +
+				"@attribute x numeric\n@attribute y numeric\n@data\na,0,0\nb,1,0\nc,0,1\nd,1,1\ne,0.9,0.2\n"));
+			config.Add("ArffDataSource.encoding", "ASCII");
+			config.Add("ArffDataSource.rowIndex", "0");
+			Source.ApplyConfiguration(config);
+			Standardizer = new BasicStandardizer(context);
+			Som = (Som)BusinessManager.Instance.CreateSom(topology, new EuclideanDistance(context), Source,
+				Standardizer, new RandomInitializer(context));
+
+			LearnParams.NeighborFunction = new BubbleFunction(context);
+			LearnParams.RateReduction = new ExpReduction(0.99, 0.0);
+			LearnParams.RadiusReduction = new ExpReduction(0.99, 1.0);
+			LearnParams.Completion = new LearnStepCompletion(100);
+			LearnParams.LearnRate = 0.5;
+			LearnParams.LearnRadius = 2.0;
+			Trainer trainer = new Trainer();
+			trainer.Start(Som, LearnParams, Source, Standardizer);
+			for (int i = 0; i < 600 && trainer.State != TrainerState.Stopped; i++)
+			{
+				Thread.Sleep(50);
+			}
+		}
+
+		/// <summary>
+		/// A snapshot of a copy of the trained map in which neuron 5, at (1,1), has the weights
+		/// (1,0) and all others (0,0); so rows a and c are won by neuron 0 and b, d and e by
+		/// neuron 5. The current row is b, the learn radius 1.
+		/// </summary>
+		internal ISnapShot SnapShot()
+		{
+			Som som = Som.Clone();
+			for (int i = 0; i < som.NumNeurons; i++)
+			{
+				som[i, 0] = i == 5 ? 1.0 : 0.0;
+				som[i, 1] = 0.0;
+			}
+			som.UpdateWinners(Standardizer);
+			LearnParams learnParams = LearnParams.Clone();
+			learnParams.LearnRadius = 1.0;
+			return new SnapShot(som, learnParams, Source.DataPool, Standardizer.StandardizedPool, 1,
+				Standardizer.NameColumn);
+		}
+
+		public void Dispose()
+		{
+			// The visualizations' workers are foreground threads.
+			ApplicationContext.Instance.AbortAllThreads();
+		}
+	}
+
+	public class VisualizationTests : IClassFixture<TrainedMap>
+	{
+		private readonly TrainedMap map;
+
+		public VisualizationTests(TrainedMap map)
+		{
+			this.map = map;
+		}
+
+		/// <summary>
+		/// Shows the view, hands it the snapshot, switches on every toggle it has (SW, Labels,
+		/// 3D, tiling), picks the first component, centres it, computes and draws its display
+		/// and hides it again; nothing may reach the error log. Returns the label anchors.
+		/// </summary>
+		private static Hashtable Display(VisualizationBase view, ISnapShot snapShot)
+		{
+			string errors = Logger.ErrorLog.Text;
+			view.Show();
+			view.Update(snapShot);
+			foreach (Control control in view.Controls)
+			{
+				if (control is CheckBox && control.Enabled)
+				{
+					((CheckBox)control).Checked = true;
+				}
+				if (control is ComboBox)
+				{
+					((ComboBox)control).SelectedIndex = 0;
+				}
+				if (control.Text == "Zentr.")
+				{
+					((Button)control).PerformClick();
+				}
+			}
+			view.CalculateDisplay(snapShot);
+			view.DrawDisplay();
+			Hashtable labels = (Hashtable)view.GetType().GetField("labelList",
+				BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+			view.Hide();
+			Assert.Equal(errors, Logger.ErrorLog.Text);
+			return labels;
+		}
+
+		/// <summary>
+		/// In 3D a matrix view raises each neuron by twice its normalized value and labels each row
+		/// at its winner; neuron 5 holds the only non-zero value.
+		/// </summary>
+		private void AssertMatrix(VisualizationBase view)
+		{
+			Hashtable labels = Display(view, map.SnapShot());
+			Vector4 a = (Vector4)labels["a"];
+			Vector4 b = (Vector4)labels["b"];
+			Assert.Equal(new float[] { 0f, 0f, 0f, 1f }, new float[] { a.X, a.Y, a.Z, a.W });
+			Assert.Equal(new float[] { 5f, -5f, -2f, 1f }, new float[] { b.X, b.Y, b.Z, b.W });
+		}
+
+		[Fact]
+		public void UMatrixSumsWeightDistancesToTheNeighbors()
+		{
+			AssertMatrix(new UMatrix(ApplicationContext.Instance));
+		}
+
+		[Fact]
+		public void LMatrixTakesTheWeightVectorLength()
+		{
+			AssertMatrix(new LMatrix(ApplicationContext.Instance));
+		}
+
+		[Fact]
+		public void ComponentMatrixShowsTheChosenComponent()
+		{
+			AssertMatrix(new ComponentMatrix(ApplicationContext.Instance));
+		}
+
+		[Fact]
+		public void WinnerMatrixSpreadsTheCurrentWinnersNeighborhood()
+		{
+			AssertMatrix(new WinnerMatrix(ApplicationContext.Instance));
+		}
+
+		[Fact]
+		public void WinnerMatrixWaitsForTheFirstStepOfANewMap()
+		{
+			// A new map has no winners yet, while the learn parameters still count the steps of
+			// the map trained before.
+			ISnapShot trained = map.SnapShot();
+			Som som = map.Som.Clone();
+			som.Winners = new WinnerList(0);
+			ISnapShot snapShot = new SnapShot(som, trained.LearnParams, trained.DataPool, trained.StandardPool,
+				0, trained.NameColumn);
+			Assert.Empty(Display(new WinnerMatrix(ApplicationContext.Instance), snapShot));
+		}
+
+		[Fact]
+		public void HitHistogramCountsTheRowsEachNeuronWins()
+		{
+			Hashtable labels = Display(new HitHistogram(ApplicationContext.Instance), map.SnapShot());
+			Assert.Equal(new[] { "0:2", "5:3" }, Keys(labels));
+		}
+
+		[Fact]
+		public void QErrorMatrixShowsTheLastRowsErrorPerNeuron()
+		{
+			Hashtable labels = Display(new QErrorMatrix(ApplicationContext.Instance), map.SnapShot());
+			Assert.Equal(new[] { "0:1.000", "5:0.224" }, Keys(labels));
+		}
+
+		[Fact]
+		public void WinnerHistogramShowsTheTrainingWins()
+		{
+			Hashtable labels = Display(new Sombrero.DefaultPlugIn.Gui.WinnerHistogram(ApplicationContext.Instance),
+				map.SnapShot());
+			Sombrero.PlugIn.BusinessLogic.Som.IWinnerHistogram hits = map.Som.Histogram;
+			Assert.Equal(100, map.LearnParams.LearnSteps);
+			Assert.Equal(new[] { "0:" + hits[0], "5:" + hits[5] }, Keys(labels));
+			Assert.Equal(5f * hits[5] / hits.Maximum, ((Vector4)labels["5:" + hits[5]]).Y, 4);
+		}
+
+		[Fact]
+		public void MapInInputSpacePlacesLabelsAtTheWinnersWeights()
+		{
+			Hashtable labels = Display(new MapInInputSpace(ApplicationContext.Instance), map.SnapShot());
+			Vector4 a = (Vector4)labels["a"];
+			Vector4 b = (Vector4)labels["b"];
+			Assert.Equal(new float[] { -5f, 5f, 0f }, new float[] { a.X, a.Y, a.Z });
+			Assert.Equal(new float[] { 5f, 5f, 0f }, new float[] { b.X, b.Y, b.Z });
+		}
+
+		private static string[] Keys(Hashtable labels)
+		{
+			string[] keys = new string[labels.Count];
+			labels.Keys.CopyTo(keys, 0);
+			Array.Sort(keys, StringComparer.Ordinal);
+			return keys;
+		}
+	}
+}
