@@ -318,8 +318,9 @@ namespace Sombrero.DefaultPlugIn.Gui
       float minVal = float.MaxValue;
       float maxVal = float.MinValue;
       // Before any learning step there is no current winner to index, so an all-zero matrix with a
-      // fixed 0..1 range is returned.
-      if (learnParams.LearnSteps == 0)
+      // fixed 0..1 range is returned. A new map's winner list stays empty until its first step,
+      // even when the learn parameters already count the steps of an earlier map.
+      if (learnParams.LearnSteps == 0 || som.Winners.Count == 0)
       {
         minimum = 0.0f;
         maximum = 1.0f;
@@ -777,15 +778,15 @@ namespace Sombrero.DefaultPlugIn.Gui
           Color colorBack = meshCreator.FrontColor;
           Color colorFore = meshCreator.BackColor;
           Rectangle rect = labelFont.MeasureString(labels, text, DrawTextFormat.NoClip, colorBack);
-          rect.Location = new Point(7, -6);
+          rect.Location = new Point(pos.X + 7, pos.Y - 6);
           labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorFore);
-          rect.Location = new Point(6, -5);
+          rect.Location = new Point(pos.X + 6, pos.Y - 5);
           labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorFore);
-          rect.Location = new Point(8, -5);
+          rect.Location = new Point(pos.X + 8, pos.Y - 5);
           labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorFore);
-          rect.Location = new Point(7, -4);
+          rect.Location = new Point(pos.X + 7, pos.Y - 4);
           labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorFore);
-          rect.Location = new Point(7, -5);
+          rect.Location = new Point(pos.X + 7, pos.Y - 5);
           labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorBack);
       }
 
