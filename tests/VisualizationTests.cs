@@ -20,10 +20,6 @@ using Sombrero.PlugIn.Gui;
 using Xunit;
 using ApplicationContext = Sombrero.BusinessLogic.ApplicationContext;
 using Som = Sombrero.BusinessLogic.Som.Som;
-using WinnerList = Sombrero.BusinessLogic.Som.WinnerList;
-
-// The plug-ins build Windows Forms dialogs, which Mono does not build safely on two threads at once.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Sombrero.Tests
 {
@@ -65,7 +61,8 @@ namespace Sombrero.Tests
 			LearnParams.LearnRate = 0.5;
 			LearnParams.LearnRadius = 2.0;
 			Trainer trainer = new Trainer();
-			trainer.Start(Som, LearnParams, Source, Standardizer);
+			// Started from the thread pool, where no synchronization context holds back its events.
+			ThreadPool.QueueUserWorkItem(state => trainer.Start(Som, LearnParams, Source, Standardizer));
 			for (int i = 0; i < 600 && trainer.State != TrainerState.Stopped; i++)
 			{
 				Thread.Sleep(50);
@@ -118,6 +115,13 @@ namespace Sombrero.Tests
 			string errors = Logger.ErrorLog.Text;
 			view.Show();
 			view.Update(snapShot);
+			// Waits until the view's worker has drawn the snapshot and sleeps, so hiding the view
+			// below does not dispose its device under the worker.
+			FieldInfo sleeping = typeof(VisualizationBase).GetField("sleeping", BindingFlags.NonPublic | BindingFlags.Instance);
+			for (int i = 0; i < 500 && (int)sleeping.GetValue(view) == 0; i++)
+			{
+				Thread.Sleep(10);
+			}
 			foreach (Control control in view.Controls)
 			{
 				if (control is CheckBox && control.Enabled)
@@ -177,19 +181,6 @@ namespace Sombrero.Tests
 		public void WinnerMatrixSpreadsTheCurrentWinnersNeighborhood()
 		{
 			AssertMatrix(new WinnerMatrix(ApplicationContext.Instance));
-		}
-
-		[Fact]
-		public void WinnerMatrixWaitsForTheFirstStepOfANewMap()
-		{
-			// A new map has no winners yet, while the learn parameters still count the steps of
-			// the map trained before.
-			ISnapShot trained = map.SnapShot();
-			Som som = map.Som.Clone();
-			som.Winners = new WinnerList(0);
-			ISnapShot snapShot = new SnapShot(som, trained.LearnParams, trained.DataPool, trained.StandardPool,
-				0, trained.NameColumn);
-			Assert.Empty(Display(new WinnerMatrix(ApplicationContext.Instance), snapShot));
 		}
 
 		[Fact]

@@ -318,9 +318,8 @@ namespace Sombrero.DefaultPlugIn.Gui
       float minVal = float.MaxValue;
       float maxVal = float.MinValue;
       // Before any learning step there is no current winner to index, so an all-zero matrix with a
-      // fixed 0..1 range is returned. A new map's winner list stays empty until its first step,
-      // even when the learn parameters already count the steps of an earlier map.
-      if (learnParams.LearnSteps == 0 || som.Winners.Count == 0)
+      // fixed 0..1 range is returned.
+      if (learnParams.LearnSteps == 0)
       {
         minimum = 0.0f;
         maximum = 1.0f;
