@@ -115,13 +115,6 @@ namespace Sombrero.Tests
 			string errors = Logger.ErrorLog.Text;
 			view.Show();
 			view.Update(snapShot);
-			// Waits until the view's worker has drawn the snapshot and sleeps, so hiding the view
-			// below does not dispose its device under the worker.
-			FieldInfo sleeping = typeof(VisualizationBase).GetField("sleeping", BindingFlags.NonPublic | BindingFlags.Instance);
-			for (int i = 0; i < 500 && (int)sleeping.GetValue(view) == 0; i++)
-			{
-				Thread.Sleep(10);
-			}
 			foreach (Control control in view.Controls)
 			{
 				if (control is CheckBox && control.Enabled)
@@ -139,6 +132,13 @@ namespace Sombrero.Tests
 			}
 			view.CalculateDisplay(snapShot);
 			view.DrawDisplay();
+			// Waits until the view's worker has drawn the last snapshot (the toggles hand it new
+			// ones) and sleeps, so hiding the view does not dispose its device under the worker.
+			FieldInfo sleeping = typeof(VisualizationBase).GetField("sleeping", BindingFlags.NonPublic | BindingFlags.Instance);
+			for (int i = 0; i < 500 && (int)sleeping.GetValue(view) == 0; i++)
+			{
+				Thread.Sleep(10);
+			}
 			Hashtable labels = (Hashtable)view.GetType().GetField("labelList",
 				BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
 			view.Hide();
