@@ -2,7 +2,10 @@ using System;
 using System.Data;
 using System.IO;
 using System.Text;
+using Sombrero.BusinessLogic;
 using Sombrero.DefaultPlugIn.DataAccess.Arff;
+using Sombrero.DefaultPlugIn.DataAccess.DataSource;
+using Sombrero.PlugIn.BusinessLogic.Configuration;
 using Sombrero.DefaultPlugIn.DataAccess.Arff.Format;
 using Xunit;
 
@@ -16,6 +19,18 @@ namespace Sombrero.Tests
 			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".arff");
 			File.WriteAllText(path, text, Encoding.ASCII);
 			return path;
+		}
+
+		/// <summary>An "ARFF Datei" source configured, as its dialog does, to a new file with the text.</summary>
+		internal static ArffDataSource LoadArff(string text)
+		{
+			ArffDataSource source = new ArffDataSource(ApplicationContext.Instance);
+			PropertyList config = new PropertyList();
+			config.Add("ArffDataSource.filename", WriteArff(text));
+			config.Add("ArffDataSource.encoding", "ASCII");
+			config.Add("ArffDataSource.rowIndex", "-1");
+			Assert.True(source.ApplyConfiguration(config));
+			return source;
 		}
 
 		[Fact]

@@ -65,17 +65,6 @@ namespace Sombrero.Tests
 			form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
 		}
 
-		private static ArffDataSource LoadArff(string text)
-		{
-			ArffDataSource source = new ArffDataSource(ApplicationContext.Instance);
-			PropertyList config = new PropertyList();
-			config.Add("ArffDataSource.filename", ArffTests.WriteArff(text));
-			config.Add("ArffDataSource.encoding", "ASCII");
-			config.Add("ArffDataSource.rowIndex", "-1");
-			Assert.True(source.ApplyConfiguration(config));
-			return source;
-		}
-
 		[Fact]
 		public void StreamWindowSlidesCyclicallyThroughTheFileAndThePoolFollows()
 		{
@@ -153,7 +142,7 @@ namespace Sombrero.Tests
 		[Fact]
 		public void InspectorKeepsAppliedEditsAndDropsCancelledOnesInBothPools()
 		{
-			ArffDataSource source = LoadArff(Sample);
+			ArffDataSource source = ArffTests.LoadArff(Sample);
 			BasicStandardizer standardizer = new BasicStandardizer(ApplicationContext.Instance);
 			standardizer.Initialize(source);
 			DataTable pool = source.DataPool, standardized = standardizer.StandardizedPool;
@@ -189,7 +178,7 @@ namespace Sombrero.Tests
 				config.Add("BasicStandardizer." + settings[i], settings[i + 1]);
 			Assert.True(standardizer.ApplyConfiguration(config));
 
-			standardizer.Initialize(LoadArff(Sample));
+			standardizer.Initialize(ArffTests.LoadArff(Sample));
 			Assert.Equal(expected.Length, standardizer.OutputDim);
 			Assert.Equal(expected, standardizer.GetData(2), new Tolerance());
 			Assert.Equal("t_genormt", standardizer.StandardizedPool.TableName);
@@ -218,7 +207,7 @@ namespace Sombrero.Tests
 			Assert.Equal(DialogResult.OK, dialog.DialogResult);
 			BasicStandardizer standardizer = new BasicStandardizer(ApplicationContext.Instance);
 			Assert.True(standardizer.ApplyConfiguration(dialog.Configuration));
-			standardizer.Initialize(LoadArff(Sample));
+			standardizer.Initialize(ArffTests.LoadArff(Sample));
 			Assert.Equal(1, standardizer.NameColumn);
 			Assert.Equal(new[] { 1.5, 0, 1, 0, 0 }, standardizer.GetData(2), new Tolerance());
 		}

@@ -26,22 +26,17 @@ namespace Sombrero.Tests
 		private const string Clusters = "@relation clusters\n@attribute name string\n@attribute x numeric\n" +
 			"@attribute y numeric\n@data\na1,0.0,0.02\na2,0.02,0.0\na3,0.01,0.01\nb1,1.0,0.98\nb2,0.98,1.0\nb3,0.99,0.99\n";
 
-		private ArffDataSource source = new ArffDataSource(context);
+		private ArffDataSource source = ArffTests.LoadArff(Clusters);
 		private BasicStandardizer standardizer = new BasicStandardizer(context);
 		/// <summary>How many steps the trainer ran ahead of a step while it was being shown.</summary>
 		private int ahead;
 
 		public TrainingTests()
 		{
-			PropertyList config = new PropertyList();
-			config.Add("ArffDataSource.filename", ArffTests.WriteArff(Clusters));
-			config.Add("ArffDataSource.encoding", "ASCII");
-			config.Add("ArffDataSource.rowIndex", "-1");
-			Assert.True(source.ApplyConfiguration(config));
 			standardizer.Initialize(source);
 		}
 
-		private static T Sized<T>(T topology, int width, int height) where T : TopologyBase
+		internal static T Sized<T>(T topology, int width, int height) where T : TopologyBase
 		{
 			PropertyList config = new PropertyList();
 			config.Add(typeof(T).Name + ".width", width.ToString());

@@ -15,7 +15,6 @@ using Sombrero.DefaultPlugIn.DataAccess.DataSource;
 using Sombrero.DefaultPlugIn.DataAccess.Standardizer;
 using Sombrero.DefaultPlugIn.Gui;
 using Sombrero.PlugIn.BusinessLogic;
-using Sombrero.PlugIn.BusinessLogic.Configuration;
 using Sombrero.PlugIn.Gui;
 using Xunit;
 using ApplicationContext = Sombrero.BusinessLogic.ApplicationContext;
@@ -37,19 +36,9 @@ namespace Sombrero.Tests
 		public TrainedMap()
 		{
 			ApplicationContext context = ApplicationContext.Instance;
-			TorusTopology topology = new TorusTopology(context);
-			PropertyList config = new PropertyList();
-			config.Add("TorusTopology.width", "4");
-			config.Add("TorusTopology.height", "3");
-			config.Add("TorusTopology.neighborhood", "Euklidische Nachbarschaft");
-			topology.ApplyConfiguration(config);
-			Source = new ArffDataSource(context);
-			config = new PropertyList();
-			config.Add("ArffDataSource.filename", ArffTests.WriteArff("@relation p\n@attribute name string\n" +
-				"@attribute x numeric\n@attribute y numeric\n@data\na,0,0\nb,1,0\nc,0,1\nd,1,1\ne,0.9,0.2\n"));
-			config.Add("ArffDataSource.encoding", "ASCII");
-			config.Add("ArffDataSource.rowIndex", "0");
-			Source.ApplyConfiguration(config);
+			TorusTopology topology = TrainingTests.Sized(new TorusTopology(context), 4, 3);
+			Source = ArffTests.LoadArff("@relation p\n@attribute name string\n" +
+				"@attribute x numeric\n@attribute y numeric\n@data\na,0,0\nb,1,0\nc,0,1\nd,1,1\ne,0.9,0.2\n");
 			Standardizer = new BasicStandardizer(context);
 			Som = (Som)BusinessManager.Instance.CreateSom(topology, new EuclideanDistance(context), Source,
 				Standardizer, new RandomInitializer(context));
