@@ -1,35 +1,34 @@
 // Stand-in for Managed DirectX, written for this project because the real renderer is not
-// available here. The maths and storage are real working code; rendering calls are no-ops.
-// Only the enum values the project uses are declared; their numbers follow Direct3D's.
+// available here: the enums and members that the project's code names.
 using System;
 
 namespace Microsoft.DirectX.Direct3D {
 	public enum DeviceType {
-		Hardware = 1
+		Hardware
 	}
 
 	[Flags]
 	public enum CreateFlags {
-		SoftwareVertexProcessing = 0x20
+		SoftwareVertexProcessing
 	}
 
 	public enum SwapEffect {
-		Discard = 1,
-		Copy = 3
+		Discard,
+		Copy
 	}
 
 	public enum DepthFormat {
-		D16 = 80
+		D16
 	}
 
 	public enum FillMode {
-		WireFrame = 2,
-		Solid = 3
+		WireFrame,
+		Solid
 	}
 
 	public enum Cull {
-		None = 1,
-		CounterClockwise = 3
+		None,
+		CounterClockwise
 	}
 
 	[Flags]
@@ -40,78 +39,78 @@ namespace Microsoft.DirectX.Direct3D {
 
 	[Flags]
 	public enum LockFlags {
-		None = 0,
-		Discard = 0x2000
+		None,
+		Discard
 	}
 
 	[Flags]
 	public enum MeshFlags {
-		WriteOnly = 0x88,
-		SystemMemory = 0x110,
-		Managed = 0x220
+		WriteOnly = 1,
+		SystemMemory = 2,
+		Managed = 4
 	}
 
 	[Flags]
 	public enum VertexFormats {
-		Position = 0x2,
-		Diffuse = 0x40
+		Position = 1,
+		Diffuse = 2
 	}
 
 	public enum Pool {
-		Managed = 1
+		Managed
 	}
 
 	[Flags]
 	public enum Usage {
-		None = 0
+		None
 	}
 
 	public enum PrimitiveType {
-		LineList = 2
+		LineList
 	}
 
 	[Flags]
 	public enum SpriteFlags {
-		Billboard = 0x8,
-		AlphaBlend = 0x10,
-		SortTexture = 0x40,
-		SortDepthFrontToBack = 0x80
+		Billboard = 1,
+		AlphaBlend = 2,
+		SortTexture = 4,
+		SortDepthFrontToBack = 8
 	}
 
 	[Flags]
 	public enum DrawTextFormat {
-		Center = 0x1,
-		NoClip = 0x100
+		Center = 1,
+		NoClip = 2
 	}
 
 	public enum ImageFileFormat {
-		Bmp = 0,
-		Jpg = 1,
-		Png = 3
+		Bmp,
+		Jpg,
+		Png
 	}
 
 	public enum BackBufferType {
-		Mono = 0
+		Mono
 	}
 
 	public enum FontWeight {
-		SemiBold = 600
+		SemiBold
 	}
 
 	public enum CharacterSet {
-		Default = 1
+		Default
 	}
 
 	public enum Precision {
-		Default = 0
+		Default
 	}
 
 	public enum FontQuality {
-		Default = 0
+		Default
 	}
 
 	[Flags]
 	public enum PitchAndFamily {
-		DefaultPitch = 0
+		DefaultPitch
 	}
 }

@@ -159,8 +159,7 @@ namespace Sombrero.PlugIn.Gui {
 				// name it.
 				workerThread.Start();
 
-				// This loop spins until the thread reports alive, so that the ThreadState check on
-				// the next Update sees a started thread.
+				// This loop spins until the thread reports alive.
 				do {
 					// busy waiting for worker thread to start
 				} while (!workerThread.IsAlive);

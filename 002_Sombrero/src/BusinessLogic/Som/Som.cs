@@ -164,10 +164,6 @@ namespace Sombrero.BusinessLogic.Som
 			{
 				return winners;
 			}
-			set
-			{
-				winners = value;
-			}
 		}
 
 		/// <summary>

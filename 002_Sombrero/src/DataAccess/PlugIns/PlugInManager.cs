@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 
 using Sombrero.PlugIn;
-using Sombrero.PlugIn.BusinessLogic;
 using Sombrero.BusinessLogic;
 
 namespace Sombrero.DataAccess.PlugIns
