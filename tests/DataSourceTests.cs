@@ -161,6 +161,50 @@ namespace Sombrero.Tests
 			Assert.Equal(0.0, (double)standardized.Rows[0][0], 9);
 		}
 
+		/// <summary>
+		/// Types into the first row's x and deletes the second row, through the data pool's grid and
+		/// then the standardized one; only the data pool's grid of a source that allows it takes them.
+		/// </summary>
+		private static void AssertGridsAllow(IDataSource source, bool allowed)
+		{
+			BasicStandardizer standardizer = new BasicStandardizer(ApplicationContext.Instance);
+			standardizer.Initialize(source);
+			DataInspector inspector = new DataInspector(source, standardizer);
+			inspector.Show();
+			DataTable[] pools = { source.DataPool, standardizer.StandardizedPool };
+			string[] grids = { "gridDataPool", "gridStandardized" };
+			for (int i = 0; i < 2; i++)
+			{
+				Gui.Field<TabControl>(inspector, "tabs").SelectedIndex = i;
+				DataGrid grid = Gui.Field<DataGrid>(inspector, grids[i]);
+				object before = pools[i].Rows[0][1 - i];
+				int rows = pools[i].Select().Length;
+				Gui.Type(grid, 0, 1 - i, "99");
+				grid.Select(1);
+				Gui.Key(grid, Keys.Delete);
+				bool takes = allowed && i == 0;
+				Assert.Equal(takes ? 99.0 : before, pools[i].Rows[0][1 - i]);
+				Assert.Equal(takes ? rows - 1 : rows, pools[i].Select().Length);
+			}
+			inspector.Close();
+		}
+
+		[Fact]
+		public void InspectorGridsTakeEditsAndDeletesOnlyWhereTheSourceAllowsThem()
+		{
+			AssertGridsAllow(ArffTests.LoadArff(Sample), false);
+
+			CustomDataSource custom = new CustomDataSource(ApplicationContext.Instance);
+			Gui.Answer("Benutzerdefinierte Datenquelle", dialog =>
+			{
+				Gui.Answer("Datenquelle importieren", import => Gui.Configure(import, ArffTests.WriteArff(Sample), "ASCII"));
+				Gui.Click(dialog, "itemImport_Click");
+				Gui.Press(dialog, "OK");
+			});
+			Assert.True(custom.Configure());
+			AssertGridsAllow(custom, true);
+		}
+
 		[Theory]
 		[InlineData("Standardize", "0.0", "1.0", "CountStandardize", "2.0", "4.0", "CountStandardize", "0.0", "1.0", true, new[] { 0.5, 3, 0 })]
 		[InlineData("Standardize", "-1.0", "1.0", "Count", "0.0", "1.0", "Count", "0.0", "1.0", false, new double[] { 2, 0, 1, 0 })]

@@ -194,6 +194,9 @@ namespace Sombrero.Gui.Dialogs
 				view.AllowDelete = dataSource.IsDeleteAllowed;
 				view.AllowEdit = dataSource.IsEditAllowed;
 				view.AllowNew = dataSource.IsAddAllowed;
+				// Mono's DataGrid writes cell edits past the view's AllowEdit, so the grid itself is
+				// read-only where the source allows no edits.
+				gridDataPool.ReadOnly = !dataSource.IsEditAllowed;
 				gridDataPool.CaptionText = dataSource.DataPool.TableName;
 				gridDataPool.DataSource = view;
 			}
@@ -204,6 +207,7 @@ namespace Sombrero.Gui.Dialogs
 				view.AllowDelete = false;
 				view.AllowEdit = false;
 				view.AllowNew = false;
+				gridStandardized.ReadOnly = true;
 				gridStandardized.CaptionText = standardizer.StandardizedPool.TableName;
 				gridStandardized.DataSource = view;
 			}
@@ -267,6 +271,24 @@ namespace Sombrero.Gui.Dialogs
 				{
 				}
 			}
+		}
+
+		///<summary>
+		/// Nimmt Entf weg, wenn die DataView des sichtbaren Grids kein Löschen erlaubt.
+		///</summary>
+		///<remarks>
+		/// Mono's DataGrid removes the selected rows on Delete without asking the view, whose
+		/// refusal then throws. The form sees the key before the grid does.
+		///</remarks>
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		{
+			DataGrid grid = tabs.SelectedTab == tabDataPool ? gridDataPool : gridStandardized;
+			DataView view = grid.DataSource as DataView;
+			if (keyData == Keys.Delete && view != null && !view.AllowDelete)
+			{
+				return true;
+			}
+			return base.ProcessCmdKey(ref msg, keyData);
 		}
 
 		private void btnOk_Click(object sender, EventArgs e)
