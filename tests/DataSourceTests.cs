@@ -3,20 +3,15 @@ using System.Data;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using Microsoft.DirectX.Direct3D;
 using ApplicationContext = Sombrero.BusinessLogic.ApplicationContext;
 using Sombrero.DefaultPlugIn.DataAccess.DataSource;
 using Sombrero.DefaultPlugIn.DataAccess.Standardizer;
 using Sombrero.DefaultPlugIn.Gui.Dialogs;
 using Sombrero.Gui.Dialogs;
-using Sombrero.PlugIn.BusinessLogic;
 using Sombrero.PlugIn.BusinessLogic.Configuration;
-using Sombrero.PlugIn.BusinessLogic.Configuration.Attributes;
 using Sombrero.PlugIn.DataAccess.DataSource;
-using Sombrero.PlugIn.DataAccess.Logging;
 using Xunit;
 
 namespace Sombrero.Tests
@@ -25,45 +20,6 @@ namespace Sombrero.Tests
 	{
 		private const string Sample = "@relation t\n@attribute name string\n@attribute x numeric\n" +
 			"@attribute farbe {rot,gruen,blau}\n@attribute wort string\n@data\na,10,rot,eins\nb,20,blau,zwei\nc,15,gruen,eins\n";
-
-		/// <summary>Answers every sub-dialog with OK and the values in Answers, else the attribute's default.</summary>
-		private sealed class AnsweringContext : IApplicationContext
-		{
-			public readonly PropertyList Answers = new PropertyList();
-			public IConfigDialog CreateConfigDialog(string title, params ConfigAttrib[] attributes) { return new Answer(Answers, attributes); }
-			public Device CreateDevice(Control display, PresentParameters parameters) { return null; }
-			public Thread CreateThread(string id, ThreadStart threadStart) { return new Thread(threadStart); }
-			public ILogger ErrorLog { get { return null; } }
-			public ILogger OutputLog { get { return null; } }
-		}
-
-		private sealed class Answer : IConfigDialog
-		{
-			private readonly PropertyList answers;
-			private readonly ConfigAttrib[] attributes;
-			public Answer(PropertyList answers, ConfigAttrib[] attributes) { this.answers = answers; this.attributes = attributes; }
-			public DialogResult ShowDialog() { return DialogResult.OK; }
-			public PropertyList Configuration
-			{
-				get
-				{
-					PropertyList result = new PropertyList();
-					foreach (ConfigAttrib attrib in attributes)
-						result.Add(attrib.Id, answers[attrib.Id] ?? attrib.Default);
-					return result;
-				}
-			}
-		}
-
-		private static object Field(object owner, string name)
-		{
-			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-		}
-
-		private static void Click(object form, string handler)
-		{
-			form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
-		}
 
 		[Fact]
 		public void StreamWindowSlidesCyclicallyThroughTheFileAndThePoolFollows()
@@ -94,37 +50,36 @@ namespace Sombrero.Tests
 		[Fact]
 		public void CustomTableRoundTripsThroughArffAndBecomesTheSource()
 		{
-			AnsweringContext context = new AnsweringContext();
-			CustomDataSource source = new CustomDataSource(context);
-			CustomConfigDialog dialog = (CustomConfigDialog)Field(source, "dlgConfig");
-			context.Answers["CustomConfigDialog.tableName"] = "tiere";
-			Click(dialog, "itemNew_Click");
+			CustomDataSource source = new CustomDataSource(ApplicationContext.Instance);
+			CustomConfigDialog dialog = Gui.Field<CustomConfigDialog>(source, "dlgConfig");
+			Gui.Answer("Neue Tabelle...", table => Gui.Configure(table, "tiere"));
+			Gui.Click(dialog, "itemNew_Click");
 			foreach (string column in new[] { "name:String", "groesse:Numerisch", "typ:Nominal" })
 			{
-				context.Answers["CustomConfigDialog.columnName"] = column.Split(':')[0];
-				context.Answers["CustomConfigDialog.columnType"] = column.Split(':')[1];
-				Click(dialog, "itemAddColumn_Click");
+				Gui.Answer("Neue Tabellenspalte...", table => Gui.Configure(table, column.Split(':')));
+				Gui.Click(dialog, "itemAddColumn_Click");
 			}
 			dialog.Table.Rows.Add("hund", 0.6, "saeuger");
 			dialog.Table.Rows.Add("spatz", 0.15, "vogel");
 			dialog.Table.Rows.Add("katze", 0.45, "saeuger");
 
 			string path = ArffTests.WriteArff("");
-			context.Answers["CustomConfigDialog.exportFile"] = path;
-			context.Answers["CustomConfigDialog.importFile"] = path;
 			// exported on a German system, where 0.15 would read "0,15"
 			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
 			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
 			try
 			{
-				Click(dialog, "itemExport_Click");
+				Gui.Answer("Datenquelle exportieren", export => Gui.Configure(export, path));
+				Gui.Click(dialog, "itemExport_Click");
 			}
 			finally
 			{
 				Thread.CurrentThread.CurrentCulture = culture;
 			}
-			Click(dialog, "itemNew_Click");
-			Click(dialog, "itemImport_Click");
+			Gui.Answer("Neue Tabelle...", table => Gui.Configure(table, "leer"));
+			Gui.Click(dialog, "itemNew_Click");
+			Gui.Answer("Datenquelle importieren", import => Gui.Configure(import, path));
+			Gui.Click(dialog, "itemImport_Click");
 
 			Assert.Equal("tiere", dialog.Table.TableName);
 			Assert.Equal(new[] { typeof(StringType), typeof(NumericType), typeof(NominalType) }, dialog.ColumnTypes.Select(t => t.GetType()));
@@ -133,7 +88,7 @@ namespace Sombrero.Tests
 			Assert.Equal(3, dialog.Table.Rows.Count);
 
 			// OK hands the table and its column types to the data source
-			dialog.Shown += (sender, e) => Click(dialog, "btnOk_Click");
+			Gui.Answer("Benutzerdefinierte Datenquelle", custom => Gui.Press(custom, "OK"));
 			Assert.True(source.Configure());
 			Assert.Same(dialog.Table, source.DataPool);
 			Assert.Equal(3, source.ColumnTypes.Length);
@@ -150,13 +105,13 @@ namespace Sombrero.Tests
 
 			// a row beyond the old maximum rescales every row
 			pool.Rows.Add("d", 30.0, "blau", "drei");
-			Click(inspector, "btnApply_Click");
+			Gui.Click(inspector, "btnApply_Click");
 			Assert.Equal(new[] { 0, 0.5, 0.25, 1 }, standardized.Rows.Cast<DataRow>().Select(r => (double)r[0]), new Tolerance());
 			Assert.Equal(1.0, (double)standardized.Rows[3][2], 9);
 
 			pool.Rows[0]["x"] = 15.0;
 			Assert.Equal(0.25, (double)standardized.Rows[0][0], 9);
-			Click(inspector, "btnCancel_Click");
+			Gui.Click(inspector, "btnCancel_Click");
 			Assert.Equal(10.0, (double)pool.Rows[0]["x"]);
 			Assert.Equal(0.0, (double)standardized.Rows[0][0], 9);
 		}
@@ -234,20 +189,20 @@ namespace Sombrero.Tests
 		public void ConfigDialogRefusesWrongEntriesAndItsResultConfiguresTheStandardizer()
 		{
 			BasicConfigDialog dialog = new BasicConfigDialog();
-			((TextBox)Field(dialog, "tbxNumFrom")).Text = "1.0";
-			((TextBox)Field(dialog, "tbxNameColumn")).Text = "-1";
-			((TextBox)Field(dialog, "tbxStrTo")).Text = "1,5"; // a German decimal comma
-			Click(dialog, "btnOk_Click");
+			Gui.Field<TextBox>(dialog, "tbxNumFrom").Text = "1.0";
+			Gui.Field<TextBox>(dialog, "tbxNameColumn").Text = "-1";
+			Gui.Field<TextBox>(dialog, "tbxStrTo").Text = "1,5"; // a German decimal comma
+			Gui.Click(dialog, "btnOk_Click");
 			Assert.NotEqual(DialogResult.OK, dialog.DialogResult);
 			Assert.Empty(dialog.Configuration);
 			foreach (string box in new[] { "tbxNumFrom", "tbxNumTo", "tbxNameColumn", "tbxStrTo" })
-				Assert.Equal(Color.FromArgb(255, 255, 127), ((TextBox)Field(dialog, box)).BackColor);
+				Assert.Equal(Color.FromArgb(255, 255, 127), Gui.Field<TextBox>(dialog, box).BackColor);
 
-			((TextBox)Field(dialog, "tbxNumFrom")).Text = "-1.0";
-			((TextBox)Field(dialog, "tbxNameColumn")).Text = "1";
-			((TextBox)Field(dialog, "tbxStrTo")).Text = "1.5";
-			((RadioButton)Field(dialog, "rdbNomBinarize")).Checked = true;
-			Click(dialog, "btnOk_Click");
+			Gui.Field<TextBox>(dialog, "tbxNumFrom").Text = "-1.0";
+			Gui.Field<TextBox>(dialog, "tbxNameColumn").Text = "1";
+			Gui.Field<TextBox>(dialog, "tbxStrTo").Text = "1.5";
+			Gui.Field<RadioButton>(dialog, "rdbNomBinarize").Checked = true;
+			Gui.Click(dialog, "btnOk_Click");
 			Assert.Equal(DialogResult.OK, dialog.DialogResult);
 			BasicStandardizer standardizer = new BasicStandardizer(ApplicationContext.Instance);
 			Assert.True(standardizer.ApplyConfiguration(dialog.Configuration));

@@ -23,10 +23,10 @@ namespace Sombrero.Tests
 			}
 		}
 
-		/// <summary>Calls a form's click handler, as its menu item or button does.</summary>
-		internal static void Click(object form, string handler)
+		/// <summary>Calls a form's event handler, as its menu item, button or window does.</summary>
+		internal static void Click(object form, string handler, object sender = null, EventArgs e = null)
 		{
-			form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+			form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { sender, e ?? EventArgs.Empty });
 		}
 
 		/// <summary>Presses the button with the text among the control's children.</summary>

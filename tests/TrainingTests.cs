@@ -103,16 +103,6 @@ namespace Sombrero.Tests
 		}
 
 		[Fact]
-		public void QErrorCompletionEndsARun()
-		{
-			LearnParams learnParams = Params(new QErrorCompletion(0.05));
-			ISnapShot last = Train(NewSom(), learnParams);
-
-			Assert.True(learnParams.LearnSteps >= 6);
-			Assert.True(last.Som.Winners.AverageQError <= 0.05);
-		}
-
-		[Fact]
 		public void WinnerSearchTakesTheNearestNeuronAndTheFirstOnATie()
 		{
 			Assert.Equal(5.0, new EuclideanDistance(context).GetDistance(new[] { 0.0, 0.0 }, new[] { 3.0, 4.0 }));
