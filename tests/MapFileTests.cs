@@ -27,14 +27,17 @@ namespace Sombrero.Tests
 			return list;
 		}
 
-		/// <summary>Builds a torus map of the given size on a small ARFF file, as "Neu..." does, and gives every weight its own value.</summary>
-		static IWritableSom CreateMap(string width)
+		/// <summary>
+		/// Builds a torus map of the given size and neighbourhood on a small ARFF file, three rows
+		/// and any more given, as "Neu..." does, and gives every weight its own value.
+		/// </summary>
+		static IWritableSom CreateMap(string width, string neighborhood = "Manhattan-Nachbarschaft", string moreRows = "")
 		{
 			Assert.True(torus.ApplyConfiguration(Config("TorusTopology.width", width, "TorusTopology.height", "2",
-				"TorusTopology.neighborhood", "Manhattan-Nachbarschaft")));
+				"TorusTopology.neighborhood", neighborhood)));
 			Assert.True(arff.ApplyConfiguration(Config("ArffDataSource.filename", ArffTests.WriteArff(
 				"@relation a\n@attribute name string\n@attribute size numeric\n@attribute legs numeric\n@data\n" +
-				"dog,0.6,4\nsparrow,0.15,2\ntrout,0.5,0\n"), "ArffDataSource.encoding", "ASCII", "ArffDataSource.rowIndex", "-1")));
+				"dog,0.6,4\nsparrow,0.15,2\ntrout,0.5,0\n" + moreRows), "ArffDataSource.encoding", "ASCII", "ArffDataSource.rowIndex", "-1")));
 			IWritableSom som = (IWritableSom)manager.CreateSom(torus, manager.Distances[1], arff, standardizer);
 			for (int n = 0; n < som.NumNeurons; n++)
 				for (int w = 0; w < som.NumInputNeurons; w++)
@@ -51,7 +54,12 @@ namespace Sombrero.Tests
 			MainForm form = new MainForm();
 			string path = Path.GetTempFileName();
 			form.SaveSom(path);
-			CreateMap("5");
+			// The map open on reopening differs in every setting the file holds.
+			CreateMap("5", "Euklidische Nachbarschaft");
+			PropertyList other = new PropertyList();
+			foreach (string key in standardization.Keys)
+				other.Add(key, key == "BasicStandardizer.numericTo" ? "2" : standardization[key]);
+			Assert.True(standardizer.ApplyConfiguration(other));
 
 			form.OpenSom(path);
 			ISom som = ApplicationContext.Instance.Som;
@@ -76,20 +84,23 @@ namespace Sombrero.Tests
 			string path = Path.GetTempFileName();
 			form.SaveSom(path);
 			string text = File.ReadAllText(path);
-			CreateMap("4");
+			CreateMap("4", moreRows: "cat,0.3,4\n");
 			ISom current = ApplicationContext.Instance.Som;
 
-			// An unknown plug-in Id, and a data source that refuses its settings after the topology took them.
+			// An unknown plug-in Id, a data source that refuses its settings after the topology took
+			// them, and weights too few for the topology once the data has been standardized.
 			File.WriteAllText(path, text.Replace(torus.Id, "unbekannt"));
 			Assert.Throws<FormatException>(() => form.OpenSom(path));
 			string custom = Array.Find(manager.DataSources, d => d.Name == "Benutzerdefiniert").Id;
 			File.WriteAllText(path, text.Replace(arff.Id, custom));
 			Assert.Throws<FormatException>(() => form.OpenSom(path));
+			File.WriteAllText(path, text.Replace("Value=\"3\"", "Value=\"5\""));
+			Assert.Throws<FormatException>(() => form.OpenSom(path));
 
 			Assert.Same(current, ApplicationContext.Instance.Som);
 			Assert.Same(arff, ApplicationContext.Instance.DataSource);
 			Assert.Equal("4", torus.GetConfiguration()["TorusTopology.width"]);
-			Assert.Equal(3, standardizer.StandardizedPool.Rows.Count);
+			Assert.Equal(4, standardizer.StandardizedPool.Rows.Count);
 		}
 	}
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -15,6 +17,8 @@ using Sombrero.DefaultPlugIn.DataAccess.DataSource;
 using Sombrero.DefaultPlugIn.DataAccess.Standardizer;
 using Sombrero.DefaultPlugIn.Gui;
 using Sombrero.PlugIn.BusinessLogic;
+using Sombrero.PlugIn.BusinessLogic.Som;
+using Sombrero.PlugIn.BusinessLogic.Som.Topology;
 using Sombrero.PlugIn.Gui;
 using Xunit;
 using ApplicationContext = Sombrero.BusinessLogic.ApplicationContext;
@@ -59,21 +63,23 @@ namespace Sombrero.Tests
 		}
 
 		/// <summary>
-		/// A snapshot of a copy of the trained map in which neuron 5, at (1,1), has the weights
-		/// (1,0) and all others (0,0); so rows a and c are won by neuron 0 and b, d and e by
-		/// neuron 5. The current row is b, the learn radius 1.
+		/// A snapshot of a copy of the trained map, or of a new map on the given topology, in which
+		/// neuron 5, at (1,1), has the weights (1,0), neuron 3, at (3,0), the weights (2,2) and all
+		/// others (0,0); so rows a and c are won by neuron 0 and b, d and e by neuron 5. The current
+		/// row is b, the neighbor function a cone of radius 2.
 		/// </summary>
-		internal ISnapShot SnapShot()
+		internal ISnapShot SnapShot(ITopology topology = null)
 		{
-			Som som = Som.Clone();
+			Som som = topology == null ? Som.Clone() : new Som(2, topology, Som.Distance);
 			for (int i = 0; i < som.NumNeurons; i++)
 			{
-				som[i, 0] = i == 5 ? 1.0 : 0.0;
-				som[i, 1] = 0.0;
+				som[i, 0] = i == 5 ? 1.0 : i == 3 ? 2.0 : 0.0;
+				som[i, 1] = i == 3 ? 2.0 : 0.0;
 			}
 			som.UpdateWinners(Standardizer);
 			LearnParams learnParams = LearnParams.Clone();
-			learnParams.LearnRadius = 1.0;
+			learnParams.LearnRadius = 2.0;
+			learnParams.NeighborFunction = new ConeFunction(ApplicationContext.Instance);
 			return new SnapShot(som, learnParams, Source.DataPool, Standardizer.StandardizedPool, 1,
 				Standardizer.NameColumn);
 		}
@@ -136,40 +142,54 @@ namespace Sombrero.Tests
 		}
 
 		/// <summary>
-		/// In 3D a matrix view raises each neuron by twice its normalized value and labels each row
-		/// at its winner; neuron 5 holds the only non-zero value.
+		/// In 3D a matrix view raises each neuron by twice its value, min-max normalised over all
+		/// neurons, and labels each row at its winner: a at neuron 0, b at neuron 5. The values
+		/// are computed here from the snapshot.
 		/// </summary>
-		private void AssertMatrix(VisualizationBase view)
+		private static void AssertMatrix(VisualizationBase view, ISnapShot snapShot, Func<ISom, int, double> value)
 		{
-			Hashtable labels = Display(view, map.SnapShot());
+			Hashtable labels = Display(view, snapShot);
+			double[] values = Enumerable.Range(0, snapShot.Som.NumNeurons).Select(i => value(snapShot.Som, i)).ToArray();
+			Func<int, double> height = i => -2 * (values[i] - values.Min()) / (values.Max() - values.Min());
 			Vector4 a = (Vector4)labels["a"];
 			Vector4 b = (Vector4)labels["b"];
-			Assert.Equal(new float[] { 0f, 0f, 0f, 1f }, new float[] { a.X, a.Y, a.Z, a.W });
-			Assert.Equal(new float[] { 5f, -5f, -2f, 1f }, new float[] { b.X, b.Y, b.Z, b.W });
+			Assert.Equal(new float[] { 0f, 0f, 1f, 5f, -5f, 1f }, new float[] { a.X, a.Y, a.W, b.X, b.Y, b.W });
+			Assert.Equal(height(0), a.Z, 5);
+			Assert.Equal(height(5), b.Z, 5);
 		}
 
+		/// <summary>
+		/// On the torus neuron 0 borders neuron 3 across the edge; on the grid the border neurons
+		/// have fewer neighbors, so an average would give other heights than the sum.
+		/// </summary>
 		[Fact]
 		public void UMatrixSumsWeightDistancesToTheNeighbors()
 		{
-			AssertMatrix(new UMatrix(ApplicationContext.Instance));
+			Func<ISom, int, double> sum = (som, i) => som.Topology.GetNeighbors(i).Sum(n => som.GetDataDistance(i, n));
+			AssertMatrix(new UMatrix(ApplicationContext.Instance), map.SnapShot(), sum);
+			AssertMatrix(new UMatrix(ApplicationContext.Instance),
+				map.SnapShot(TrainingTests.Sized(new Matrix2DTopology(ApplicationContext.Instance), 4, 3)), sum);
 		}
 
 		[Fact]
 		public void LMatrixTakesTheWeightVectorLength()
 		{
-			AssertMatrix(new LMatrix(ApplicationContext.Instance));
+			AssertMatrix(new LMatrix(ApplicationContext.Instance), map.SnapShot(),
+				(som, i) => Math.Sqrt(som[i, 0] * som[i, 0] + som[i, 1] * som[i, 1]));
 		}
 
 		[Fact]
 		public void ComponentMatrixShowsTheChosenComponent()
 		{
-			AssertMatrix(new ComponentMatrix(ApplicationContext.Instance));
+			AssertMatrix(new ComponentMatrix(ApplicationContext.Instance), map.SnapShot(), (som, i) => som[i, 0]);
 		}
 
+		/// <summary>The current row b is won by neuron 5; neurons beyond the radius stay at 0.</summary>
 		[Fact]
 		public void WinnerMatrixSpreadsTheCurrentWinnersNeighborhood()
 		{
-			AssertMatrix(new WinnerMatrix(ApplicationContext.Instance));
+			AssertMatrix(new WinnerMatrix(ApplicationContext.Instance), map.SnapShot(),
+				(som, i) => Math.Max(0, 1 - som.Topology.GetDistance(i, 5) / 2));
 		}
 
 		[Fact]
@@ -205,6 +225,46 @@ namespace Sombrero.Tests
 			Vector4 b = (Vector4)labels["b"];
 			Assert.Equal(new float[] { -5f, 5f, 0f }, new float[] { a.X, a.Y, a.Z });
 			Assert.Equal(new float[] { 5f, 5f, 0f }, new float[] { b.X, b.Y, b.Z });
+		}
+
+		/// <summary>
+		/// "Foto..." saves the display in the format picked among the dialog's file types, and the
+		/// mouse wheel zooms in no closer than 3 units to the point the camera looks at.
+		/// </summary>
+		[Fact]
+		public void ScreenShotTakesTheChosenFormatAndZoomStopsShortOfTheTarget()
+		{
+			UMatrix view = new UMatrix(ApplicationContext.Instance);
+			Display(view, map.SnapShot());
+			view.Show();
+			// The dialog opens in an empty folder: Mono's thread that draws the pictures listed
+			// there deadlocks when the dialog stops it.
+			SaveFileDialog dialog = Gui.Field<SaveFileDialog>(view, "dlgScreenShot");
+			dialog.InitialDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+			byte[][] magic = { new byte[] { 0xFF, 0xD8 }, new byte[] { 0x89, 0x50, 0x4E, 0x47 }, new byte[] { 0x42, 0x4D } };
+			for (int type = 0; type < magic.Length; type++)
+			{
+				Gui.Answer("Bildschirmfoto speichern...", form =>
+				{
+					Gui.Field<ComboBox>(dialog, "fileNameComboBox").Text = "Foto";
+					Gui.Field<ComboBox>(dialog, "fileTypeComboBox").SelectedIndex = type;
+					Gui.Field<Button>(dialog, "openSaveButton").PerformClick();
+				});
+				Gui.Press(view, "Foto...");
+				Assert.Equal(magic[type], File.ReadAllBytes(dialog.FileName).Take(magic[type].Length));
+				File.Delete(dialog.FileName);
+			}
+			Directory.Delete(dialog.InitialDirectory);
+
+			// The camera starts 22.5 units away and each notch moves it 1 unit closer.
+			Panel display = Gui.Field<Panel>(view, "pnlDisplay");
+			for (int i = 0; i < 25; i++)
+			{
+				typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(display, new object[] { new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120) });
+			}
+			Assert.Equal(3f, (Gui.Field<Vector3>(view, "camTarget") - Gui.Field<Vector3>(view, "camPos")).Length());
+			view.Hide();
 		}
 
 		private static string[] Keys(Hashtable labels)
