@@ -102,7 +102,7 @@ namespace Sombrero.Tests
 
 		/// <summary>
 		/// Shows the view, hands it the snapshot, switches on every toggle it has (SW, Labels,
-		/// 3D, tiling), picks the first component, centres it, computes and draws its display
+		/// 3D, tiling), picks the last component, centres it, computes and draws its display
 		/// and hides it again; nothing may reach the error log. Returns the label anchors.
 		/// </summary>
 		private static Hashtable Display(VisualizationBase view, ISnapShot snapShot)
@@ -118,7 +118,7 @@ namespace Sombrero.Tests
 				}
 				if (control is ComboBox)
 				{
-					((ComboBox)control).SelectedIndex = 0;
+					((ComboBox)control).SelectedIndex = ((ComboBox)control).Items.Count - 1;
 				}
 				if (control.Text == "Zentr.")
 				{
@@ -181,7 +181,7 @@ namespace Sombrero.Tests
 		[Fact]
 		public void ComponentMatrixShowsTheChosenComponent()
 		{
-			AssertMatrix(new ComponentMatrix(ApplicationContext.Instance), map.SnapShot(), (som, i) => som[i, 0]);
+			AssertMatrix(new ComponentMatrix(ApplicationContext.Instance), map.SnapShot(), (som, i) => som[i, 1]);
 		}
 
 		/// <summary>The current row b is won by neuron 5; neurons beyond the radius stay at 0.</summary>
