@@ -46,9 +46,9 @@ namespace Sombrero.Tests
 		}
 
 		/// <summary>A 3 x 3 map on three labelled points, registered in the context as "Neu..." does.</summary>
-		private static ISom NewMap()
+		private static void NewMap()
 		{
-			return manager.CreateSom(TrainingTests.Sized(new Matrix2DTopology(context), 3, 3), manager.Distances[0],
+			manager.CreateSom(TrainingTests.Sized(new Matrix2DTopology(context), 3, 3), manager.Distances[0],
 				ArffTests.LoadArff("@relation p\n@attribute name string\n@attribute x numeric\n@data\na,0\nb,1\nc,2\n"),
 				manager.Standardizers[0]);
 		}
@@ -133,7 +133,7 @@ namespace Sombrero.Tests
 			Gui.Field<RadioButton>(dialog, "rdbLearnLinear").Checked = true;
 			Gui.Field<TextBox>(dialog, "tbxRadius").Text = "7";
 			Gui.Field<TextBox>(dialog, "tbxSteps").Text = "300";
-			Gui.Field<ComboBox>(dialog, "cbxNeighborhood").SelectedItem = "Kegel";
+			Choose(dialog, "cbxNeighborhood", "Kegel");
 			Gui.Press(dialog, "Anwenden");
 			LearnParams learnParams = (LearnParams)context.LearnParams;
 			Assert.Equal(0.249, learnParams.ReduceLearnRate(), 9);

@@ -274,7 +274,7 @@ namespace Sombrero.Gui.Dialogs
 		}
 
 		///<summary>
-		/// Nimmt Entf weg, wenn die DataView des sichtbaren Grids kein Löschen erlaubt.
+		/// Verwirft die Entf-Taste, wenn die DataView des sichtbaren Grids kein Löschen erlaubt.
 		///</summary>
 		///<remarks>
 		/// Mono's DataGrid removes the selected rows on Delete without asking the view, whose
