@@ -109,11 +109,23 @@ namespace Sombrero.Tests
 			Assert.Equal(new[] { 0, 0.5, 0.25, 1 }, standardized.Rows.Cast<DataRow>().Select(r => (double)r[0]), new Tolerance());
 			Assert.Equal(1.0, (double)standardized.Rows[3][2], 9);
 
+			// a row beyond the range, added while another is deleted, rescales around the deleted one
+			pool.Rows[3].Delete();
+			pool.Rows.Add("e", 50.0, "rot", "vier");
+			Gui.Click(inspector, "btnApply_Click");
+			Assert.Equal(new[] { 0, 0.25, 0.125, 1 }, standardized.Rows.Cast<DataRow>().Select(r => (double)r[0]), new Tolerance());
+
 			pool.Rows[0]["x"] = 15.0;
-			Assert.Equal(0.25, (double)standardized.Rows[0][0], 9);
+			Assert.Equal(0.125, (double)standardized.Rows[0][0], 9);
 			Gui.Click(inspector, "btnCancel_Click");
 			Assert.Equal(10.0, (double)pool.Rows[0]["x"]);
 			Assert.Equal(0.0, (double)standardized.Rows[0][0], 9);
+
+			// a cancelled row beyond the range leaves as many standardized rows as data rows
+			pool.Rows.Add("f", 90.0, "rot", "vier");
+			Gui.Click(inspector, "btnCancel_Click");
+			Assert.Equal(4, pool.Rows.Count);
+			Assert.Equal(4, standardized.Rows.Count);
 		}
 
 		/// <summary>

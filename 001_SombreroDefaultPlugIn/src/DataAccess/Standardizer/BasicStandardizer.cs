@@ -490,7 +490,8 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 		private void dataPool_RowChanging(Object sender, DataRowChangeEventArgs e)
 		{
 			// Add: if the row widens any extreme, every scaled value shifts, so the whole pool is
-			// rebuilt. Otherwise only this row is standardized and appended.
+			// rebuilt. The row is not in the data pool yet, so it is standardized and appended in
+			// either case, and a rollback removes it again.
 			if (e.Action == DataRowAction.Add)
 			{
 				// ExtremaUpdated changes minima, maxima and value lists as it runs, even when
@@ -499,16 +500,13 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 				{
 					CreateStandardizedPool();
 				}
-				else
+				DataRow newRow = standardPool.NewRow();
+				double[] res = Standardize(e.Row);
+				for (int i=0; i<res.Length; i++)
 				{
-					DataRow newRow = standardPool.NewRow();
-					double[] res = Standardize(e.Row);
-					for (int i=0; i<res.Length; i++)
-					{
-						newRow[i] = res[i];
-					}
-					standardPool.Rows.Add(newRow);
+					newRow[i] = res[i];
 				}
+				standardPool.Rows.Add(newRow);
 			}
 			if (e.Action == DataRowAction.Change)
 			{
@@ -865,9 +863,22 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 					}
 				}
 			}
+			ArrayList deleted = new ArrayList();
 			foreach (DataRow row in dataPool.Rows)
 			{
-				double[] newRow = Standardize(row);
+				DataRow values = row;
+				if (row.RowState == DataRowState.Deleted)
+				{
+					// A deleted row can only be read in its original version. Its copy is built
+					// from that and deleted below, so both tables keep the same row order.
+					values = dataPool.NewRow();
+					for (int i=0; i<dataPool.Columns.Count; i++)
+					{
+						values[i] = row[i, DataRowVersion.Original];
+					}
+					deleted.Add(standardPool.Rows.Count);
+				}
+				double[] newRow = Standardize(values);
 				DataRow newPoolRow = standardPool.NewRow();
 				for (int i=0; i<newRow.Length; i++)
 				{
@@ -878,6 +889,10 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 			// Rows are marked unchanged so later Commit/Rollback forwarding starts from a clean
 			// state.
 			standardPool.AcceptChanges();
+			foreach (int row in deleted)
+			{
+				standardPool.Rows[row].Delete();
+			}
 		}
 
 		/// <summary>
