@@ -129,13 +129,11 @@ namespace Sombrero.Tests
 			view.DrawDisplay();
 			// Waits until the view's worker has drawn the last snapshot (the toggles hand it new
 			// ones) and sleeps, so hiding the view does not dispose its device under the worker.
-			FieldInfo sleeping = typeof(VisualizationBase).GetField("sleeping", BindingFlags.NonPublic | BindingFlags.Instance);
-			for (int i = 0; i < 500 && (int)sleeping.GetValue(view) == 0; i++)
+			for (int i = 0; i < 500 && Gui.Field<int>(view, "sleeping") == 0; i++)
 			{
 				Thread.Sleep(10);
 			}
-			Hashtable labels = (Hashtable)view.GetType().GetField("labelList",
-				BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+			Hashtable labels = Gui.Field<Hashtable>(view, "labelList");
 			view.Hide();
 			Assert.Equal(errors, Logger.ErrorLog.Text);
 			return labels;
