@@ -241,6 +241,10 @@ namespace Sombrero.Tests
 			for (int f = 0; f < 3; f++)
 				for (int i = 0; i < 3; i++)
 					Assert.Equal(expected[f][i], actual[f][i], 9);
+			// A radius of 0 leaves only the winner, which keeps the full factor.
+			foreach (INeighborFunction function in new INeighborFunction[] { new ConeFunction(context),
+				new CosineFunction(context), new GaussianFunction(context), new MexicanHatFunction(context) })
+				Assert.Equal(new[] { 1.0 }, function.GetFactors(0.0, new[] { 0.0 }));
 		}
 	}
 }

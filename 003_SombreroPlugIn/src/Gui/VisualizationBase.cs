@@ -259,6 +259,11 @@ namespace Sombrero.PlugIn.Gui {
 							// The worker sleeps with no time limit. Only an Interrupt from Update
 							// or an abort wakes it.
 							Interlocked.Exchange(ref sleeping, 1);
+							// A snapshot stored before the flag was set sent no interrupt, so it is
+							// taken now unless Update has just claimed the flag to wake this sleep.
+							if (this.snapShot != null && Interlocked.Exchange(ref sleeping, 0) == 1) {
+								continue;
+							}
 							Thread.Sleep(System.Threading.Timeout.Infinite);
 							continue;
 						} catch (ThreadInterruptedException) {

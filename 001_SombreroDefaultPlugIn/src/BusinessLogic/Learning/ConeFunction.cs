@@ -24,9 +24,9 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Learning {
 			for(int i = 0; i < distances.Length; i++) {
 				// The factor falls linearly from 1 at distance 0 to 0 at distance == radius.
 				// Example: radius 4, distance 1 gives 0.75. Distances beyond the radius give
-				// negative values, and a radius of 0 divides by zero (NaN for distance 0,
-				// -Infinity otherwise).
-				influenceFactors[i] = 1.0 - (distances[i] / radius);
+				// negative values. With a radius of 0, distance 0 gives 1 and any other distance
+				// -Infinity.
+				influenceFactors[i] = distances[i] == 0 ? 1.0 : 1.0 - (distances[i] / radius);
 			}
 			return influenceFactors;
 		}

@@ -25,9 +25,9 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Learning {
 			for(int i = 0; i < distances.Length; i++) {
 				// The argument reaches pi/2 at distance == radius, so the factor falls from 1 to 0
 				// across the radius. Example: radius 2, distance 1 gives cos(pi/4) ≈ 0.707. Beyond
-				// the radius the cosine turns negative, and a radius of 0 yields NaN for every
-				// entry.
-				influenceFactors[i] = Math.Cos(Math.PI * distances[i] / (2.0 * radius));
+				// the radius the cosine turns negative. With a radius of 0, distance 0 gives 1 and
+				// any other distance NaN.
+				influenceFactors[i] = distances[i] == 0 ? 1.0 : Math.Cos(Math.PI * distances[i] / (2.0 * radius));
 			}
 			return influenceFactors;
 		}

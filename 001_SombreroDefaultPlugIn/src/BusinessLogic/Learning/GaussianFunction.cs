@@ -20,13 +20,13 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Learning {
 		/// <param name="distances">An array with the distances</param>
 		/// <returns>An array with the influence factors in the interval [0.0, 1.0]</returns>
 		public override double[] GetFactors(double radius, double[] distances) {
-			// With a radius of 0, distance 0 gives NaN and every other distance gives 0.
+			// With a radius of 0, distance 0 gives the full factor 1 and every other distance gives 0.
 			double[] influenceFactors = new double[distances.Length];
 			for(int i = 0; i < distances.Length; i++) {
 				double d = distances[i];
 				// The distance is scaled so that distance == radius gives exp(-4) ≈ 0.018.
 				// Example: radius 4, distance 2 gives frac = 1 and a factor of exp(-1) ≈ 0.368.
-				double frac = 2*d/radius;
+				double frac = d == 0 ? 0 : 2*d/radius;
 				// Squaring keeps the exponent non-positive, so factors stay in (0, 1] for any
 				// finite radius above zero.
 				frac *= frac;

@@ -20,14 +20,14 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Learning {
 		/// <param name="distances">An array with the distances</param>
 		/// <returns>An array with the influence factors in the interval [0.0, 1.0]</returns>
 		public override double[] GetFactors(double radius, double[] distances) {
-			// With a radius of 0, distance 0 gives NaN.
+			// With a radius of 0, only distance 0 is handed in, and it gets the full factor 1.
 			double[] influenceFactors = new double[distances.Length];
 
 			for(int i = 0; i < distances.Length; i++) {
 				double d = distances[i];
 				// This uses the same scaling as the Gauss function: distance == radius gives frac
 				// = 4.
-				double frac = 2*d/radius;
+				double frac = d == 0 ? 0 : 2*d/radius;
 				frac *= frac;
 				// The (1 - frac) term turns the factor negative once frac > 1, i.e. for distances
 				// above radius/2, so neurons there are pushed away rather than pulled in. Example:

@@ -106,9 +106,8 @@ namespace Sombrero.PlugIn.BusinessLogic.Configuration.Attributes {
 					}
 
 					if (t.StartsWith("*.")) {
-						// This is a suffix test against the path's extension. A path with no
-						// extension gives an empty suffix, which every "*." pattern matches.
-						if (t.EndsWith(extension)) {
+						// The pattern's ".ext" part must equal the path's extension.
+						if (t.Substring(1).Equals(extension)) {
 							return true;
 						}
 					} else if (t.Equals(fileName)) {
