@@ -218,7 +218,14 @@ namespace Sombrero.Tests
 		[Fact]
 		public void MapInInputSpacePlacesLabelsAtTheWinnersWeights()
 		{
-			Hashtable labels = Display(new MapInInputSpace(ApplicationContext.Instance), map.SnapShot());
+			MapInInputSpace view = new MapInInputSpace(ApplicationContext.Instance);
+			// Black and white may be switched on and off before the view has had a snapshot.
+			view.Show();
+			CheckBox blackWhite = Gui.Field<CheckBox>(view, "btnBlackWhite");
+			blackWhite.Checked = true;
+			blackWhite.Checked = false;
+			view.Hide();
+			Hashtable labels = Display(view, map.SnapShot());
 			Vector4 a = (Vector4)labels["a"];
 			Vector4 b = (Vector4)labels["b"];
 			Assert.Equal(new float[] { -5f, 5f, 0f }, new float[] { a.X, a.Y, a.Z });

@@ -959,8 +959,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 
 			// Saves the back buffer, which still holds the last rendered frame.
 			Surface surface = device.GetBackBuffer(0, 0, BackBufferType.Mono);
-			SurfaceLoader.Save(dlgScreenShot.FileName , fileFormat, surface);
-			surface.Dispose();
+			try { SurfaceLoader.Save(dlgScreenShot.FileName , fileFormat, surface); } finally { surface.Dispose(); }
 		}
 		#endregion
 
@@ -983,6 +982,8 @@ namespace Sombrero.DefaultPlugIn.Gui
 			int backColor  = (btnBlackWhite.Checked) ? unchecked((int) 0xFFC0C0C0) : unchecked((int) 0xFF00FF7F);
 			int frontColor = (btnBlackWhite.Checked) ? unchecked((int) 0xFF202020) : unchecked((int) 0xFF007F00);
 
+			if(box != null)
+				box.Dispose();
 			box = meshCreator.CreateBox(device, backColor, frontColor);
 			
 			DrawDisplay();

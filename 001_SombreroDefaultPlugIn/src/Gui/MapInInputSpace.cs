@@ -111,6 +111,8 @@ namespace Sombrero.DefaultPlugIn.Gui
 
         public override void Update(ISnapShot snapShot)
         {
+            if (snapShot == null) return;
+
             if (vertexBuf == null || indexBuf == null)
             {
                 ITopology topo = snapShot.Som.Topology;
@@ -123,11 +125,11 @@ namespace Sombrero.DefaultPlugIn.Gui
 
             if (sprites == null)
             {
-                // This constant holds red in its low byte, and DirectX reads packed colours in BGR
-                // order, so blue lines get matching point sprites. In black-and-white mode the
-                // sprites are dark grey instead.
+                // This constant holds blue in its low byte, as the ARGB value of the blue lines, so
+                // blue lines get matching point sprites. In black-and-white mode the sprites are
+                // dark grey instead.
                 uint colorValue = (uint)(lineColor == System.Drawing.Color.Blue ?
-                    0x00FF0000 : 0x00404040);
+                    0x000000FF : 0x00404040);
 
                 // Alpha levels of 0xFF, 0x80, 0x40 and 0x20 over the same colour produce an
                 // anti-aliased disc. c1 fills the body, and the weaker alphas soften the rim and
@@ -195,9 +197,10 @@ namespace Sombrero.DefaultPlugIn.Gui
                 bitmap.SetPixel(11, 11, c4);
 
                 // The texture and sprite are only rebuilt while sprites is null. The
-                // black-and-white toggle clears that field so the next Update recreates them in
-                // the new colour.
+                // black-and-white toggle disposes them and clears that field so the next Update
+                // recreates them in the new colour.
                 texData = new Texture(device, bitmap, Usage.None, Pool.Managed);
+                bitmap.Dispose();
                 sprites = new Sprite(device);
             }
 
@@ -967,17 +970,21 @@ namespace Sombrero.DefaultPlugIn.Gui
                 default: format = ImageFileFormat.Jpg; break;
             }
 
-            // The back buffer must be disposed after saving. If Save throws, the surface is not
-            // disposed.
+            // The back buffer is disposed after saving, also when Save throws.
             Surface back = device.GetBackBuffer(0, 0, BackBufferType.Mono);
-            SurfaceLoader.Save(dlgScreenShot.FileName, format, back);
-            back.Dispose();
+            try { SurfaceLoader.Save(dlgScreenShot.FileName, format, back); } finally { back.Dispose(); }
         }
 
         private void btnBlackWhite_CheckedChanged(object sender, EventArgs e)
         {
             this.lineColor = btnBlackWhite.Checked ? System.Drawing.Color.DarkGray : System.Drawing.Color.Blue;
-            this.sprites = null;
+            if (sprites != null)
+            {
+                sprites.Dispose();
+                sprites = null;
+                texData.Dispose();
+                texData = null;
+            }
             Update(snapShot);
             DrawDisplay();
         }

@@ -339,6 +339,7 @@ namespace Sombrero.DefaultPlugIn.Gui {
 			b.SetPixel(1, 3, colBack);
 			b.SetPixel(2, 3, colBack);
 			Texture texture = new Texture(device, b, Usage.None, Pool.Managed);
+			b.Dispose();
 			return texture;
 		}
 	}

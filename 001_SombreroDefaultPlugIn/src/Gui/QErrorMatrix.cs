@@ -775,8 +775,7 @@ namespace Sombrero.DefaultPlugIn.Gui {
             // Saves the back buffer after the last Present; with SwapEffect.Discard its content is
             // not guaranteed to hold the last frame.
             Surface surface = device.GetBackBuffer(0, 0, BackBufferType.Mono);
-            SurfaceLoader.Save(dlgScreenShot.FileName, format, surface);
-            surface.Dispose();
+            try { SurfaceLoader.Save(dlgScreenShot.FileName, format, surface); } finally { surface.Dispose(); }
         }
         #endregion // events
 
@@ -788,6 +787,8 @@ namespace Sombrero.DefaultPlugIn.Gui {
         private void btnBlackWhite_CheckedChanged(object sender, System.EventArgs e) {
             int colFrom = btnBlackWhite.Checked ? -4144960 : -65409;
             int colTo   = btnBlackWhite.Checked ? -14671840 : -8454144;
+            if(box != null)
+                box.Dispose();
             box = meshCreator.CreateBox(device, colFrom, colTo);
             DrawDisplay();
         }

@@ -986,8 +986,7 @@ namespace Sombrero.DefaultPlugIn.Gui {
 
 			// This saves what is currently in the back buffer.
 			Surface s = device.GetBackBuffer(0, 0, BackBufferType.Mono);
-			SurfaceLoader.Save(dlgScreenShot.FileName, fmt, s);
-			s.Dispose();
+			try { SurfaceLoader.Save(dlgScreenShot.FileName, fmt, s); } finally { s.Dispose(); }
 		}
 
 		/// <summary>
@@ -998,6 +997,8 @@ namespace Sombrero.DefaultPlugIn.Gui {
 			// colours.
 			int front = btnBlackWhite.Checked ? Color.FromArgb(0xC0,0xC0,0xC0).ToArgb() : Color.FromArgb(0x00,0xC0,0xFF).ToArgb();
 			int back  = btnBlackWhite.Checked ? Color.FromArgb(0x20,0x20,0x20).ToArgb() : Color.FromArgb(0x00,0x64,0x85).ToArgb();
+			if(box != null)
+				box.Dispose();
 			box = meshCreator.CreateBox(device, front, back);
 			DrawDisplay();
 		}
