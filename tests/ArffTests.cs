@@ -53,6 +53,31 @@ namespace Sombrero.Tests
 			Assert.True(double.IsNaN((double)table.Rows[1]["size"]));
 			Assert.Equal("cat", table.Rows[2]["name"]);
 			Assert.Equal("", table.Rows[2]["type"]);
+
+			// the streamer hands out the same rows one by one and then ends
+			ArffStreamer streamer = new ArffStreamer(path, Encoding.ASCII);
+			streamer.ReadHeader();
+			Assert.Equal(new[] { "dog", "0.6", "mammal" }, streamer.ReadData());
+			Assert.Equal(new[] { "sparrow", "", "bird" }, streamer.ReadData());
+			Assert.Equal("cat", streamer.ReadData()[0]);
+			Assert.Null(streamer.ReadData());
+			streamer.CloseStream();
+		}
+
+		[Fact]
+		public void SourceKeepsItsRowOnCancelAndSavesAfterAFailedLoad()
+		{
+			ArffDataSource source = LoadArff("@relation t\n@attribute x numeric\n@data\n1\n2\n3\n");
+			Assert.True(source.Next() && source.Next());
+			// cancelling the dialog keeps the current row
+			Gui.Answer("ARFF Datenquelle", dialog => Gui.Press(dialog, "Abbr."));
+			Assert.True(source.Configure());
+			Assert.Equal(1, source.CurrentIndex);
+			// a failed load leaves a configuration that can still be saved
+			PropertyList config = source.GetConfiguration();
+			config["ArffDataSource.filename"] = "fehlt.arff";
+			Assert.False(source.ApplyConfiguration(config));
+			Assert.Equal("", source.GetConfiguration()["ArffDataSource.encoding"]);
 		}
 	}
 }

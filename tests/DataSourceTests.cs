@@ -43,8 +43,25 @@ namespace Sombrero.Tests
 				Assert.Equal(windows[step], string.Concat(stream.DataPool.Rows.Cast<DataRow>().Select(r => r[0])));
 				Assert.Equal(indices[step], stream.CurrentIndex);
 			}
+			// cancelling the dialog keeps the window where it is
+			DataTable pool = stream.DataPool;
+			Gui.Answer("ARFF Datenstrom", dialog => Gui.Press(dialog, "Abbr."));
+			Assert.True(stream.Configure());
+			Assert.Same(pool, stream.DataPool);
+			Assert.Equal(2, stream.CurrentIndex);
 			// the extrema only widen: 0..3 once d came in
 			Assert.Equal(new[] { 2 / 3.0, 1, 0 }, standardizer.StandardizedPool.Rows.Cast<DataRow>().Select(r => (double)r[0]), new Tolerance());
+
+			// a saved configuration resumes window, index and shifts, as a reopened map needs
+			Assert.True(stream.ApplyConfiguration(stream.GetConfiguration()));
+			Assert.Equal("cda", string.Concat(stream.DataPool.Rows.Cast<DataRow>().Select(r => r[0])));
+			Assert.Equal(2, stream.CurrentIndex);
+			Assert.True(stream.Next() && stream.Next());
+			Assert.Equal("dab", string.Concat(stream.DataPool.Rows.Cast<DataRow>().Select(r => r[0])));
+			// a failed load leaves a configuration that can still be saved
+			config["ArffStreamDataSource.filename"] = "fehlt.arff";
+			Assert.False(stream.ApplyConfiguration(config));
+			Assert.Equal("", stream.GetConfiguration()["ArffStreamDataSource.encoding"]);
 		}
 
 		[Fact]

@@ -48,6 +48,8 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Arff
 					relation.AddDataRow((string[])parseObject);
 				}
 			}
+			// An early stop leaves the file open, so it is closed here.
+			CloseReader();
 			return relation;
 		}
 	}

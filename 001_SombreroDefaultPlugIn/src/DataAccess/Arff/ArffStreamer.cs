@@ -75,13 +75,15 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Arff
 			}
 			
 			object parseObject = ReadNextArffElement();
-			// A non-row result means end of file or an unparsed line; ReadHeader then restarts the
-			// file from the top, and the first row is returned again when one exists.
 			if(parseObject is string[])
 				return (string[])parseObject;
+			// At the end of the file there is no further row; a caller that reads cyclically calls
+			// ReadHeader to start again from the top.
+			if(State == ReadState.Finished)
+				return null;
 				
-			// maybe we have an other data block in an other relation, so we need
-			// to read the header information
+			// Before ReadHeader or after CloseStream nothing is open yet, so the header is read
+			// first and its first row returned.
 			ReadHeader();
 				
 			string[] output = firstRow;

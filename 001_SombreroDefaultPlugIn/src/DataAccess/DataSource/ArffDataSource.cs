@@ -150,10 +150,9 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource
 				PropertyList props = configDialog.Configuration;
 				this.filename = props[ArffDataSource.PROP_FILENAME];
 				this.encoding = GetEncoding(props[PROP_ENCODING]);
+				// Only OK reloads; a cancel leaves the data and the current row as they are.
+				this.isConfigured = InitializeData();
 			}			
-			// Runs even when the dialog is cancelled, reloading from the current settings; after a
-			// failed load those are already cleared by Reset.
-			this.isConfigured = InitializeData();
 			return this.isConfigured;
 		}
 		
@@ -164,7 +163,7 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource
 		{			
 			PropertyList config = new PropertyList();
 			config.Add(ArffDataSource.PROP_FILENAME, filename);
-			// Throws NullReferenceException when encoding is null, which it is after Reset.
+			// After Reset the encoding is null and saved as an empty name.
 			config.Add(ArffDataSource.PROP_ENCODING, GetEncodingName(encoding));
 			config.Add(ArffDataSource.PROP_INDEX, rowIndex.ToString());
 			return config;
@@ -179,13 +178,14 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource
 			{
 				this.filename = configuration[ArffDataSource.PROP_FILENAME];
 				this.encoding = GetEncoding(configuration[PROP_ENCODING]);
-				// The restored index is replaced by -1 when InitializeData succeeds, so a saved
-				// position does not survive a reload.
-				this.rowIndex = int.Parse(configuration[PROP_INDEX]);
+				// InitializeData starts at index -1, so Next is called until the saved index is
+				// reached again; it wraps, should the file now have fewer rows.
+				int index = int.Parse(configuration[PROP_INDEX]);
 				
 				// A missing key, an unreadable index or a failed load all leave the source
 				// unconfigured rather than throwing.
 				this.isConfigured = InitializeData();
+				for(int i = -1; i < index && Next(); i++) {}
 			}
 			catch(Exception)
 			{
@@ -355,6 +355,9 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource
 		/// <returns>The associated name of this encoding. Returns an empty string if the encoding is unknown.</returns>
 		private string GetEncodingName(Encoding enc)
 		{
+			// no encoding, e.g. after a failed load
+			if(enc == null)
+				return string.Empty;
 			// first check, whether it's utf-7
 			if(enc.Equals(Encoding.UTF7))
 				return ENCODING_UTF7;

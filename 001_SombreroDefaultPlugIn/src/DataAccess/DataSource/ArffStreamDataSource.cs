@@ -89,8 +89,12 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource {
 					row.Delete();
 					row.AcceptChanges();
 	
-					//nächste Datenzeile aus Datei auslesen
+					//nächste Datenzeile aus Datei auslesen, am Dateiende wieder von vorn
 					string[] values = this.streamer.ReadData();
+					if(values == null) {
+						this.streamer.ReadHeader();
+						values = this.streamer.ReadData();
+					}
 					DataRow newRow = this.AddRow(values);
 	
 					newRow.AcceptChanges();
@@ -161,25 +165,24 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource {
 				step = int.Parse(settings["ArffStreamDataSource.step"], NumberFormatInfo.InvariantInfo);
 				stepLength = int.Parse(settings["ArffStreamDataSource.stepLength"], NumberFormatInfo.InvariantInfo);
 				bufferSize = int.Parse(settings["ArffStreamDataSource.bufferSize"], NumberFormatInfo.InvariantInfo);
-				// Only a dialog confirmed with OK restarts the step count. The data is rebuilt
-				// from the current settings even after a cancel.
+				// Only a dialog confirmed with OK restarts the step count and rebuilds the data; a
+				// cancel leaves window and position as they are.
 				numSteps = 0;
+				this.isConfigured = this.InitializeData();
 			}
 
-			this.isConfigured = this.InitializeData();
 			return this.isConfigured;
 		}
 
 		public override PropertyList GetConfiguration() {
 			PropertyList settings = new PropertyList();
 			settings.Add("ArffStreamDataSource.filename", filename);
-			// GetEncodingName dereferences encoding, so this call needs an encoding to be set,
-			// which Reset clears.
+			// Without an encoding (new or after Reset) the name is empty.
 			settings.Add("ArffStreamDataSource.encoding", GetEncodingName(encoding));
 			settings.Add("ArffStreamDataSource.step", step.ToString());
 			settings.Add("ArffStreamDataSource.stepLength", stepLength.ToString());
 			// numSteps and rowIndex are saved here but the dialog does not set them.
-			// ApplyConfiguration restores both to resume the stream position.
+			// ApplyConfiguration replays numSteps to resume the stream position.
 			settings.Add("ArffStreamDataSource.numSteps", numSteps.ToString());
 			settings.Add("ArffStreamDataSource.bufferSize", bufferSize.ToString());
 			settings.Add("ArffStreamDataSource.rowIndex", rowIndex.ToString());
@@ -199,6 +202,11 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource {
 	
 				//Get new Data.
 				this.isConfigured = this.InitializeData();
+				// The file is read from its start, so Next is called as often as before saving;
+				// window, rowIndex and numSteps then resume where they were.
+				int steps = this.numSteps;
+				this.numSteps = 0;
+				while(this.numSteps < steps && this.Next()) {}
 			}
 			catch(Exception) {
 				this.isConfigured = false;
@@ -275,6 +283,8 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource {
 
 			//Holt Daten aus angegebener Quelle.
 			try {
+				if(streamer != null)
+					streamer.CloseStream();
 				streamer = new ArffStreamer(filename, encoding);
 				ArffRelation relation = streamer.ReadHeader();
 				data = relation.CreateTable();
@@ -296,9 +306,13 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource {
 					}
 				}
 
-				//Datenfenster mit Datensätzen füllen
+				//Datenfenster mit Datensätzen füllen, ist die Datei zu kurz, wieder von vorn
 				for(int i = 0; i < this.bufferSize; i++) {
 					string[] values = streamer.ReadData();
+					if(values == null) {
+						streamer.ReadHeader();
+						values = streamer.ReadData();
+					}
 					AddRow(values);
 				}
 
@@ -349,6 +363,8 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource {
 		}
 
 		private void Reset() {
+			if(this.streamer != null)
+				this.streamer.CloseStream();
 			this.filename = string.Empty;
 			this.encoding = null;
 			this.data = null;
@@ -378,6 +394,8 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource {
 		}
 
 		private string GetEncodingName(Encoding enc) {
+			if(enc == null)
+				return string.Empty;
 			if(enc.Equals(Encoding.UTF7))
 				return ENCODING_UTF7;
 			if(enc.Equals(Encoding.UTF8))
