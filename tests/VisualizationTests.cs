@@ -154,6 +154,8 @@ namespace Sombrero.Tests
 			Assert.Equal(new float[] { 0f, 0f, 1f, 5f, -5f, 1f }, new float[] { a.X, a.Y, a.W, b.X, b.Y, b.W });
 			Assert.Equal(height(0), a.Z, 5);
 			Assert.Equal(height(5), b.Z, 5);
+			// Tiled copies of the 4 x 3 map sit 4 x 3 cells of 5 units apart, so they join.
+			Assert.Equal(new System.Drawing.SizeF(20f, 15f), Gui.Field<System.Drawing.SizeF>(view, "meshSize"));
 		}
 
 		/// <summary>
@@ -176,10 +178,17 @@ namespace Sombrero.Tests
 				(som, i) => Math.Sqrt(som[i, 0] * som[i, 0] + som[i, 1] * som[i, 1]));
 		}
 
+		/// <summary>
+		/// A flat map shown after a tiled torus of another width is laid out on its own width.
+		/// </summary>
 		[Fact]
 		public void ComponentMatrixShowsTheChosenComponent()
 		{
-			AssertMatrix(new ComponentMatrix(ApplicationContext.Instance), map.SnapShot(), (som, i) => som[i, 1]);
+			ComponentMatrix view = new ComponentMatrix(ApplicationContext.Instance);
+			AssertMatrix(view, map.SnapShot(), (som, i) => som[i, 1]);
+			Display(view, map.SnapShot(TrainingTests.Sized(new TorusTopology(ApplicationContext.Instance), 5, 3)));
+			AssertMatrix(view, map.SnapShot(TrainingTests.Sized(new Matrix2DTopology(ApplicationContext.Instance), 4, 3)),
+				(som, i) => som[i, 1]);
 		}
 
 		/// <summary>The current row b is won by neuron 5; neurons beyond the radius stay at 0.</summary>

@@ -258,9 +258,9 @@ namespace Sombrero.DefaultPlugIn.Gui
                 float sy = (float)(py[1] - px[1]);
                 // One extra cell pitch is added per axis, so a tiled copy starts one step past the
                 // last node, not on it. Example: 10 columns with nodes 0..9 give sx 9, then 9 +
-                // 0.9 = 9.9, which times 20/10 gives a width of 19.8.
-                sx += sx / mapSize.Width;
-                sy += sy / mapSize.Height;
+                // 1 = 10, which times 20/10 gives a width of 20.
+                sx += sx / (mapSize.Width - 1);
+                sy += sy / (mapSize.Height - 1);
                 meshSize = new SizeF(width * sx, width * sy);
 
                 // create mesh altogether
@@ -416,6 +416,9 @@ namespace Sombrero.DefaultPlugIn.Gui
 				texPoint.Dispose();
 				texPoint = null;
 			}
+
+			// drop the old model's snapshot, which the button handlers would otherwise update with
+			snapShot = null;
 
 			// reset base class
 			base.Reset();

@@ -149,8 +149,8 @@ namespace Sombrero.DefaultPlugIn.Gui
 				double[] top = topology.GetLocation(topology.NumNeurons-1);
 				float width = (float) (bottom[0] - left[0]);
 				float height = (float) (top[1] - bottom[1]);
-				width = width + width / mapSize.Width;
-				height = height + height / mapSize.Height;
+				width = width + width / (mapSize.Width - 1);
+				height = height + height / (mapSize.Height - 1);
 				meshSize = new SizeF(scale * width, scale * height);
 				
 				// create mesh
@@ -276,6 +276,9 @@ namespace Sombrero.DefaultPlugIn.Gui
 				texPoint.Dispose();
 				texPoint = null;
 			}
+			
+			// drop the old model's snapshot, which the button handlers would otherwise update with
+			snapShot = null;
 			
 			base.Reset();
 		}

@@ -120,10 +120,10 @@ namespace Sombrero.DefaultPlugIn.Gui
 				float w = (float)(b[0] - a[0]);
 				float h = (float)(c[1] - b[1]);
 				// Add one cell spacing so tiles of a cyclic map butt up without overlap. Example:
-				// 10 units across at x 0..9 gives w = 9 + 9/10 = 9.9, and with l = 20/10 = 2 the
-				// mesh is 19.8 wide.
-				w += w / mapSize.Width; // Abstand berücksichtigen
-				h += h / mapSize.Height;
+				// 10 units across at x 0..9 gives w = 9 + 9/9 = 10, and with l = 20/10 = 2 the
+				// mesh is 20 wide.
+				w += w / (mapSize.Width - 1); // Abstand berücksichtigen
+				h += h / (mapSize.Height - 1);
 				this.meshSize = new SizeF(l * w, l * h);
 
 				// Achtung: Größe wird nach links/oben versetzt (s.u.)!
@@ -253,6 +253,9 @@ namespace Sombrero.DefaultPlugIn.Gui
 				texPoint.Dispose();
 				texPoint = null;
 			}
+
+			// The button handlers update with this snapshot, so the old model's one is dropped.
+			this.snapShot = null;
 
 			base.Reset();
 		}

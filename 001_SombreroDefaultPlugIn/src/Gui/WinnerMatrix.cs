@@ -141,10 +141,10 @@ namespace Sombrero.DefaultPlugIn.Gui
         float sizeX = (float)(loc1[0] - loc0[0]);
         float sizeY = (float)(loc2[1] - loc1[1]);
         // Adds one cell's spacing so the tile size is a full period of the map; with locations
-        // 0..9 across 10 columns sizeX becomes 9 + 0.9, and tiles placed this far apart join
+        // 0..9 across 10 columns sizeX becomes 9 + 1, and tiles placed this far apart join
         // without overlap.
-        sizeX += sizeX / mapSize.Width;
-        sizeY += sizeY / mapSize.Height;
+        sizeX += sizeX / (mapSize.Width - 1);
+        sizeY += sizeY / (mapSize.Height - 1);
         meshSize = new SizeF(xsize * sizeX, xsize * sizeY);
 
         mesh = meshCreator.CreateMatrixMesh(device, topology);
@@ -262,6 +262,8 @@ namespace Sombrero.DefaultPlugIn.Gui
         texPoint.Dispose();
         texPoint = null;
       }
+      // The button handlers update with this snapshot, so the old model's one is dropped.
+      snapShot = null;
       base.Reset();
     }
 
