@@ -486,10 +486,9 @@ namespace Sombrero.DefaultPlugIn.Gui
 
             // construct values
             float[] result = new float[som.NumNeurons];
-            // max starts at 0, not at MinValue, so when every value is negative the maximum stays
-            // 0 and the scale runs from the true minimum to 0.
+            // min and max start at the opposite ends of the range, so the first value sets both.
             double min = double.MaxValue;
-            double max = 0;
+            double max = double.MinValue;
 
             int idx = cmbComponent.SelectedIndex;
             for (int i = 0; i < som.NumNeurons; i++)
@@ -846,8 +845,7 @@ namespace Sombrero.DefaultPlugIn.Gui
                 device.GetBackBuffer(0, 0, Microsoft.DirectX.Direct3D.BackBufferType.Mono);
             // The format follows the chosen filter entry (1-based), not the file extension; an
             // unknown index falls back to JPEG.
-            Microsoft.DirectX.Direct3D.SurfaceLoader.Save(dlgScreenShot.FileName, format, backBuffer);
-            backBuffer.Dispose();
+            try { Microsoft.DirectX.Direct3D.SurfaceLoader.Save(dlgScreenShot.FileName, format, backBuffer); } finally { backBuffer.Dispose(); }
         }
 
         /// <summary>

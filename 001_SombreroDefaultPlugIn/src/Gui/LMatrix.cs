@@ -936,8 +936,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 			}
 
 			Surface backbuffer = device.GetBackBuffer(0, 0, BackBufferType.Mono);
-			SurfaceLoader.Save(dlgScreenShot.FileName, format, backbuffer);
-			backbuffer.Dispose();
+			try { SurfaceLoader.Save(dlgScreenShot.FileName, format, backbuffer); } finally { backbuffer.Dispose(); }
 		}
 
 

@@ -941,8 +941,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 			}
 
 			Surface s = this.device.GetBackBuffer(0, 0, BackBufferType.Mono);
-			SurfaceLoader.Save(this.dlgScreenShot.FileName, format, s);
-			s.Dispose();
+			try { SurfaceLoader.Save(this.dlgScreenShot.FileName, format, s); } finally { s.Dispose(); }
 		}
 
 		private void btnBlackWhite_CheckedChanged(object sender, System.EventArgs e)

@@ -968,8 +968,7 @@ namespace Sombrero.DefaultPlugIn.Gui
               default: format = ImageFileFormat.Jpg; break;
           }
           Surface target = device.GetBackBuffer(0, 0, BackBufferType.Mono);
-          SurfaceLoader.Save(dlgScreenShot.FileName, format, target);
-          target.Dispose();
+          try { SurfaceLoader.Save(dlgScreenShot.FileName, format, target); } finally { target.Dispose(); }
       }
 
 
