@@ -258,9 +258,9 @@ namespace Sombrero.DefaultPlugIn.Gui
                 float sy = (float)(py[1] - px[1]);
                 // One extra cell pitch is added per axis, so a tiled copy starts one step past the
                 // last node, not on it. Example: 10 columns with nodes 0..9 give sx 9, then 9 +
-                // 0.9 = 9.9, which times 20/10 gives a width of 19.8.
-                sx += sx / mapSize.Width;
-                sy += sy / mapSize.Height;
+                // 1 = 10, which times 20/10 gives a width of 20.
+                sx += sx / (mapSize.Width - 1);
+                sy += sy / (mapSize.Height - 1);
                 meshSize = new SizeF(width * sx, width * sy);
 
                 // create mesh altogether
@@ -417,6 +417,9 @@ namespace Sombrero.DefaultPlugIn.Gui
 				texPoint = null;
 			}
 
+			// drop the old model's snapshot, which the button handlers would otherwise update with
+			snapShot = null;
+
 			// reset base class
 			base.Reset();
 		}
@@ -483,10 +486,9 @@ namespace Sombrero.DefaultPlugIn.Gui
 
             // construct values
             float[] result = new float[som.NumNeurons];
-            // max starts at 0, not at MinValue, so when every value is negative the maximum stays
-            // 0 and the scale runs from the true minimum to 0.
+            // min and max start at the opposite ends of the range, so the first value sets both.
             double min = double.MaxValue;
-            double max = 0;
+            double max = double.MinValue;
 
             int idx = cmbComponent.SelectedIndex;
             for (int i = 0; i < som.NumNeurons; i++)
@@ -843,8 +845,7 @@ namespace Sombrero.DefaultPlugIn.Gui
                 device.GetBackBuffer(0, 0, Microsoft.DirectX.Direct3D.BackBufferType.Mono);
             // The format follows the chosen filter entry (1-based), not the file extension; an
             // unknown index falls back to JPEG.
-            Microsoft.DirectX.Direct3D.SurfaceLoader.Save(dlgScreenShot.FileName, format, backBuffer);
-            backBuffer.Dispose();
+            try { Microsoft.DirectX.Direct3D.SurfaceLoader.Save(dlgScreenShot.FileName, format, backBuffer); } finally { backBuffer.Dispose(); }
         }
 
         /// <summary>
