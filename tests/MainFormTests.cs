@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
@@ -7,9 +8,11 @@ using System.Threading;
 using System.Windows.Forms;
 using Sombrero.BusinessLogic;
 using Sombrero.BusinessLogic.Learning;
+using Sombrero.BusinessLogic.Som;
 using Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology;
 using Sombrero.Gui;
 using Sombrero.Gui.Dialogs;
+using Sombrero.PlugIn.BusinessLogic.Configuration;
 using Sombrero.PlugIn.BusinessLogic.Distance;
 using Sombrero.PlugIn.BusinessLogic.Learning;
 using Sombrero.PlugIn.BusinessLogic.Som;
@@ -156,6 +159,9 @@ namespace Sombrero.Tests
 			TrainingDialog dialog = Gui.Field<TrainingDialog>(form, "dlgTraining");
 			Trainer trainer = manager.Trainer;
 			LearnParams learnParams = (LearnParams)context.LearnParams;
+			List<TrainerState> states = new List<TrainerState>();
+			StateEventHandler changed = (sender, e) => states.Add(e.NewState);
+			trainer.StateChanged += changed;
 
 			Gui.Click(dialog, "btnPlayPause_Click");
 			Assert.True(Gui.Pump(() => learnParams.LearnSteps >= 3));
@@ -171,6 +177,37 @@ namespace Sombrero.Tests
 			Gui.Click(dialog, "btnStop_Click");
 			Assert.Equal(TrainerState.Stopped, trainer.State);
 			Assert.True(Gui.Pump(() => !Gui.Field<Button>(dialog, "btnStop").Enabled));
+			trainer.StateChanged -= changed;
+			Assert.Equal(new[] { TrainerState.Running, TrainerState.Paused, TrainerState.Running, TrainerState.Stopped }, states.ToArray());
+		}
+
+		[Fact]
+		public void StartingTheTrainerAgainWhileItRunsBeginsAFreshRun()
+		{
+			NewMap();
+			LearnParamDialog learnParamDialog = Gui.Field<LearnParamDialog>(form, "dlgLearnParams");
+			Gui.Field<TextBox>(learnParamDialog, "tbxSteps").Text = "1000000";
+			Gui.Press(learnParamDialog, "Anwenden");
+			LearnParams endless = (LearnParams)context.LearnParams;
+			Gui.Field<TextBox>(learnParamDialog, "tbxSteps").Text = "5";
+			Gui.Press(learnParamDialog, "Anwenden");
+			LearnParams fresh = (LearnParams)context.LearnParams;
+			Trainer trainer = manager.Trainer;
+			Som som = (Som)context.Som;
+
+			trainer.Start(som, endless, context.DataSource, context.Standardizer);
+			Assert.True(Gui.Pump(() => endless.LearnSteps >= 3));
+			trainer.Start(som, fresh, context.DataSource, context.Standardizer);
+			Assert.True(Gui.Pump(() => fresh.LearnSteps == 5 && trainer.State == TrainerState.Stopped));
+		}
+
+		[Fact]
+		public void AConfigDialogWithoutAttributesClosesOnOkWithAnEmptyConfiguration()
+		{
+			IConfigDialog dialog = context.CreateConfigDialog("Leer", null);
+			Gui.Answer("Leer", empty => Gui.Press(empty, "OK"));
+			Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+			Assert.Empty(dialog.Configuration);
 		}
 
 		/// <summary>Returns the Ansicht menu item that shows the visualization with the name.</summary>

@@ -103,6 +103,22 @@ namespace Sombrero.Tests
 		}
 
 		[Fact]
+		public void AStepThatThrowsEndsTheTrainingWithoutASnapShot()
+		{
+			Som som = NewSom();
+			// A standardizer of one column gives inputs shorter than the map's two-dimensional neurons.
+			BasicStandardizer narrow = new BasicStandardizer(context);
+			narrow.Initialize(ArffTests.LoadArff("@relation n\n@attribute x numeric\n@data\n0\n1\n0\n1\n0\n1\n"));
+			Trainer trainer = new Trainer();
+			ManualResetEvent done = new ManualResetEvent(false);
+			trainer.TrainingComplete += (sender, e) => { if (e.SnapShot == null) done.Set(); };
+			ThreadPool.QueueUserWorkItem(state => trainer.Start(som, Params(new LearnStepCompletion(300)), source, narrow));
+			Assert.True(done.WaitOne(60000));
+			Assert.Equal(TrainerState.Stopped, trainer.State);
+			trainer.Stop();
+		}
+
+		[Fact]
 		public void WinnerSearchTakesTheNearestNeuronAndTheFirstOnATie()
 		{
 			Assert.Equal(5.0, new EuclideanDistance(context).GetDistance(new[] { 0.0, 0.0 }, new[] { 3.0, 4.0 }));

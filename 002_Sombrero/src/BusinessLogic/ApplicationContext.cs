@@ -236,10 +236,11 @@ namespace Sombrero.BusinessLogic
 		/// <param name="thread"></param>
 		public void AbortThread (Thread thread)
 		{
-			// Threads that are already stopped or aborted are skipped, so Abort and Join only run
-			// on threads not yet finished.
+			// Threads that are unstarted, already stopped or aborted are skipped, so Abort and Join
+			// only run on threads started and not yet finished.
 			ThreadState state = thread.ThreadState;
-			if (state == ThreadState.Stopped || 
+			if ((state & ThreadState.Unstarted) != 0 ||
+				state == ThreadState.Stopped || 
 				state == ThreadState.Aborted)
 			{
 				return;

@@ -424,6 +424,7 @@ namespace Sombrero.Gui
             IStandardizer standardizer  = context.Standardizer;
             DataInspector dlg           = new DataInspector(source, standardizer);
             dlg.ShowDialog(this);
+            dlg.Dispose();
         }
         /// <summary>
         /// Lernparameterdialog (de)aktivieren.
@@ -496,6 +497,7 @@ namespace Sombrero.Gui
         {
             AboutBox info     = new AboutBox();
             info.ShowDialog();
+            info.Dispose();
         }
         /// <summary>
         /// Sichtbarkeit des Lernparameter Dialoges hat sich geändert.

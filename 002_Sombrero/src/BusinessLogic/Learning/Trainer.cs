@@ -57,6 +57,14 @@ namespace Sombrero.BusinessLogic.Learning
 		/// Set once the GUI thread has handled the last step's progress report.
 		/// </summary>
 		private AutoResetEvent stepShown;
+		/// <summary>
+		/// Set by Start when the stopped worker is still busy; its completion callback then starts the new run.
+		/// </summary>
+		private bool restartPending;
+		/// <summary>
+		/// The context of the thread that called Start, where StateChanged is raised like the worker's events.
+		/// </summary>
+		private SynchronizationContext guiContext;
 
 		/// <summary>
 		/// 
@@ -195,8 +203,8 @@ namespace Sombrero.BusinessLogic.Learning
 				break;
 			case TrainerState.Running: 
 			case TrainerState.Paused: 
-				// Stop blocks until the worker reaches Stopped, so RunWorkerAsync is not called
-				// while the worker is busy.
+				// Stop blocks until the worker reaches Stopped, but the worker stays busy until
+				// its completion callback has run on this thread.
 				Stop ();
 				break;
 			case TrainerState.Stopped: 
@@ -206,7 +214,16 @@ namespace Sombrero.BusinessLogic.Learning
 			this.learnParams	= learnParams;
 			this.dataSource		= dataSource;
 			this.standardizer	= standardizer;
-			this.worker.RunWorkerAsync ();
+			this.guiContext		= AsyncOperationManager.SynchronizationContext;
+			lock (this.worker)
+			{
+				// A worker still busy is started again by its completion callback.
+				this.restartPending = this.worker.IsBusy;
+				if (!this.restartPending)
+				{
+					this.worker.RunWorkerAsync ();
+				}
+			}
 		}
 
 		/// <summary>
@@ -340,6 +357,9 @@ namespace Sombrero.BusinessLogic.Learning
 					{
 						this.stateLock.ReleaseWriterLock ();
 					}
+					// Posted to the starting thread, as the worker's progress and completion are.
+					StateEventArgs args = new StateEventArgs (state, oldState);
+					this.guiContext.Post (delegate { this.OnStateChanged (args); }, null);
 				}
 				catch (ApplicationException e)
 				{
@@ -356,105 +376,110 @@ namespace Sombrero.BusinessLogic.Learning
 		/// <param name="e"></param>
 		private void worker_DoWork (object sender, DoWorkEventArgs e)
 		{
-			// The state becomes Running only here on the worker thread, so just after
-			// RunWorkerAsync the State property may still report the earlier state.
-			this.UpdateState (TrainerState.Running);
-			BackgroundWorker worker = sender as BackgroundWorker;
-
-			double[] input		= new double [this.standardizer.OutputDim];
-			// Takes an initial snapshot so the completion check has data before the first step.
-			ISnapShot snapShot = this.TakeSnapShot ();
-
-			while (!worker.CancellationPending) // do training until the worker gets cancelled
+			try
 			{
-				// Check if training is completed
-				if (this.learnParams.IsCompleted (snapShot))
+				// The state becomes Running only here on the worker thread, so just after
+				// RunWorkerAsync the State property may still report the earlier state.
+				this.UpdateState (TrainerState.Running);
+				BackgroundWorker worker = sender as BackgroundWorker;
+
+				double[] input		= new double [this.standardizer.OutputDim];
+				// Takes an initial snapshot so the completion check has data before the first step.
+				ISnapShot snapShot = this.TakeSnapShot ();
+
+				while (!worker.CancellationPending) // do training until the worker gets cancelled
 				{
-					break;
-				}
+					// Check if training is completed
+					if (this.learnParams.IsCompleted (snapShot))
+					{
+						break;
+					}
 				
-				// Learn ...
-				double radius = this.learnParams.LearnRadius;
-				double rate = this.learnParams.LearnRate;
+					// Learn ...
+					double radius = this.learnParams.LearnRadius;
+					double rate = this.learnParams.LearnRate;
 
-				// Spins until the data source yields a row.
-				while (!this.dataSource.Next ())
-				{
-					Thread.Sleep (0);
-				}
-				int currentIndex		 = this.dataSource.CurrentIndex;
-				this.standardizer.GetData (currentIndex, input);
-
-				// 1. Find winner + distance
-				double distance;
-				int winner = this.som.GetWinnerNeuron (input, out distance);
-
-				// 2. Determine neighbors + factors
-				int[] neighbors;
-				double[] neighborDistances;
-				this.som.Topology.GetNeighborsAndDistances (winner, radius, out neighbors, out neighborDistances);
-				double[] factors = this.learnParams.NeighborFunction.GetFactors (radius, neighborDistances);
-
-				// 3. Updates neighbors + winner
-				for (int i = 0, n = neighbors.Length; i < n; i++)
-				{
-					double factor = factors [i];
-					double[] neuron = this.som [neighbors [i]];
-					for (int j = 0, m = neuron.Length; j < m; j++)
+					// Spins until the data source yields a row.
+					while (!this.dataSource.Next ())
 					{
-						double diff = input [j] - neuron [j];
-						// Moves each neuron toward the input: a neuron value of 0.2, input 1.0,
-						// factor 0.5 and rate 0.1 gives 0.2 + 0.8 × 0.05 = 0.24.
-						neuron [j] += diff * factor * rate;
+						Thread.Sleep (0);
 					}
-				}
-				this.som.UpdateWinners (this.standardizer);
-				WinnerHistogram histogram = this.som.Histogram as WinnerHistogram;
-				// The cast assumes the histogram is a WinnerHistogram; any other type gives null
-				// here.
-				histogram.Increase (winner);
+					int currentIndex		 = this.dataSource.CurrentIndex;
+					this.standardizer.GetData (currentIndex, input);
 
-				// 4. Reduce radius + rate
-				this.learnParams.ReduceLearnRadius ();
-				this.learnParams.ReduceLearnRate ();
-				// The count is raised after both reductions, so the next completion check sees the
-				// new count.
-				this.learnParams.LearnSteps++;
+					// 1. Find winner + distance
+					double distance;
+					int winner = this.som.GetWinnerNeuron (input, out distance);
 
-				// Raise step complete event in gui thread
-				snapShot = this.TakeSnapShot ();
-				// Result keeps the latest snapshot for RunWorkerCompleted.
-				e.Result = snapShot;
-				// The percentage is a fixed 50 and does not measure progress; the snapshot carries
-				// the data.
-				worker.ReportProgress (50, snapShot);
-				// Waits until the GUI has shown the step, so reports don't pile up in its message
-				// queue faster than it handles them; Stop's cancellation ends the wait.
-				while (!this.stepShown.WaitOne (10) && !worker.CancellationPending)
-				{
-				}
+					// 2. Determine neighbors + factors
+					int[] neighbors;
+					double[] neighborDistances;
+					this.som.Topology.GetNeighborsAndDistances (winner, radius, out neighbors, out neighborDistances);
+					double[] factors = this.learnParams.NeighborFunction.GetFactors (radius, neighborDistances);
 
-				// pause request?
-				if (this.PauseRequested)
-				{
-					// Pause requests are checked only between steps.
-					this.UpdateState (TrainerState.Paused);
-					while (this.PauseRequested)
+					// 3. Updates neighbors + winner
+					for (int i = 0, n = neighbors.Length; i < n; i++)
 					{
-						Thread.Sleep (0); // give up the rest of the time slice
+						double factor = factors [i];
+						double[] neuron = this.som [neighbors [i]];
+						for (int j = 0, m = neuron.Length; j < m; j++)
+						{
+							double diff = input [j] - neuron [j];
+							// Moves each neuron toward the input: a neuron value of 0.2, input 1.0,
+							// factor 0.5 and rate 0.1 gives 0.2 + 0.8 × 0.05 = 0.24.
+							neuron [j] += diff * factor * rate;
+						}
 					}
-					this.UpdateState (TrainerState.Running);
-				}
-			} // while (!worker.CancellationPending)
+					this.som.UpdateWinners (this.standardizer);
+					WinnerHistogram histogram = this.som.Histogram as WinnerHistogram;
+					// The cast assumes the histogram is a WinnerHistogram; any other type gives null
+					// here.
+					histogram.Increase (winner);
 
-			if (worker.CancellationPending)
-			{
-				// Marks the run as cancelled, so RunWorkerCompleted passes a null snapshot.
-				e.Cancel = true;
+					// 4. Reduce radius + rate
+					this.learnParams.ReduceLearnRadius ();
+					this.learnParams.ReduceLearnRate ();
+					// The count is raised after both reductions, so the next completion check sees the
+					// new count.
+					this.learnParams.LearnSteps++;
+
+					// Raise step complete event in gui thread
+					snapShot = this.TakeSnapShot ();
+					// Result keeps the latest snapshot for RunWorkerCompleted.
+					e.Result = snapShot;
+					// The percentage is a fixed 50 and does not measure progress; the snapshot carries
+					// the data.
+					worker.ReportProgress (50, snapShot);
+					// Waits until the GUI has shown the step, so reports don't pile up in its message
+					// queue faster than it handles them; Stop's cancellation ends the wait.
+					while (!this.stepShown.WaitOne (10) && !worker.CancellationPending)
+					{
+					}
+
+					// pause request?
+					if (this.PauseRequested)
+					{
+						// Pause requests are checked only between steps.
+						this.UpdateState (TrainerState.Paused);
+						while (this.PauseRequested)
+						{
+							Thread.Sleep (0); // give up the rest of the time slice
+						}
+						this.UpdateState (TrainerState.Running);
+					}
+				} // while (!worker.CancellationPending)
+
+				if (worker.CancellationPending)
+				{
+					// Marks the run as cancelled, so RunWorkerCompleted passes a null snapshot.
+					e.Cancel = true;
+				}
 			}
-
-			// Stopped is written last; Stop spins until it sees this value.
-			this.UpdateState (TrainerState.Stopped);
+			finally
+			{
+				// Stopped is written last, also when a step throws; Stop spins until it sees this value.
+				this.UpdateState (TrainerState.Stopped);
+			}
 		}
 
 		/// <summary>
@@ -476,10 +501,22 @@ namespace Sombrero.BusinessLogic.Learning
 		/// <param name="e"></param>
 		private void worker_RunWorkerCompleted (object sender, RunWorkerCompletedEventArgs e)
 		{
-			// Cancelled is checked first because reading Result on a cancelled run throws.
-			ISnapShot snapShot = e.Cancelled ? null : e.Result as ISnapShot;
+			// Cancelled and Error are checked first because reading Result on such a run throws.
+			if (e.Error != null)
+			{
+				Logger.ErrorLog.WriteLine ("The training stopped on an error: {0}", e.Error);
+			}
+			ISnapShot snapShot = e.Cancelled || e.Error != null ? null : e.Result as ISnapShot;
 			TrainingEventArgs ea = new TrainingEventArgs (snapShot);
 			this.OnTrainingComplete (ea);
+			lock (this.worker)
+			{
+				if (this.restartPending)
+				{
+					this.restartPending = false;
+					this.worker.RunWorkerAsync ();
+				}
+			}
 		}
 
 		/// <summary>

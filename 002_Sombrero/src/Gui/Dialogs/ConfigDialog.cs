@@ -129,7 +129,7 @@ namespace Sombrero.Gui.Dialogs
 		{
 			InitializeComponent();
 			this.Text = title;
-			this.attributes = attributes;
+			this.attributes = attributes == null ? new ConfigAttrib[0] : attributes;
 			this.properties = new PropertyList();
 			// With null attributes no controls are built and Configuration stays an empty list.
 			if (attributes == null) return;
@@ -295,6 +295,7 @@ namespace Sombrero.Gui.Dialogs
 					pnlControls.Controls.AddRange(new Control[]{btnOpenDialog, txtBox, lblText});
 					controls[i] = txtBox;
 					fileDialogs[i] = dlg;
+					components.Add(dlg);
 					controlsHeight += 25;
 				}
 				else if (attributes[i] is IntAttrib) //TExtbox mit Beschriftung erzeugen

@@ -703,6 +703,7 @@ namespace Sombrero.Gui.Dialogs
 
 			DataInspector inspector = new DataInspector(dataSource, standardizer);
 			inspector.ShowDialog();
+			inspector.Dispose();
 		}
 	}
 }
