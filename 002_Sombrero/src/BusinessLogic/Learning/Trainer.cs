@@ -231,6 +231,8 @@ namespace Sombrero.BusinessLogic.Learning
 		/// </summary>
 		public void Stop ()
 		{
+			// A run that Start left to the busy worker's completion callback is not started.
+			this.restartPending = false;
 			TrainerState state = this.State;
 			switch (state)
 			{
