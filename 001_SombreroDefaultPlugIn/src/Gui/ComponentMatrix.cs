@@ -920,7 +920,7 @@ namespace Sombrero.DefaultPlugIn.Gui
         {
             ComboBox cmb = sender as ComboBox;
             // Assumes sender is the combo box and that an item is selected; clearing the items in
-            // Reset may also raise this event.
+            // Reset raises no selection change.
             this.Text = Name + " - " + cmb.SelectedItem.ToString();
             Update(snapShot);
             DrawDisplay();
