@@ -3,6 +3,7 @@ using System.Data;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using ApplicationContext = Sombrero.BusinessLogic.ApplicationContext;
@@ -59,6 +60,10 @@ namespace Sombrero.Tests
 				Gui.Answer("Neue Tabellenspalte...", table => Gui.Configure(table, column.Split(':')));
 				Gui.Click(dialog, "itemAddColumn_Click");
 			}
+			// a name the table already holds is refused and leaves no type entry behind
+			Gui.Answer("Neue Tabellenspalte...", table => Gui.Configure(table, "typ", "String"));
+			Assert.Throws<TargetInvocationException>(() => Gui.Click(dialog, "itemAddColumn_Click"));
+			Assert.Equal(dialog.Table.Columns.Count, dialog.ColumnTypes.Length);
 			dialog.Table.Rows.Add("hund", 0.6, "saeuger");
 			dialog.Table.Rows.Add("spatz", 0.15, "vogel");
 			dialog.Table.Rows.Add("katze", 0.45, "saeuger");
@@ -92,6 +97,37 @@ namespace Sombrero.Tests
 			Assert.True(source.Configure());
 			Assert.Same(dialog.Table, source.DataPool);
 			Assert.Equal(3, source.ColumnTypes.Length);
+
+			// the row read last is deleted: no current row until the next is read
+			for (int i = 0; i < 3; i++)
+				Assert.True(source.Next());
+			source.DataPool.Rows[2].Delete();
+			source.DataPool.AcceptChanges();
+			Assert.Null(source.CurrentRow);
+		}
+
+		[Fact]
+		public void StandardizerTakesACustomTableWithoutRowsAndColumnNamesWithBlanksOrBrackets()
+		{
+			CustomDataSource source = new CustomDataSource(ApplicationContext.Instance);
+			CustomConfigDialog dialog = Gui.Field<CustomConfigDialog>(source, "dlgConfig");
+			Gui.Answer("Neue Tabelle...", table => Gui.Configure(table, "tiere"));
+			Gui.Click(dialog, "itemNew_Click");
+			foreach (string column in new[] { "name:String", "groesse in m:Numerisch", "gewicht [kg]:Numerisch" })
+			{
+				Gui.Answer("Neue Tabellenspalte...", table => Gui.Configure(table, column.Split(':')));
+				Gui.Click(dialog, "itemAddColumn_Click");
+			}
+			Gui.Answer("Benutzerdefinierte Datenquelle", custom => Gui.Press(custom, "OK"));
+			Assert.True(source.Configure());
+
+			// with no rows yet the first rows added set the range
+			BasicStandardizer standardizer = new BasicStandardizer(ApplicationContext.Instance);
+			standardizer.Initialize(source);
+			source.DataPool.Rows.Add("hund", 0.6, 25.0);
+			source.DataPool.Rows.Add("spatz", 0.15, 0.03);
+			Assert.Equal(new[] { 1.0, 1.0 }, standardizer.GetData(0), new Tolerance());
+			Assert.Equal(new[] { 0.0, 0.0 }, standardizer.GetData(1), new Tolerance());
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Windows.Forms;
 using Sombrero.PlugIn.BusinessLogic;
 using Sombrero.PlugIn.BusinessLogic.Configuration;
@@ -58,10 +59,11 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource {
 
         public override DataRow CurrentRow {
             get {
-				if(this.rowIndex < 0 || this.table == null) {
+				// A row deleted after the last Next can leave rowIndex past the end of the table; then
+				// there is no current row until the next Next.
+				if(this.rowIndex < 0 || this.table == null || this.rowIndex >= this.table.Rows.Count) {
 					return null;
 				}
-				// A row deleted after the last Next can leave rowIndex past the end of the table.
 				return this.table.Rows[this.rowIndex];
             }
         }
@@ -132,7 +134,7 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource {
 
 			string data = string.Empty;
 			foreach(DataRow row in this.table.Rows)
-				data += string.Format(pattern, row.ItemArray);
+				data += string.Format(CultureInfo.InvariantCulture, pattern, row.ItemArray);
 			
 			return data;
 		}

@@ -727,16 +727,20 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 			values = new String[m][];
 			for (int i=0; i<m; i++)
 			{
-				String col = dataPool.Columns[i].ColumnName;
+				// In brackets, with ']' and '\' escaped by '\', any column name reads as one name in
+				// the expression, also one holding blanks or operators.
+				String col = dataPool.Columns[i].ColumnName.Replace("\\", "\\\\").Replace("]", "\\]");
 				if (ct[i] is NumericType)
 				{
 					// get global min and max
-					String mins = string.Format("Min({0})", col);
-					String maxs = string.Format("Max({0})", col);
-					// Min/Max go through DataTable.Compute over all rows; the result is cast
-					// straight to double.
-					minima[i] = (double)dataPool.Compute(mins, "");
-					maxima[i] = (double)dataPool.Compute(maxs, "");
+					String mins = string.Format("Min([{0}])", col);
+					String maxs = string.Format("Max([{0}])", col);
+					// Min/Max go through DataTable.Compute over all rows. Without a value they give
+					// DBNull; then the bounds start inverted, so the first value added sets both.
+					object min = dataPool.Compute(mins, "");
+					object max = dataPool.Compute(maxs, "");
+					minima[i] = min is DBNull ? double.PositiveInfinity : (double)min;
+					maxima[i] = max is DBNull ? double.NegativeInfinity : (double)max;
 				}
 				else if (ct[i] is NominalType)
 				{

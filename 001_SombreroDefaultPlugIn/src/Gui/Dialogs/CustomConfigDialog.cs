@@ -592,6 +592,7 @@ namespace Sombrero.DefaultPlugIn.Gui.Dialogs
           string name = config["CustomConfigDialog.columnName"];
           string type = config["CustomConfigDialog.columnType"];
           Type t = null;
+          ColumnType columnType = null;
          
           // Spaltentypeninformation anlegen
           switch(type)
@@ -600,25 +601,28 @@ namespace Sombrero.DefaultPlugIn.Gui.Dialogs
            // strings and differ only in their ColumnType entry.
            case NUMERIC_NAME:
                 t = Type.GetType("System.Double");
-                this.columnTypes.Add( new NumericType(name) );
+                columnType = new NumericType(name);
                break;
 
            case NOMINAL_NAME:
                 t = Type.GetType("System.String");
                 // The value list starts out null and is filled from the row data by
                 // CreateRestrictons on export or OK.
-                this.columnTypes.Add( new NominalType(name, null ) );
+                columnType = new NominalType(name, null );
                break;
 
            case STRING_NAME:
                t = Type.GetType("System.String");
-               this.columnTypes.Add( new StringType(name) );
+               columnType = new StringType(name);
                break;
           }
 
           // und die Spalte der Tabelle hinzufügen
           DataColumn column = new DataColumn(name, t);
           table.Columns.Add( column );
+          // The type entry follows only once the table took the column; a name it already holds
+          // makes Add throw before, so columnTypes and the table columns stay alike.
+          this.columnTypes.Add( columnType );
 
           // Tabelle aktualisieren
           UpdateDataGrid();
