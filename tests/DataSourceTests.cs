@@ -162,6 +162,14 @@ namespace Sombrero.Tests
 			Gui.Click(inspector, "btnCancel_Click");
 			Assert.Equal(4, pool.Rows.Count);
 			Assert.Equal(4, standardized.Rows.Count);
+
+			// a change and rows beyond the range, each widening it, are all undone by a cancel
+			pool.Rows[0]["x"] = 100.0;
+			pool.Rows.Add("g", 200.0, "rot", "vier");
+			pool.Rows.Add("h", 300.0, "rot", "vier");
+			Gui.Click(inspector, "btnCancel_Click");
+			Assert.Equal(4, standardized.Rows.Count);
+			Assert.Equal(0.0, (double)standardized.Rows[0][0], 9);
 		}
 
 		/// <summary>
