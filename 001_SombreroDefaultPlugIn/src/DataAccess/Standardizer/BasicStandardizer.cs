@@ -609,28 +609,7 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 			if (e.Action == DataRowAction.Rollback)
 			{
 				int row = GetRowIndex(e.Row, (DataTable)sender);
-				// A rebuild since the edit has accepted the scaled rows, so the copy of an added row
-				// is removed and a changed row is scaled again from its original values.
-				if (e.Row.RowState == DataRowState.Added)
-				{
-					standardPool.Rows.RemoveAt(row);
-					return;
-				}
 				standardPool.Rows[row].RejectChanges();
-				if (e.Row.RowState == DataRowState.Modified)
-				{
-					DataRow values = ((DataTable)sender).NewRow();
-					for (int i=0; i<values.ItemArray.Length; i++)
-					{
-						values[i] = e.Row[i, DataRowVersion.Original];
-					}
-					double[] res = Standardize(values);
-					for (int i=0; i<res.Length; i++)
-					{
-						standardPool.Rows[row][i] = res[i];
-					}
-					standardPool.Rows[row].AcceptChanges();
-				}
 			}
 		}
 
