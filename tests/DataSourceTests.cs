@@ -69,14 +69,7 @@ namespace Sombrero.Tests
 		public void CustomTableRoundTripsThroughArffAndBecomesTheSource()
 		{
 			CustomDataSource source = new CustomDataSource(ApplicationContext.Instance);
-			CustomConfigDialog dialog = Gui.Field<CustomConfigDialog>(source, "dlgConfig");
-			Gui.Answer("Neue Tabelle...", table => Gui.Configure(table, "tiere"));
-			Gui.Click(dialog, "itemNew_Click");
-			foreach (string column in new[] { "name:String", "groesse:Numerisch", "typ:Nominal" })
-			{
-				Gui.Answer("Neue Tabellenspalte...", table => Gui.Configure(table, column.Split(':')));
-				Gui.Click(dialog, "itemAddColumn_Click");
-			}
+			CustomConfigDialog dialog = NewTable(source, "name:String", "groesse:Numerisch", "typ:Nominal");
 			// a name the table already holds is refused and leaves no type entry behind
 			Gui.Answer("Neue Tabellenspalte...", table => Gui.Configure(table, "typ", "String"));
 			Assert.Throws<TargetInvocationException>(() => Gui.Click(dialog, "itemAddColumn_Click"));
@@ -127,14 +120,7 @@ namespace Sombrero.Tests
 		public void StandardizerTakesACustomTableWithoutRowsAndColumnNamesWithBlanksOrBrackets()
 		{
 			CustomDataSource source = new CustomDataSource(ApplicationContext.Instance);
-			CustomConfigDialog dialog = Gui.Field<CustomConfigDialog>(source, "dlgConfig");
-			Gui.Answer("Neue Tabelle...", table => Gui.Configure(table, "tiere"));
-			Gui.Click(dialog, "itemNew_Click");
-			foreach (string column in new[] { "name:String", "groesse in m:Numerisch", "gewicht [kg]:Numerisch" })
-			{
-				Gui.Answer("Neue Tabellenspalte...", table => Gui.Configure(table, column.Split(':')));
-				Gui.Click(dialog, "itemAddColumn_Click");
-			}
+			NewTable(source, "name:String", "groesse in m:Numerisch", "gewicht [kg]:Numerisch");
 			Gui.Answer("Benutzerdefinierte Datenquelle", custom => Gui.Press(custom, "OK"));
 			Assert.True(source.Configure());
 
@@ -187,6 +173,20 @@ namespace Sombrero.Tests
 			Gui.Click(inspector, "btnCancel_Click");
 			Assert.Equal(4, standardized.Rows.Count);
 			Assert.Equal(0.0, (double)standardized.Rows[0][0], 9);
+		}
+
+		/// <summary>Makes the table "tiere" of the columns ("name:Typ") in the source's own dialog.</summary>
+		private static CustomConfigDialog NewTable(CustomDataSource source, params string[] columns)
+		{
+			CustomConfigDialog dialog = Gui.Field<CustomConfigDialog>(source, "dlgConfig");
+			Gui.Answer("Neue Tabelle...", table => Gui.Configure(table, "tiere"));
+			Gui.Click(dialog, "itemNew_Click");
+			foreach (string column in columns)
+			{
+				Gui.Answer("Neue Tabellenspalte...", table => Gui.Configure(table, column.Split(':')));
+				Gui.Click(dialog, "itemAddColumn_Click");
+			}
+			return dialog;
 		}
 
 		/// <summary>
