@@ -89,13 +89,8 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource {
 					row.Delete();
 					row.AcceptChanges();
 	
-					//nächste Datenzeile aus Datei auslesen, am Dateiende wieder von vorn
-					string[] values = this.streamer.ReadData();
-					if(values == null) {
-						this.streamer.ReadHeader();
-						values = this.streamer.ReadData();
-					}
-					DataRow newRow = this.AddRow(values);
+					//nächste Datenzeile aus Datei auslesen
+					DataRow newRow = this.AddRow(this.ReadCyclic());
 	
 					newRow.AcceptChanges();
 				}
@@ -306,14 +301,9 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource {
 					}
 				}
 
-				//Datenfenster mit Datensätzen füllen, ist die Datei zu kurz, wieder von vorn
+				//Datenfenster mit Datensätzen füllen
 				for(int i = 0; i < this.bufferSize; i++) {
-					string[] values = streamer.ReadData();
-					if(values == null) {
-						streamer.ReadHeader();
-						values = streamer.ReadData();
-					}
-					AddRow(values);
+					AddRow(ReadCyclic());
 				}
 
 				this.data.AcceptChanges();
@@ -360,6 +350,18 @@ namespace Sombrero.DefaultPlugIn.DataAccess.DataSource {
 
 			data.Rows.Add(nRow);
 			return nRow;
+		}
+
+		/// <summary>
+		/// Reads the next data row; at the end of the file reading starts again from the top.
+		/// </summary>
+		private string[] ReadCyclic() {
+			string[] values = this.streamer.ReadData();
+			if(values == null) {
+				this.streamer.ReadHeader();
+				values = this.streamer.ReadData();
+			}
+			return values;
 		}
 
 		private void Reset() {
