@@ -568,12 +568,7 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 				standardPool.Rows[row].RejectChanges();
 				if (e.Row.RowState == DataRowState.Modified)
 				{
-					DataRow values = ((DataTable)sender).NewRow();
-					for (int i=0; i<values.ItemArray.Length; i++)
-					{
-						values[i] = e.Row[i, DataRowVersion.Original];
-					}
-					double[] res = Standardize(values);
+					double[] res = Standardize(OriginalValues(e.Row));
 					for (int i=0; i<res.Length; i++)
 					{
 						standardPool.Rows[row][i] = res[i];
@@ -848,6 +843,19 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 		}
 
 		/// <summary>
+		/// A new, detached row of the row's table that holds the row's original values.
+		/// </summary>
+		private static DataRow OriginalValues(DataRow row)
+		{
+			DataRow values = row.Table.NewRow();
+			for (int i=0; i<row.Table.Columns.Count; i++)
+			{
+				values[i] = row[i, DataRowVersion.Original];
+			}
+			return values;
+		}
+
+		/// <summary>
 		/// Create the standardized pool of this standardizer.
 		/// </summary>
 		private void CreateStandardizedPool()
@@ -896,11 +904,7 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 				{
 					// A deleted row can only be read in its original version. Its copy is built
 					// from that and deleted below, so both tables keep the same row order.
-					values = dataPool.NewRow();
-					for (int i=0; i<dataPool.Columns.Count; i++)
-					{
-						values[i] = row[i, DataRowVersion.Original];
-					}
+					values = OriginalValues(row);
 					deleted.Add(standardPool.Rows.Count);
 				}
 				double[] newRow = Standardize(values);
