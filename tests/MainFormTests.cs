@@ -153,12 +153,9 @@ namespace Sombrero.Tests
 		public void TrainerButtonsStartPauseContinueAndStopTheTraining()
 		{
 			NewMap();
-			LearnParamDialog learnParamDialog = Gui.Field<LearnParamDialog>(form, "dlgLearnParams");
-			Gui.Field<TextBox>(learnParamDialog, "tbxSteps").Text = "1000000";
-			Gui.Press(learnParamDialog, "Anwenden");
+			LearnParams learnParams = ApplySteps("1000000");
 			TrainingDialog dialog = Gui.Field<TrainingDialog>(form, "dlgTraining");
 			Trainer trainer = manager.Trainer;
-			LearnParams learnParams = (LearnParams)context.LearnParams;
 			List<TrainerState> states = new List<TrainerState>();
 			StateEventHandler changed = (sender, e) => states.Add(e.NewState);
 			trainer.StateChanged += changed;
@@ -185,13 +182,8 @@ namespace Sombrero.Tests
 		public void StartingTheTrainerAgainWhileItRunsBeginsAFreshRun()
 		{
 			NewMap();
-			LearnParamDialog learnParamDialog = Gui.Field<LearnParamDialog>(form, "dlgLearnParams");
-			Gui.Field<TextBox>(learnParamDialog, "tbxSteps").Text = "1000000";
-			Gui.Press(learnParamDialog, "Anwenden");
-			LearnParams endless = (LearnParams)context.LearnParams;
-			Gui.Field<TextBox>(learnParamDialog, "tbxSteps").Text = "5";
-			Gui.Press(learnParamDialog, "Anwenden");
-			LearnParams fresh = (LearnParams)context.LearnParams;
+			LearnParams endless = ApplySteps("1000000");
+			LearnParams fresh = ApplySteps("5");
 			Trainer trainer = manager.Trainer;
 			Som som = (Som)context.Som;
 
@@ -208,6 +200,15 @@ namespace Sombrero.Tests
 			Gui.Answer("Leer", empty => Gui.Press(empty, "OK"));
 			Assert.Equal(DialogResult.OK, dialog.ShowDialog());
 			Assert.Empty(dialog.Configuration);
+		}
+
+		/// <summary>Applies the step count in the Lernparameter window and returns the parameters it puts into the context.</summary>
+		private LearnParams ApplySteps(string steps)
+		{
+			LearnParamDialog dialog = Gui.Field<LearnParamDialog>(form, "dlgLearnParams");
+			Gui.Field<TextBox>(dialog, "tbxSteps").Text = steps;
+			Gui.Press(dialog, "Anwenden");
+			return (LearnParams)context.LearnParams;
 		}
 
 		/// <summary>Returns the Ansicht menu item that shows the visualization with the name.</summary>
