@@ -93,24 +93,24 @@ namespace Sombrero.PlugIn.BusinessLogic.Configuration.Attributes {
 			// Starting at 1 and stepping by 2 skips the readable descriptions. For
 			// "Text|*.txt;*.csv|All|*.*" it reads "*.txt;*.csv" and "*.*".
 			for (int i = 1; i < filterEntries.Length; i+=2) {
-				string[] tmp = filterEntries[i].Split(";".ToCharArray());
-				foreach (string s in tmp) {
-					string t = s.Trim().ToLower();
-					if (t.Equals(string.Empty)) {
+				string[] patterns = filterEntries[i].Split(";".ToCharArray());
+				foreach (string s in patterns) {
+					string pattern = s.Trim().ToLower();
+					if (pattern.Equals(string.Empty)) {
 						continue;
 					}
 
 					// check to see if matches a *.* pattern
-					if (t.Equals("*.*")) {
+					if (pattern.Equals("*.*")) {
 						return true;
 					}
 
-					if (t.StartsWith("*.")) {
+					if (pattern.StartsWith("*.")) {
 						// The pattern's ".ext" part must equal the path's extension.
-						if (t.Substring(1).Equals(extension)) {
+						if (pattern.Substring(1).Equals(extension)) {
 							return true;
 						}
-					} else if (t.Equals(fileName)) {
+					} else if (pattern.Equals(fileName)) {
 						return true;
 					}
 				}
