@@ -31,11 +31,11 @@ namespace Sombrero.PlugIn.BusinessLogic.Configuration.Attributes {
 		/// </summary>
 		public override bool IsValid(string val) {
 			// check for parse errors
-			double tmp;
+			double number;
 			try {
 				// The invariant format always expects a period as the decimal separator, whatever
 				// the user's culture, so "1,5" never parses as one and a half.
-				tmp = double.Parse(val, NumberFormatInfo.InvariantInfo);
+				number = double.Parse(val, NumberFormatInfo.InvariantInfo);
 			} catch (Exception) {
 				// A null input, bad text or a value out of the double range all report invalid
 				// instead of throwing.
@@ -43,7 +43,7 @@ namespace Sombrero.PlugIn.BusinessLogic.Configuration.Attributes {
 			}
 
 			// check for bounds
-			return tmp >= minimum && tmp <= maximum;
+			return number >= minimum && number <= maximum;
 		}
 
 		/// <summary>

@@ -31,17 +31,17 @@ namespace Sombrero.PlugIn.BusinessLogic.Configuration.Attributes {
 		/// </summary>
 		public override bool IsValid(string val) {
 			// check for parse errors
-			int tmp;
+			int number;
 			try {
 				// Parsing with the invariant culture only accepts whole numbers. "3.0" and values
 				// beyond the int range throw and are reported invalid.
-				tmp = int.Parse(val, NumberFormatInfo.InvariantInfo);
+				number = int.Parse(val, NumberFormatInfo.InvariantInfo);
 			} catch (Exception) {
 				return false;
 			}
 
 			// check for bounds
-			if (tmp < minimum || tmp > maximum) {
+			if (number < minimum || number > maximum) {
 				return false;
 			}
 			return true;
