@@ -5,7 +5,7 @@ namespace Sombrero.PlugIn.BusinessLogic.Configuration
 {
 	/// <summary>
 	/// Implements a collection of configuration properties that
-	/// are assigned to strings. The configuration item's names are
+	/// are assigned to strings. The configuration item's ids are
 	/// used as keys.
 	/// </summary>
 	public class PropertyList : Hashtable {
