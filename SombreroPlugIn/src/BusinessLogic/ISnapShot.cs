@@ -20,7 +20,7 @@ namespace Sombrero.PlugIn.BusinessLogic {
 		}
 
 		/// <summary>
-		/// Accesses the LearnRuleParams instance.
+		/// Accesses the LearnParams instance.
 		/// </summary>
 		ILearnParams LearnParams {
 			get;

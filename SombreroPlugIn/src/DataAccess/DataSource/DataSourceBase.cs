@@ -37,7 +37,7 @@ namespace Sombrero.PlugIn.DataAccess.DataSource {
 		}
 
 		/// <summary>
-		/// Returns the current DataRow. Null, if the MoveNext() haven't been called yet.
+		/// Returns the current DataRow. Null, if Next() hasn't been called yet.
 		/// </summary>
 		public abstract DataRow CurrentRow {
 			// CurrentRow is null until the first successful Next call.
