@@ -89,7 +89,7 @@ namespace Sombrero.PlugIn.Gui {
 		}
 				
 		/// <summary>
-		/// Allows setting properties in chapter scope during
+		/// Sets the properties of the form during
 		/// the initialization phase.
 		/// </summary>
 		private void InitializeComponent() {
