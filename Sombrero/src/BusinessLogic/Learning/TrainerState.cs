@@ -1,8 +1,6 @@
 /*
  * Stellt Werkzeuge zum Lernen bereit
  */
-using Sombrero.PlugIn.BusinessLogic;
-
 namespace Sombrero.BusinessLogic.Learning
 {
     /// <summary>

@@ -1,5 +1,3 @@
-using Sombrero.PlugIn.BusinessLogic;
-
 namespace Sombrero.BusinessLogic.Learning
 {
     /// <summary>
