@@ -116,8 +116,9 @@ namespace Sombrero.BusinessLogic.Learning
 				{
 					Logger.ErrorLog.WriteLine ("A timeout occured when trying to read trainer state. " +
 						"Trace: {0}", e.StackTrace);
-					// On a lock timeout this logs and returns Unknown instead of throwing. Start
-					// and Stop match no case for Unknown and do nothing for it.
+					// On a lock timeout this logs and returns Unknown instead of throwing. Stop
+					// matches no case for Unknown and does nothing; Start matches none either and
+					// goes on to start the worker.
 					return TrainerState.Unknown;
 				}
 			}

@@ -21,7 +21,8 @@ namespace Sombrero.BusinessLogic.Learning
 		/// <param name="snapShot"></param>
 		public TrainingEventArgs (ISnapShot snapShot)
 		{
-			// The snapshot is null when training was cancelled.
+			// The snapshot is null when training was cancelled, stopped on an error or ended
+			// before its first step.
 			this.snapShot = snapShot;
 		}
 
