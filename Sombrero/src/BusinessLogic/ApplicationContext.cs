@@ -279,8 +279,7 @@ namespace Sombrero.BusinessLogic
             }
             // Unlike Trainer.TakeSnapShot, this passes the live objects and not copies, so a
             // running trainer's changes show through it.
-            ISnapShot snapShot = new SnapShot(som, this.learnParams, this.dataSource.DataPool, this.standardizer.StandardizedPool, currentIndex, this.standardizer.NameColumn);
-            return snapShot;
+            return new SnapShot(som, this.learnParams, this.dataSource.DataPool, this.standardizer.StandardizedPool, currentIndex, this.standardizer.NameColumn);
         }
     }
 }

@@ -279,8 +279,7 @@ namespace Sombrero.Gui
 		{
             // Must run before any form is created, or the controls keep the classic look.
             Application.EnableVisualStyles();
-            MainForm mainForm = new MainForm();
-            Application.Run(mainForm);
+            Application.Run(new MainForm());
 		}
         /// <summary>
         /// MainForm wurde geladen.

@@ -336,8 +336,7 @@ namespace Sombrero.BusinessLogic.Learning
 		{
 			// Copies are taken so event handlers on another thread do not see the worker's later
 			// changes. The learn parameters are cloned shallowly.
-			SnapShot snapShot = new SnapShot (this.som.Clone (), this.learnParams.Clone (), this.dataSource.DataPool.Copy (), this.standardizer.StandardizedPool.Copy (), dataSource.CurrentIndex, standardizer.NameColumn);
-			return snapShot;
+			return new SnapShot (this.som.Clone (), this.learnParams.Clone (), this.dataSource.DataPool.Copy (), this.standardizer.StandardizedPool.Copy (), dataSource.CurrentIndex, standardizer.NameColumn);
 		}
 
 		/// <summary>
