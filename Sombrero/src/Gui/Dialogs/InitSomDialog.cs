@@ -406,7 +406,6 @@ namespace Sombrero.Gui.Dialogs
             // highlighted in a single pass rather than only the first.
             bool check = true;
 
-			// Farbe, die gesetzt wird wenn der Wert invalide ist.
 			BusinessManager bizman = BusinessManager.Instance;
 			// This pale yellow background marks a field the user must still choose or configure.
 			Color invalidColor = Color.FromArgb(255, 255, 127);
