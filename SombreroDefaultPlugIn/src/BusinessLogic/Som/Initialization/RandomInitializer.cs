@@ -45,7 +45,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Initialization {
 			for(int i = 0; i < som.NumNeurons; ++i) {
 				// The weights are written straight into the array returned by the indexer, so this
 				// relies on that array being the neuron's own storage.
-				double[] weights = (double[])som[i];
+				double[] weights = som[i];
 				for(int j = 0; j < som.NumInputNeurons; ++j) {
 					weights[j] = minimum + (random.NextDouble() * range);
 				}
