@@ -929,7 +929,7 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 		/// </summary>
 		private void CreateConfiguration()
 		{
-			((Hashtable)configuration).Clear();
+			configuration.Clear();
 			configuration.Add("BasicStandardizer.restandardize", restandardize.ToString());
 			configuration.Add("BasicStandardizer.ignoreNames", ignoreNames.ToString());
 			configuration.Add("BasicStandardizer.nameColumn", nameColumn.ToString());
