@@ -75,7 +75,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 
 			// calculate current x and y positions
 			int x = index % width;
-			int y = (int)index / width;
+			int y = index / width;
 
 			// next horizontal neighbors
 			int east = index + 1;

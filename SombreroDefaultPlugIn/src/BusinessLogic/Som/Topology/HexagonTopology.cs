@@ -150,7 +150,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 		/// <param name="index">The index of the neuron</param>
 		/// <returns>The n-dimensional location</returns>
 		public override double[] GetLocation(int index) {
-			return (double[])points[index];
+			return points[index];
 		}
 		
 		/// <summary>
@@ -166,8 +166,8 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 				return 0.0;
 			}
 						
-			double[] point1 = (double[])points[index1];
-			double[] point2 = (double[])points[index2];
+			double[] point1 = points[index1];
+			double[] point2 = points[index2];
 			
 			double distance = neighborhood.GetDistance(point1, point2);
 			
@@ -327,11 +327,11 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			double root3 = 0.8660254;
 
 			for (int i = 0; i < numNeurons; i++) {
-				double indexX = (double)(i % width);
-				double indexY = (double)(i / width);
+				double indexX = i % width;
+				double indexY = i / width;
 				// Odd rows shift half a cell to the left, which is what the neighbour arithmetic
 				// in GetNeighbors assumes.
-				double offset = (double)((i / width) % 2) * -0.5;
+				double offset = ((i / width) % 2) * -0.5;
 				points[i] = new double[] {indexX + offset, indexY * root3};
 			}
 		}
