@@ -86,8 +86,8 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			int south;
 			int southwest;
 			// retrieve vertical neigbors
-			bool isOddRow = (y % 2 == 0);
-			if (isOddRow) { // switch to odd rows
+			bool isEvenRow = (y % 2 == 0);
+			if (isEvenRow) {
 				north = index - width;
 				south = index + width;
 			}
@@ -103,7 +103,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 				if (x == 0) {
 					// left border
 					west += width;
-					if (!isOddRow){
+					if (!isEvenRow){
 						north += width;
 						south += width;
 					}
@@ -111,7 +111,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 				if (x == width - 1) {
 					// right border
 					east -= width;
-					if (isOddRow) {
+					if (isEvenRow) {
 						northeast -= width;
 						southwest -= width;
 					}
@@ -168,8 +168,8 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			int south;
 			int southwest;
 			// retrieve vertical neigbors
-			bool isOddRow = (y % 2 == 0);
-			if (isOddRow) { // switch to odd rows
+			bool isEvenRow = (y % 2 == 0);
+			if (isEvenRow) {
 				north = index - this.width;
 				south = index + this.width;
 			}
@@ -183,7 +183,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			if (east % this.width > 0) {
 				arrList.Add(east);
 			}
-			if (isOddRow) {
+			if (isEvenRow) {
 				if (southwest < numNeurons && southwest % width > 0) {
 					arrList.Add(southwest);
 				}
@@ -202,7 +202,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			if ((west + this.width) % this.width < width - 1) {
 				arrList.Add(west);
 			}
-			if (isOddRow) {
+			if (isEvenRow) {
 				if (north >= 0) {
 					arrList.Add(north);
 				}

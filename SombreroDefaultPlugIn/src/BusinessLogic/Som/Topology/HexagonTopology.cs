@@ -67,9 +67,9 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			// The flag is true for even rows (0, 2, ...). Those rows are not shifted by
 			// InitPoints, so their diagonal neighbours sit at the same column one row up or down.
 			// Odd rows are shifted by -0.5 and use column - 1.
-			bool isOddRow = (indexY % 2 == 0);
+			bool isEvenRow = (indexY % 2 == 0);
 
-			if (isOddRow) {
+			if (isEvenRow) {
 				northEast = index-width;
 				southEast = index+width;
 			} else {
@@ -87,7 +87,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 				isList.Add(east);
 			}
 
-			if (isOddRow) {
+			if (isEvenRow) {
 				// For even rows, the pair column + 1 can wrap past the right edge to column 0,
 				// which the modulo check rejects.
 				if (southWest < numNeurons && southWest%width > 0) {
@@ -112,7 +112,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 				isList.Add(west);
 			}
 
-			if (isOddRow) {
+			if (isEvenRow) {
 				if (northEast >= 0) {
 					isList.Add(northEast);
 				}
