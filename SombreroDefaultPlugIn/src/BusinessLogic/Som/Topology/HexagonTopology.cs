@@ -182,7 +182,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 		/// <param name="indices">Out: An array with the indices of the neighbors (sorted by ascending distance)</param>
 		/// <param name="distances">Out: An array with the distances (sorted by ascending distance)</param>
 		public override void GetNeighborsAndDistances(int index, double radius, out int[] indices, out double[] distances) {
-			ArrayList alIndicies = new ArrayList();
+			ArrayList alIndices = new ArrayList();
 			ArrayList alDistances = new ArrayList();
 
 			// This is a linear scan over every neuron. The results come out in index order, not
@@ -190,19 +190,19 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			// distance 0.
 			for (int i = 0; i < numNeurons; i++) {
 				if (i == index) {
-					alIndicies.Add(i);
+					alIndices.Add(i);
 					alDistances.Add(0.0);
 				} else {
 					double distance = GetDistance(i, index);
 
 					if (distance <= radius) {
-						alIndicies.Add(i);
+						alIndices.Add(i);
 						alDistances.Add(distance);
 					}
 				}
 			}
 
-			indices = (int[])alIndicies.ToArray(typeof(int));
+			indices = (int[])alIndices.ToArray(typeof(int));
 			distances = (double[])alDistances.ToArray(typeof(double));
 		}
 
