@@ -56,7 +56,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 		/// <param name="index">The index of the neuron</param>
 		/// <returns>An array of neighbor indices</returns>
 		public override int[] GetNeighbors(int index) {
-			ArrayList isList = new ArrayList(6);			
+			ArrayList neighborList = new ArrayList(6);			
 			// Indices are row-major: index = row * width + column.
 			int indexY = index / width;
 			
@@ -84,53 +84,53 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			
 			//check the east-west-borders
 			if (east % width > 0) {
-				isList.Add(east);
+				neighborList.Add(east);
 			}
 
 			if (isEvenRow) {
 				// For even rows, the pair column + 1 can wrap past the right edge to column 0,
 				// which the modulo check rejects.
 				if (southWest < numNeurons && southWest%width > 0) {
-					isList.Add(southWest);
+					neighborList.Add(southWest);
 				}
 				if (southEast < numNeurons) {
-					isList.Add(southEast);
+					neighborList.Add(southEast);
 				}
 			} else {
 				if (southWest < numNeurons) {
-					isList.Add(southWest);
+					neighborList.Add(southWest);
 				}
 				// For odd rows, column - 1 at column 0 wraps to width - 1 of the previous row,
 				// which the modulo check rejects.
 				if (southEast < numNeurons && southEast % width < width-1) {
-					isList.Add(southEast);
+					neighborList.Add(southEast);
 				}
 			}
 
 			//check the east-west-borders
 			if ((west+width) % width < width-1) {
-				isList.Add(west);
+				neighborList.Add(west);
 			}
 
 			if (isEvenRow) {
 				if (northEast >= 0) {
-					isList.Add(northEast);
+					neighborList.Add(northEast);
 				}
 				if (northWest >= 0 && northWest % width > 0) {
-					isList.Add(northWest);
+					neighborList.Add(northWest);
 				}
 			} else {
 				if (northEast >= 0 && northEast % width < width-1) {
-					isList.Add(northEast);
+					neighborList.Add(northEast);
 				}
 				if (northWest >= 0) {
-					isList.Add(northWest);
+					neighborList.Add(northWest);
 				}
 			}
 
 			// An inner neuron gets six neighbours and an edge or corner neuron fewer. The cyclic
 			// flags are never consulted.
-			return (int[])isList.ToArray(typeof(int));
+			return (int[])neighborList.ToArray(typeof(int));
 		}
 
 		/// <summary>
