@@ -247,8 +247,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			if (diffY > (height/2) * Y_STEP) {
 				diffY -= height * Y_STEP;
 			}
-			double distance = this.neighborhood.GetDistance(diffX, diffY);
-			return distance;
+			return this.neighborhood.GetDistance(diffX, diffY);
 		}
 		/// <summary>
 		/// Gets an array with all indices of neurons lesser than or equal to a specified distance of a specified neuron.

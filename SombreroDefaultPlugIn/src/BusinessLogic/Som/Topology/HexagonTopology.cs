@@ -169,9 +169,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			double[] point1 = points[index1];
 			double[] point2 = points[index2];
 			
-			double distance = neighborhood.GetDistance(point1, point2);
-			
-			return distance;
+			return neighborhood.GetDistance(point1, point2);
 		}
 
 		/// <summary>

@@ -98,8 +98,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			if (index1 == index2) return 0.0;
 			double[] props1 = points[index1];
 			double[] props2 = points[index2];
-			double distance = this.neighborhood.GetDistance(props1, props2);
-			return distance;
+			return this.neighborhood.GetDistance(props1, props2);
 		}
 		/// <summary>
 		/// Gets all neighbors in given Euclidean distance.

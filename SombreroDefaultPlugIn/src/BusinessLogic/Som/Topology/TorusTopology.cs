@@ -150,8 +150,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			if (diffY > height/2) {
 				diffY -= height;
 			}
-			double distance = this.neighborhood.GetDistance(diffX, diffY);
-			return distance;
+			return this.neighborhood.GetDistance(diffX, diffY);
 		}
 		/// <summary>
 		/// Gets an array with all indices of neurons lesser than or equal to a specified distance of a specified neuron.
