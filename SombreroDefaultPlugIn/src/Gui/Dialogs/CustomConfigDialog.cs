@@ -282,7 +282,7 @@ namespace Sombrero.DefaultPlugIn.Gui.Dialogs
         /// In dieser Methode werden mit den aktuell importierten/zugetätigten Daten die
         /// spaltenbezogenen Restriktionen der Nominaltypen angepasst. 
         /// </summary>
-        private void CreateRestrictons()
+        private void CreateRestrictions()
         {
          // Nominal value sets are rebuilt from the current rows on every call, for export and for
          // OK, so a nominal column never carries a value no row holds. This relies on
@@ -468,7 +468,7 @@ namespace Sombrero.DefaultPlugIn.Gui.Dialogs
           // vorhandene Spaltentypen löschen und neu setzen
           columnTypes.Clear();
           // Column types are added in attribute order, which has to match the column order of the
-          // table made by CreateTable so that index i means the same column in CreateRestrictons
+          // table made by CreateTable so that index i means the same column in CreateRestrictions
           // and in export. An attribute of any other class adds no entry and would shift every
           // later index.
           for(int i = 0; i < arffRelation.Attributes.Length; i++)
@@ -511,7 +511,7 @@ namespace Sombrero.DefaultPlugIn.Gui.Dialogs
 
           // Nominal value lists must be up to date before the attributes are built, because
           // NominalAttribute takes ct.Values as they are at that point.
-          this.CreateRestrictons();
+          this.CreateRestrictions();
           
           // Anlegen eines ARFF-Relations Objektes und Füllen mit den Attributen der Tabelle
           ArffRelation relation = new ArffRelation( table.TableName );
@@ -607,7 +607,7 @@ namespace Sombrero.DefaultPlugIn.Gui.Dialogs
            case NOMINAL_NAME:
                 t = Type.GetType("System.String");
                 // The value list starts out null and is filled from the row data by
-                // CreateRestrictons on export or OK.
+                // CreateRestrictions on export or OK.
                 columnType = new NominalType(name, null );
                break;
 
@@ -636,7 +636,7 @@ namespace Sombrero.DefaultPlugIn.Gui.Dialogs
         private void btnOk_Click(object sender, EventArgs e)
         {
          // finales Sammeln der Nominalrestriktionen aus den importierten/erstellten Daten
-         this.CreateRestrictons();
+         this.CreateRestrictions();
          
          // Tabelle akzeptieren
          table.AcceptChanges();
