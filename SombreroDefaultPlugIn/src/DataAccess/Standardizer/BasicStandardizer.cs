@@ -355,12 +355,12 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 					NumberFormatInfo.InvariantInfo);
 				// Method names are compared in lower case, so "Standardize" and "standardize" are
 				// both accepted.
-				String binsString = configuration["BasicStandardizer.numericMethod"].ToLower();
-				if (binsString.Equals("none"))
+				String numericString = configuration["BasicStandardizer.numericMethod"].ToLower();
+				if (numericString.Equals("none"))
 				{
 					numericMethod = StandardizeMethod.None;
 				}
-				else if (binsString.Equals("standardize"))
+				else if (numericString.Equals("standardize"))
 				{
 					numericMethod = StandardizeMethod.Standardize;
 				}
