@@ -177,15 +177,14 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 		/// </summary>
 		/// <param name="index">The index of the origin neuron</param>
 		/// <param name="radius">The radius of the neighborhood (>= 0.0)</param>
-		/// <param name="indices">Out: An array with the indices of the neighbors (sorted by ascending distance)</param>
-		/// <param name="distances">Out: An array with the distances (sorted by ascending distance)</param>
+		/// <param name="indices">Out: An array with the indices of the neighbors (in index order)</param>
+		/// <param name="distances">Out: An array with the distances (in index order)</param>
 		public override void GetNeighborsAndDistances(int index, double radius, out int[] indices, out double[] distances) {
 			ArrayList alIndices = new ArrayList();
 			ArrayList alDistances = new ArrayList();
 
-			// This is a linear scan over every neuron. The results come out in index order, not
-			// sorted by distance as the summary claims, and the origin is always included with
-			// distance 0.
+			// This is a linear scan over every neuron, so the results come out in index order; the
+			// origin is always included with distance 0.
 			for (int i = 0; i < numNeurons; i++) {
 				if (i == index) {
 					alIndices.Add(i);
