@@ -166,7 +166,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			System.Collections.ArrayList distList = new System.Collections.ArrayList();
 			// search neighbors
 			for (int i=0; i<this.numNeurons; i++) {
-				// set reference point always as first neighbor b/c its distance is 0
+				// set reference point always as neighbor b/c its distance is 0
 				if (i == index) {
 					indxList.Add(i);
 					distList.Add(0.0);
