@@ -19,7 +19,7 @@ namespace Sombrero.DefaultPlugIn.DataAccess.Standardizer
 	public sealed class BasicStandardizer : StandardizerBase
 	{
 		/// <summary>
-		/// Display name returned by Name; the text is kept as it stands.
+		/// Display name returned by Name.
 		/// </summary>
 		private static readonly string NAME = "Basisnormierer";
 		/// <summary>
