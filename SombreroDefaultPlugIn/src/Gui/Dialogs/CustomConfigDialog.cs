@@ -14,7 +14,6 @@ using Sombrero.PlugIn.BusinessLogic;
 using Sombrero.PlugIn.BusinessLogic.Configuration;
 using Sombrero.PlugIn.BusinessLogic.Configuration.Attributes;
 using Sombrero.PlugIn.DataAccess.DataSource;
-using ColumnType = Sombrero.PlugIn.DataAccess.DataSource.ColumnType;
 
 namespace Sombrero.DefaultPlugIn.Gui.Dialogs
 {
