@@ -321,7 +321,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 			
 			// This is sqrt(3)/2, the vertical spacing of rows, which keeps all six neighbours at
 			// distance 1 apart. Example: index width + 1 (row 1, column 1) maps to (0.5, 0.866).
-			double root3 = 0.8660254;
+			double yStep = 0.8660254;
 
 			for (int i = 0; i < numNeurons; i++) {
 				double indexX = i % width;
@@ -329,7 +329,7 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 				// Odd rows shift half a cell to the left, which is what the neighbour arithmetic
 				// in GetNeighbors assumes.
 				double offset = ((i / width) % 2) * -0.5;
-				points[i] = new double[] {indexX + offset, indexY * root3};
+				points[i] = new double[] {indexX + offset, indexY * yStep};
 			}
 		}
 		
