@@ -96,9 +96,9 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 		/// <returns>Distance in Euclidean space.</returns>
 		public override double GetDistance(int index1, int index2) {
 			if (index1 == index2) return 0.0;
-			double[] props1 = points[index1];
-			double[] props2 = points[index2];
-			return this.neighborhood.GetDistance(props1, props2);
+			double[] point1 = points[index1];
+			double[] point2 = points[index2];
+			return this.neighborhood.GetDistance(point1, point2);
 		}
 		/// <summary>
 		/// Gets all neighbors in given Euclidean distance.

@@ -140,10 +140,10 @@ namespace Sombrero.DefaultPlugIn.BusinessLogic.Som.Topology {
 		/// <returns>The euclidean distance.</returns>
 		public override double GetDistance(int index1, int index2) {
 			if (index1 == index2) return 0.0;
-			double[] props1 = points[index1];
-			double[] props2 = points[index2];
-			double diffX = Math.Abs(props2[X] - props1[X]);
-			double diffY = Math.Abs(props2[Y] - props1[Y]);
+			double[] point1 = points[index1];
+			double[] point2 = points[index2];
+			double diffX = Math.Abs(point2[X] - point1[X]);
+			double diffY = Math.Abs(point2[Y] - point1[Y]);
 			if (diffX > width/2) {
 				diffX -= width;
 			}
