@@ -88,31 +88,31 @@ namespace Sombrero.BusinessLogic
 			{
 				if (plugIn is DataSourceBase)
 				{
-					dataSources.Add ((DataSourceBase)plugIn);
+					dataSources.Add (plugIn);
 				}
 				if (plugIn is DistanceBase)
 				{
-					distances.Add ((DistanceBase)plugIn);
+					distances.Add (plugIn);
 				}
 				if (plugIn is InitializerBase) 
 				{
-					initializers.Add ((InitializerBase)plugIn);
+					initializers.Add (plugIn);
 				}
 				if (plugIn is NeighborFunctionBase)
 				{
-					neighborFunctionList.Add ((NeighborFunctionBase)plugIn);
+					neighborFunctionList.Add (plugIn);
 				}
 				if (plugIn is StandardizerBase) 
 				{
-					standardizers.Add ((StandardizerBase)plugIn);
+					standardizers.Add (plugIn);
 				}
 				if (plugIn is TopologyBase) 
 				{
-					topologies.Add ((TopologyBase)plugIn);
+					topologies.Add (plugIn);
 				}
 				if (plugIn is VisualizationBase) 
 				{
-					visualizations.Add ((VisualizationBase)plugIn);
+					visualizations.Add (plugIn);
 				}
 			}
 			// ToArray with the element type gives typed arrays. A category with no plug-ins yields
