@@ -7,9 +7,9 @@ using System.Drawing.Design;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
+using Sombrero.PlugIn.BusinessLogic.Som.Topology;
 using nBL = Sombrero.PlugIn.BusinessLogic;
 using nSom = Sombrero.PlugIn.BusinessLogic.Som;
-using nCfg = Sombrero.PlugIn.BusinessLogic.Som.Topology;
 using nDX = Microsoft.DirectX;
 
 namespace Sombrero.DefaultPlugIn.Gui
@@ -237,7 +237,7 @@ namespace Sombrero.DefaultPlugIn.Gui
             if (mesh == null)
             {
                 // get som config
-                nCfg.ITopology cfg = snapShot.Som.Topology;
+                ITopology cfg = snapShot.Som.Topology;
 
                 // determine cyclic directions
                 isCyclic = (bool[])cfg.IsCyclic.Clone();
@@ -328,7 +328,7 @@ namespace Sombrero.DefaultPlugIn.Gui
             if (mesh == null) return;
 
             nSom.ISom som = snapShot.Som;
-            nCfg.ITopology topo = som.Topology;
+            ITopology topo = som.Topology;
             int numNeurons = som.NumNeurons;
 
             // Collected per winner but not read again in this method.
