@@ -236,12 +236,12 @@ namespace Sombrero.DefaultPlugIn.Gui
             // them until Reset disposes the mesh.
             if (mesh == null)
             {
-                // get som config
-                ITopology cfg = snapShot.Som.Topology;
+                // get som topology
+                ITopology topology = snapShot.Som.Topology;
 
                 // determine cyclic directions
-                isCyclic = (bool[])cfg.IsCyclic.Clone();
-                mapSize = new Size(cfg.Dimensions[0], cfg.Dimensions[1]);
+                isCyclic = (bool[])topology.IsCyclic.Clone();
+                mapSize = new Size(topology.Dimensions[0], topology.Dimensions[1]);
 
                 // update button text
                 UpdateBtnMultiple();
@@ -251,9 +251,9 @@ namespace Sombrero.DefaultPlugIn.Gui
                 // Mesh extent comes from three corner neurons: the first, the last of row 0, and
                 // the last overall. Width is first to end of row 0; height is end of row 0 to the
                 // last neuron.
-                double[] start = cfg.GetLocation(0);
-                double[] px = cfg.GetLocation(cfg.Dimensions[0] - 1);
-                double[] py = cfg.GetLocation(cfg.NumNeurons - 1);
+                double[] start = topology.GetLocation(0);
+                double[] px = topology.GetLocation(topology.Dimensions[0] - 1);
+                double[] py = topology.GetLocation(topology.NumNeurons - 1);
                 float sx = (float)(px[0] - start[0]);
                 float sy = (float)(py[1] - px[1]);
                 // One extra cell pitch is added per axis, so a tiled copy starts one step past the
@@ -264,7 +264,7 @@ namespace Sombrero.DefaultPlugIn.Gui
                 meshSize = new SizeF(width * sx, width * sy);
 
                 // create mesh altogether
-                mesh = meshCreator.CreateMatrixMesh(device, cfg);
+                mesh = meshCreator.CreateMatrixMesh(device, topology);
             }
 
             // Must run before base.Update, so that the label resources exist before any drawing,
