@@ -247,7 +247,7 @@ namespace Sombrero.DefaultPlugIn.Gui
                 UpdateBtnMultiple();
 
                 // calc mesh size
-                float width = 20.0f / mapSize.Width;
+                float widthPerDim = 20.0f / mapSize.Width;
                 // Mesh extent comes from three corner neurons: the first, the last of row 0, and
                 // the last overall. Width is first to end of row 0; height is end of row 0 to the
                 // last neuron.
@@ -261,7 +261,7 @@ namespace Sombrero.DefaultPlugIn.Gui
                 // 1 = 10, which times 20/10 gives a width of 20.
                 sx += sx / (mapSize.Width - 1);
                 sy += sy / (mapSize.Height - 1);
-                meshSize = new SizeF(width * sx, width * sy);
+                meshSize = new SizeF(widthPerDim * sx, widthPerDim * sy);
 
                 // create mesh altogether
                 mesh = meshCreator.CreateMatrixMesh(device, topology);
@@ -595,19 +595,19 @@ namespace Sombrero.DefaultPlugIn.Gui
             }
 
             // set text
-            bool orig = isCyclic[0];
-            bool und = isCyclic[1];
-            if (orig && und)
+            bool cyclicX = isCyclic[0];
+            bool cyclicY = isCyclic[1];
+            if (cyclicX && cyclicY)
             {
                 btnMultiple.Text = "2 x 2";
                 btnMultiple.Enabled = true;
             }
-            else if (orig)
+            else if (cyclicX)
             {
                 btnMultiple.Text = "2 x 1";
                 btnMultiple.Enabled = true;
             }
-            else if (und)
+            else if (cyclicY)
             {
                 btnMultiple.Text = "1 x 2";
                 btnMultiple.Enabled = true;
