@@ -433,7 +433,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 		}
 		#region Event Handler
 		
-		private void UMatrix_VisibleChanged(object sender, EventArgs e)
+		private void LMatrix_VisibleChanged(object sender, EventArgs e)
 		{
 			if (Visible) InitRenderDevice();
 			else
@@ -589,7 +589,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 			this.Controls.Add(this.btnScreenShot);
 			this.Controls.Add(this.btnBlackWhite);
 			this.Controls.Add(this.pnlDisplay);
-			this.VisibleChanged += new System.EventHandler(this.UMatrix_VisibleChanged);
+			this.VisibleChanged += new System.EventHandler(this.LMatrix_VisibleChanged);
 			this.ResumeLayout(false);
 
 		}

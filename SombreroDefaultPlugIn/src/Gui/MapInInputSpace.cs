@@ -458,7 +458,7 @@ namespace Sombrero.DefaultPlugIn.Gui
             sprites.End();
         }
 
-        private void MatrixInInputSpace_VisibleChanged(object sender, EventArgs e)
+        private void MapInInputSpace_VisibleChanged(object sender, EventArgs e)
         {
             if (this.Visible == true)
             {
@@ -586,7 +586,7 @@ namespace Sombrero.DefaultPlugIn.Gui
             this.Controls.Add(this.btnScreenShot);
             this.Controls.Add(this.btnBlackWhite);
             this.Controls.Add(this.pnlDisplay);
-            this.VisibleChanged += new System.EventHandler(this.MatrixInInputSpace_VisibleChanged);
+            this.VisibleChanged += new System.EventHandler(this.MapInInputSpace_VisibleChanged);
             this.ResumeLayout(false);
 
         }

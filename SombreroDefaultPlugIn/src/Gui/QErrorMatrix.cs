@@ -196,7 +196,7 @@ namespace Sombrero.DefaultPlugIn.Gui {
         private static readonly string NAME = "Q-Error-Diagramm";
         private static readonly string ID   = "68433545-05fb-45b5-8c1b-4b1bdeda1c51";
 
-        private void HitHistogram_VisibleChanged(object sender, EventArgs e) {
+        private void QErrorMatrix_VisibleChanged(object sender, EventArgs e) {
             // Becoming visible builds a new device; hiding releases everything, so Update has to
             // recreate the meshes against the new device.
             if(Visible) {
@@ -445,7 +445,7 @@ namespace Sombrero.DefaultPlugIn.Gui {
             this.Controls.Add(this.btnScreenShot);
             this.Controls.Add(this.btnBlackWhite);
             this.Controls.Add(this.pnlDisplay);
-            this.VisibleChanged += new System.EventHandler(this.HitHistogram_VisibleChanged);
+            this.VisibleChanged += new System.EventHandler(this.QErrorMatrix_VisibleChanged);
             this.ResumeLayout(false);
 
         }
