@@ -689,10 +689,10 @@ namespace Sombrero.DefaultPlugIn.Gui
 			labels.Draw2D(texPoint, Point.Empty, 0.0f, new PointF(pos.X - 2, pos.Y - 2), Color.White);
 			
 			// Draw font glow.
-			Color backColor = meshCreator.FrontColor;
+			Color frontColor = meshCreator.FrontColor;
 			Color glowColor = meshCreator.BackColor;
 
-			Rectangle rect  = labelFont.MeasureString(labels, text, DrawTextFormat.NoClip, backColor);
+			Rectangle rect  = labelFont.MeasureString(labels, text, DrawTextFormat.NoClip, frontColor);
 			
 			// top shadow
 			rect.Location = new Point(pos.X + 7, pos.Y - 6);
@@ -712,7 +712,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 
 			// Draw text.
 			rect.Location = new Point(pos.X + 7, pos.Y - 5);
-			labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, backColor);
+			labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, frontColor);
 		}
 
 		private void CenterView()

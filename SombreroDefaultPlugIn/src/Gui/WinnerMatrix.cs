@@ -776,19 +776,19 @@ namespace Sombrero.DefaultPlugIn.Gui
           // The four offset draws in the back color around the final draw give the text an outline
           // so it stays readable on any cell color.
           labels.Draw2D(texPoint, PointF.Empty, 0, new PointF(pos.X - 2, pos.Y - 2), Color.White);
-          Color colorBack = meshCreator.FrontColor;
-          Color colorFore = meshCreator.BackColor;
-          Rectangle rect = labelFont.MeasureString(labels, text, DrawTextFormat.NoClip, colorBack);
+          Color colorFore = meshCreator.FrontColor;
+          Color colorBack = meshCreator.BackColor;
+          Rectangle rect = labelFont.MeasureString(labels, text, DrawTextFormat.NoClip, colorFore);
           rect.Location = new Point(pos.X + 7, pos.Y - 6);
-          labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorFore);
-          rect.Location = new Point(pos.X + 6, pos.Y - 5);
-          labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorFore);
-          rect.Location = new Point(pos.X + 8, pos.Y - 5);
-          labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorFore);
-          rect.Location = new Point(pos.X + 7, pos.Y - 4);
-          labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorFore);
-          rect.Location = new Point(pos.X + 7, pos.Y - 5);
           labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorBack);
+          rect.Location = new Point(pos.X + 6, pos.Y - 5);
+          labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorBack);
+          rect.Location = new Point(pos.X + 8, pos.Y - 5);
+          labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorBack);
+          rect.Location = new Point(pos.X + 7, pos.Y - 4);
+          labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorBack);
+          rect.Location = new Point(pos.X + 7, pos.Y - 5);
+          labelFont.DrawText(labels, text, rect, DrawTextFormat.NoClip, colorFore);
       }
 
 
