@@ -979,12 +979,12 @@ namespace Sombrero.DefaultPlugIn.Gui
 		private void btnBlackWhite_CheckedChanged(object sender, System.EventArgs e)
 		{
 			
-			int backColor  = (btnBlackWhite.Checked) ? unchecked((int) 0xFFC0C0C0) : unchecked((int) 0xFF00FF7F);
-			int frontColor = (btnBlackWhite.Checked) ? unchecked((int) 0xFF202020) : unchecked((int) 0xFF007F00);
+			int topColor    = (btnBlackWhite.Checked) ? unchecked((int) 0xFFC0C0C0) : unchecked((int) 0xFF00FF7F);
+			int bottomColor = (btnBlackWhite.Checked) ? unchecked((int) 0xFF202020) : unchecked((int) 0xFF007F00);
 
 			if(box != null)
 				box.Dispose();
-			box = meshCreator.CreateBox(device, backColor, frontColor);
+			box = meshCreator.CreateBox(device, topColor, bottomColor);
 			
 			DrawDisplay();
 		}
