@@ -47,10 +47,9 @@ namespace Sombrero.DefaultPlugIn.Gui {
 		/// Creates a new font on every call, 14 units high and semi-bold.
 		/// </summary>
 		public Font GetLabelFont(Device device) {
-			Font f = new Font(device, 14, 0, FontWeight.SemiBold, 0,
+			return new Font(device, 14, 0, FontWeight.SemiBold, 0,
 				false, CharacterSet.Default, Precision.Default, FontQuality.Default,
 				PitchAndFamily.DefaultPitch, "Arial");
-			return f;
 		}
 
 		public Mesh CreateWireMesh(Device device, ITopology topology) {

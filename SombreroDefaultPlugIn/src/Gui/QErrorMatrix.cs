@@ -42,8 +42,7 @@ namespace Sombrero.DefaultPlugIn.Gui {
         public override bool IsSupported(IVisualizationInfo info) {
             if(info == null)
                 return true;
-            bool isSupported = (info.NumDimensions > 0 && info.NumDimensions < 3);
-            return isSupported;
+            return (info.NumDimensions > 0 && info.NumDimensions < 3);
         }
 
         public override void Update(ISnapShot snapShot) {

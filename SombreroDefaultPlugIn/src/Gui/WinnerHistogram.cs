@@ -113,8 +113,7 @@ namespace Sombrero.DefaultPlugIn.Gui {
 				return true;
 			}
 			// Only maps with one or two topology dimensions can be laid out on the grid.
-			bool result = info.NumDimensions>0 && info.NumDimensions<3;
-			return result;
+			return info.NumDimensions>0 && info.NumDimensions<3;
 		}
 			
 		/// <summary>
@@ -134,8 +133,7 @@ namespace Sombrero.DefaultPlugIn.Gui {
 				this.width = snapShot.Som.Topology.Dimensions[0];
 				this.height = snapShot.Som.Topology.Dimensions[1];
 			
-				Color color = Color.Gray;
-				int argb = color.ToArgb();
+				int argb = Color.Gray.ToArgb();
 				this.lines = meshCreator.CreateLineList(device, width, height, argb);
 				// CreateLineList is drawn with this count. It assumes one line per grid column and
 				// row boundary: (width+1)+(height+1).

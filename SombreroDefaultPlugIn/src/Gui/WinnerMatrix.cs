@@ -110,12 +110,9 @@ namespace Sombrero.DefaultPlugIn.Gui
       // 2 neurons are accepted.
       if (info == null) return true;
 
-      bool result =
-        (info.NumDimensions == 2) &&
+      return (info.NumDimensions == 2) &&
         (info.Dimensions[0] >= 2) &&
         (info.Dimensions[1] >= 2);
-
-      return result;
     }
 
     /// <see cref="IVisualization.Update"/>
