@@ -186,7 +186,6 @@ namespace Sombrero.DefaultPlugIn.Gui
 
 			Histogram = h;
 			Hashtable list = new Hashtable();
-			int nc = snapShot.NameColumn;
 
 			// Cell size that spreads the grid over x from -10 to 10. The z offset keeps the grid's
 			// aspect. Example: width 10 and height 5 give 2-unit cells with rows starting at z =

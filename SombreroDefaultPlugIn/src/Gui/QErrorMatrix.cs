@@ -120,7 +120,6 @@ namespace Sombrero.DefaultPlugIn.Gui {
 
             // create list of labels
             Hashtable labels = new Hashtable();
-            int namecolname = snapShot.NameColumn;
             // The grid is always scaled to 20 world units wide: with width 10 each cell is 2
             // units, with width 40 it is 0.5.
             float scalingFactor  = 20f / width;
