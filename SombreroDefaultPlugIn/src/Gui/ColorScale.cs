@@ -39,7 +39,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 			}
 			// Fraction inside the segment. With 5 colors and val 0.6, the segment is from color 2
 			// to 3, and percent is (0.6-0.5)*4 = 0.4.
-			float percent = (float)((val - (col/lastCol)) * lastCol);
+			float percent = (val - (col/lastCol)) * lastCol;
 			Color start = colors[col];
 			Color end = colors[col1];
 			int r = start.R + (int)(percent*(end.R - start.R));

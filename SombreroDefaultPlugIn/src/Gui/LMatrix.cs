@@ -786,8 +786,8 @@ namespace Sombrero.DefaultPlugIn.Gui
 			if (vec.Z <= 0.0f) return Point.Empty;
 			
 			// Calculate Screen Coordinates
-			float x = ((float) vec.X / vec.W + 1.0f) / 2.0f;
-			float y = 1.0f - ((float) vec.Y / vec.W + 1.0f) / 2.0f;
+			float x = (vec.X / vec.W + 1.0f) / 2.0f;
+			float y = 1.0f - (vec.Y / vec.W + 1.0f) / 2.0f;
 
 			// Return Screen Coordinates
 			int width = pnlDisplay.Width;

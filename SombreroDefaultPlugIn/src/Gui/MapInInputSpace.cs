@@ -519,7 +519,7 @@ namespace Sombrero.DefaultPlugIn.Gui
             // 
             // btnBlackWhite
             // 
-            this.btnBlackWhite.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right);
+            this.btnBlackWhite.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
             this.btnBlackWhite.Appearance = System.Windows.Forms.Appearance.Button;
             this.btnBlackWhite.Location = new System.Drawing.Point(270, 8);
             this.btnBlackWhite.Name = "btnBlackWhite";
@@ -533,7 +533,7 @@ namespace Sombrero.DefaultPlugIn.Gui
             // 
             // btnScreenShot
             // 
-            this.btnScreenShot.Anchor = (System.Windows.Forms.AnchorStyles)System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
+            this.btnScreenShot.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
             this.btnScreenShot.FlatStyle = System.Windows.Forms.FlatStyle.System;
             this.btnScreenShot.Location = new System.Drawing.Point(270, 244);
             this.btnScreenShot.Name = "btnScreenShot";
@@ -552,7 +552,7 @@ namespace Sombrero.DefaultPlugIn.Gui
             // 
             // btnCenter
             // 
-            this.btnCenter.Anchor = (System.Windows.Forms.AnchorStyles)System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
+            this.btnCenter.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
             this.btnCenter.FlatStyle = System.Windows.Forms.FlatStyle.System;
             this.btnCenter.Location = new System.Drawing.Point(270, 218);
             this.btnCenter.Name = "btnCenter";
