@@ -90,7 +90,7 @@ namespace Sombrero.DefaultPlugIn.Gui {
 				out VertexBuffer vertices, out IndexBuffer indices) {
 			VertexBuffer vertexBuffer = new VertexBuffer(
 				typeof(CustomVertex.PositionColored), topology.NumNeurons, 
-				device, 0, VertexFormats.Position | VertexFormats.Diffuse, Pool.Managed);
+				device, Usage.None, VertexFormats.Position | VertexFormats.Diffuse, Pool.Managed);
 			ArrayList iList = new ArrayList();
 			// Create wire triangles
 			// Get all neurons
@@ -110,8 +110,8 @@ namespace Sombrero.DefaultPlugIn.Gui {
 			iList.Clear();			
 			// Create index buffer
 			IndexBuffer indexBuffer = new IndexBuffer(
-				typeof(ushort), indicesArray.Length, device, 0, Pool.Managed);
-			indexBuffer.SetData(indicesArray, 0, 0);
+				typeof(ushort), indicesArray.Length, device, Usage.None, Pool.Managed);
+			indexBuffer.SetData(indicesArray, 0, LockFlags.None);
 			// Return buffers
 			vertices = vertexBuffer;
 			indices = indexBuffer;
@@ -294,9 +294,9 @@ namespace Sombrero.DefaultPlugIn.Gui {
 			// Create vertex buffer
 			VertexBuffer vBuf = new VertexBuffer(
 				typeof(CustomVertex.PositionColored), 2 * (width + 1) + 2 * (height + 1), device,
-				0, VertexFormats.Position | VertexFormats.Diffuse, Pool.Managed);
+				Usage.None, VertexFormats.Position | VertexFormats.Diffuse, Pool.Managed);
 			CustomVertex.PositionColored[] vertices = 
-				(CustomVertex.PositionColored[])vBuf.Lock(0, 0);
+				(CustomVertex.PositionColored[])vBuf.Lock(0, LockFlags.None);
 			// First row
 			Vector3 offset = new Vector3((float)(width + 1) / -2, 0f, (float)(height + 1) / 2);
 			int num = 0;

@@ -223,7 +223,7 @@ namespace Sombrero.DefaultPlugIn.Gui
         vertices[i].Z = (-value) * zFactor;
         vertices[i].Color = color.ToArgb();
       }
-      if (mesh != null) mesh.SetVertexBufferData(vertices, 0);
+      if (mesh != null) mesh.SetVertexBufferData(vertices, LockFlags.None);
 
       // A fresh table is built and swapped in whole through LabelList, so the render thread never
       // sees a half-filled table. Labels with the same text overwrite each other.
