@@ -134,7 +134,7 @@ namespace Sombrero.DefaultPlugIn.Gui
                 // Alpha levels of 0xFF, 0x80, 0x40 and 0x20 over the same colour produce an
                 // anti-aliased disc. c1 fills the body, and the weaker alphas soften the rim and
                 // corners.
-                System.Drawing.Color c1 = System.Drawing.Color.FromArgb(-16777216 | (int)colorValue);
+                System.Drawing.Color c1 = System.Drawing.Color.FromArgb(unchecked((int)0xFF000000) | (int)colorValue);
                 System.Drawing.Color c2 = System.Drawing.Color.FromArgb(unchecked((int)0x80000000) | (int)colorValue);
                 System.Drawing.Color c3 = System.Drawing.Color.FromArgb(0x40000000 | (int)colorValue);
                 System.Drawing.Color c4 = System.Drawing.Color.FromArgb(0x20000000 | (int)colorValue);

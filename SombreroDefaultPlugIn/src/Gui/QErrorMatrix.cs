@@ -49,7 +49,7 @@ namespace Sombrero.DefaultPlugIn.Gui {
             // Device resources are made lazily on the first update after the window becomes
             // visible, because hiding the window calls Reset and disposes the device.
             if(null == box) {
-                box                = meshCreator.CreateBox(device, -65409, -8454144);
+                box                = meshCreator.CreateBox(device, unchecked((int)0xFFFF007F), unchecked((int)0xFF7F0000));
             }
             if(null == lines) {
                 // Grid size is read only when the line list is missing, so a change of topology
@@ -783,8 +783,8 @@ namespace Sombrero.DefaultPlugIn.Gui {
         /// The box is rebuilt in the chosen colours on the current device.
         /// </summary>
         private void btnBlackWhite_CheckedChanged(object sender, System.EventArgs e) {
-            int colFrom = btnBlackWhite.Checked ? -4144960 : -65409;
-            int colTo   = btnBlackWhite.Checked ? -14671840 : -8454144;
+            int colFrom = btnBlackWhite.Checked ? unchecked((int)0xFFC0C0C0) : unchecked((int)0xFFFF007F);
+            int colTo   = btnBlackWhite.Checked ? unchecked((int)0xFF202020) : unchecked((int)0xFF7F0000);
             if(box != null)
                 box.Dispose();
             box = meshCreator.CreateBox(device, colFrom, colTo);
