@@ -642,6 +642,9 @@ namespace Sombrero.DefaultPlugIn.Gui
 
 		private void NormalizeCamera()
 		{
+			// Rebuilds from the view direction so camX, camY and the view stay orthogonal and of
+			// unit length. Without it, rounding from repeated rotations would slowly skew the
+			// camera axes.
 			Vector3 m = camTarget - camPos;
 			camY = Vector3.Cross(camX, m);
 			// Negated so camY points the same way as before for the cross-product order used here.
@@ -746,9 +749,6 @@ namespace Sombrero.DefaultPlugIn.Gui
 			point.X = (int)System.Math.Round(width * nX);
 			point.Y = (int)System.Math.Round(height * nY);
 
-			// Rebuilds from the view direction so camX, camY and the view stay orthogonal and of
-			// unit length. Without it, rounding from repeated rotations would slowly skew the
-			// camera axes.
 			return point;
 		}
 
