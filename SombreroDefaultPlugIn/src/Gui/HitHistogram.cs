@@ -645,12 +645,12 @@ namespace Sombrero.DefaultPlugIn.Gui
 			// Rebuilds from the view direction so camX, camY and the view stay orthogonal and of
 			// unit length. Without it, rounding from repeated rotations would slowly skew the
 			// camera axes.
-			Vector3 m = camTarget - camPos;
-			camY = Vector3.Cross(camX, m);
+			Vector3 viewDir = camTarget - camPos;
+			camY = Vector3.Cross(camX, viewDir);
 			// Negated so camY points the same way as before for the cross-product order used here.
 			camY *= -1.0f / camY.Length();
 			
-			camX = Vector3.Cross(camY, m);
+			camX = Vector3.Cross(camY, viewDir);
 			camX *= 1.0f / camX.Length();
 		}
 
@@ -800,17 +800,17 @@ namespace Sombrero.DefaultPlugIn.Gui
 
 		private void pnlDisplay_MouseWheel(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			Vector3 m  = camTarget - camPos;
-			Vector3 um = Vector3.Normalize(m);
+			Vector3 viewDir = camTarget - camPos;
+			Vector3 normDir = Vector3.Normalize(viewDir);
 
 			if(e.Delta < 0)
-				um = -um;
+				normDir = -normDir;
 
-			camPos += um;
+			camPos += normDir;
 		
 			// Prevent flipping.
 			if(Vector3.Subtract(camTarget, camPos).LengthSq() < 9.0f)
-				camPos = camTarget - 3.0f * Vector3.Normalize(m);
+				camPos = camTarget - 3.0f * Vector3.Normalize(viewDir);
 
 			DrawDisplay();
 		}
@@ -849,8 +849,8 @@ namespace Sombrero.DefaultPlugIn.Gui
 				x /= pnlDisplay.Width;
 				y /= pnlDisplay.Height;
 
-				Vector3 m   = camTarget - camPos;
-				float dist  = m.Length(); 
+				Vector3 viewDir = camTarget - camPos;
+				float dist  = viewDir.Length(); 
 				
 				// Calculate the x and y axis of the view space.
 				Vector3 dx  =  dist * camX;
@@ -867,19 +867,19 @@ namespace Sombrero.DefaultPlugIn.Gui
 				float ax = (float)(Math.PI * x / (double)pnlDisplay.Width);
 				float ay = (float)(Math.PI * y / (double)pnlDisplay.Height);
 
-				Vector3 m     = camTarget - camPos;
+				Vector3 viewDir = camTarget - camPos;
 
 				Matrix matRotX = Matrix.RotationAxis(camX, ay);
 				Matrix matRotY = Matrix.RotationAxis(camY, ax);
 				
-				m.TransformCoordinate(matRotY);
-				m.TransformCoordinate(matRotX);
+				viewDir.TransformCoordinate(matRotY);
+				viewDir.TransformCoordinate(matRotX);
 
 				camX.TransformCoordinate(matRotY);
 				camY.TransformCoordinate(matRotX);
 
 				// Rotates the camera around the target, keeping the target fixed.
-				camPos = camTarget - m;
+				camPos = camTarget - viewDir;
 
 				NormalizeCamera();
 			}

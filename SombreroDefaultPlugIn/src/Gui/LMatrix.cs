@@ -707,10 +707,10 @@ namespace Sombrero.DefaultPlugIn.Gui
 		private void NormalizeCamera()
 		{
 			// normalize y and x units
-			Vector3 normCamDir = camTarget - camPos;
-			camY = Vector3.Cross(camX, normCamDir);
+			Vector3 camDir = camTarget - camPos;
+			camY = Vector3.Cross(camX, camDir);
 			camY *= -1.0f / camY.Length();
-			camX = Vector3.Cross(camY, normCamDir);
+			camX = Vector3.Cross(camY, camDir);
 			camX *= 1.0f / camX.Length();
 		}
 		
@@ -891,8 +891,8 @@ namespace Sombrero.DefaultPlugIn.Gui
 			{
 				moveX /= pnlDisplay.Width;
 				moveY /= pnlDisplay.Height;
-				Vector3 normCamDir = camTarget - camPos;
-				float length = normCamDir.Length();
+				Vector3 camDir = camTarget - camPos;
+				float length = camDir.Length();
 				Vector3 panningX = (+ length) * camX;
 				Vector3 panningY = (- length) * camY;
 				camPos    -= moveX * panningX + moveY * panningY;
@@ -904,16 +904,16 @@ namespace Sombrero.DefaultPlugIn.Gui
 			{
 				float angleX = (float) (Math.PI * moveX / pnlDisplay.Width);
 				float angleY = (float) (Math.PI * moveY / pnlDisplay.Height);
-				Vector3 normCamDir = camTarget - camPos;
+				Vector3 camDir = camTarget - camPos;
 				Matrix matrixX = Matrix.RotationAxis(camX, angleY);
 				Matrix matrixY = Matrix.RotationAxis(camY, angleX);
 
-				normCamDir.TransformCoordinate(matrixY);
-				normCamDir.TransformCoordinate(matrixX);
+				camDir.TransformCoordinate(matrixY);
+				camDir.TransformCoordinate(matrixX);
 				camX.TransformCoordinate(matrixY);
 				camY.TransformCoordinate(matrixX);
 
-				camPos = camTarget - normCamDir;
+				camPos = camTarget - camDir;
 				NormalizeCamera();
 			}
 

@@ -715,11 +715,11 @@ namespace Sombrero.DefaultPlugIn.Gui
         /// </summary>
         private void NormalizeCamera()
         {
-            Vector3 camTemp = camTarget - camPos;
+            Vector3 viewDir = camTarget - camPos;
 
-            camY = Vector3.Cross(camX, camTemp);
+            camY = Vector3.Cross(camX, viewDir);
             camY *= (-1f / camY.Length());
-            camX = Vector3.Cross(camY, camTemp);
+            camX = Vector3.Cross(camY, viewDir);
             camX *= (1f / camX.Length());
         }
 
@@ -869,14 +869,14 @@ namespace Sombrero.DefaultPlugIn.Gui
 
         private void pnlDisplay_MouseWheel(object sender, MouseEventArgs e)
         {
-            Vector3 temp = camTarget - camPos;
-            Vector3 direction = Vector3.Normalize(temp);
+            Vector3 viewDir = camTarget - camPos;
+            Vector3 direction = Vector3.Normalize(viewDir);
             if (e.Delta < 0) direction = -direction;
             camPos += direction;
             // Zooming in stops at a distance of 3 units from the target, so the camera can never
             // reach or pass it.
             if (Vector3.Subtract(camTarget, camPos).LengthSq() < 3 * 3)
-                camPos = camTarget - 3 * Vector3.Normalize(temp);
+                camPos = camTarget - 3 * Vector3.Normalize(viewDir);
 
             DrawDisplay();
         }
@@ -918,8 +918,8 @@ namespace Sombrero.DefaultPlugIn.Gui
                 dx /= pnlDisplay.Width;
                 dy /= pnlDisplay.Height;
 
-                Vector3 camTemp = camTarget - camPos;
-                float camLen = camTemp.Length();
+                Vector3 viewDir = camTarget - camPos;
+                float camLen = viewDir.Length();
 
                 Vector3 camMoveX = camLen * camX;
                 Vector3 camMoveY = -camLen * camY;
@@ -933,19 +933,19 @@ namespace Sombrero.DefaultPlugIn.Gui
                 dx = (float)(Math.PI * dx / pnlDisplay.Width);
                 dy = (float)(Math.PI * dy / pnlDisplay.Height);
 
-                Vector3 camTemp = camTarget - camPos;
+                Vector3 viewDir = camTarget - camPos;
 
                 Matrix rotX = Matrix.RotationAxis(camX, dy);
                 Matrix rotY = Matrix.RotationAxis(camY, dx);
-                camTemp.TransformCoordinate(rotY);
-                camTemp.TransformCoordinate(rotX);
+                viewDir.TransformCoordinate(rotY);
+                viewDir.TransformCoordinate(rotX);
 
                 camX.TransformCoordinate(rotY);
                 camY.TransformCoordinate(rotX);
 
                 // The camera orbits the target: the target stays fixed while the camera position
                 // moves.
-                camPos = camTarget - camTemp;
+                camPos = camTarget - viewDir;
 
                 NormalizeCamera();
             }

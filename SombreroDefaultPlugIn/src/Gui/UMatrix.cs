@@ -692,14 +692,14 @@ namespace Sombrero.DefaultPlugIn.Gui
 		private void NormalizeCamera()
 		{
 			// X und Y Vektoren der Kamera sollen auf der View-Ebene liegen
-			Vector3 f = this.camTarget - this.camPos;
+			Vector3 viewDir = this.camTarget - this.camPos;
 
-			this.camY = Vector3.Cross(this.camX, f);
-			// Negating keeps camY pointing up. Example: camX = (1,0,0), f = (0,0,22.5) gives cross
-			// (0,-22.5,0), so camY becomes (0,1,0) and camX then (1,0,0).
+			this.camY = Vector3.Cross(this.camX, viewDir);
+			// Negating keeps camY pointing up. Example: camX = (1,0,0), viewDir = (0,0,22.5) gives
+			// cross (0,-22.5,0), so camY becomes (0,1,0) and camX then (1,0,0).
 			this.camY *= -1.0f / this.camY.Length();
 
-			this.camX = Vector3.Cross(this.camY, f);
+			this.camX = Vector3.Cross(this.camY, viewDir);
 			this.camX *= 1.0f / this.camX.Length();
 		}
 
@@ -835,8 +835,8 @@ namespace Sombrero.DefaultPlugIn.Gui
 		}
 		private void pnlDisplay_MouseWheel(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			Vector3 f = camTarget - camPos;
-			Vector3 normal = Vector3.Normalize(f);
+			Vector3 viewDir = camTarget - camPos;
+			Vector3 normal = Vector3.Normalize(viewDir);
 			if (e.Delta < 0)
 				normal = -normal;
 
@@ -844,7 +844,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 
 			// Zu weit?
 			if (Microsoft.DirectX.Vector3.Subtract(camTarget, camPos).LengthSq() < 9.0f) {
-				camPos = camTarget - 3.0f * Microsoft.DirectX.Vector3.Normalize(f);
+				camPos = camTarget - 3.0f * Microsoft.DirectX.Vector3.Normalize(viewDir);
 			}
 
 			DrawDisplay();
@@ -884,8 +884,8 @@ namespace Sombrero.DefaultPlugIn.Gui
 				deltaX /= pnlDisplay.Width;
 				deltaY /= pnlDisplay.Height;
 
-				Vector3 f = this.camTarget - this.camPos;
-				float length = f.Length();
+				Vector3 viewDir = this.camTarget - this.camPos;
+				float length = viewDir.Length();
 				Vector3 dx = length * this.camX;
 				Vector3 dy = -length * this.camY;
 
@@ -899,18 +899,18 @@ namespace Sombrero.DefaultPlugIn.Gui
 				float rotY = (float)(Math.PI * deltaY / pnlDisplay.Height);
 
 				// compute the new camera coordinate system
-				Vector3 f = this.camTarget - this.camPos;
+				Vector3 viewDir = this.camTarget - this.camPos;
 				Matrix mx = Matrix.RotationAxis(this.camX, rotY);
 				Matrix my = Matrix.RotationAxis(this.camY, rotX);
 
-				// f is rotated about the old axes; each axis is turned only by the rotation about
-				// the other, then NormalizeCamera makes them orthogonal again.
-				f.TransformCoordinate(my);
-				f.TransformCoordinate(mx);
+				// viewDir is rotated about the old axes; each axis is turned only by the rotation
+				// about the other, then NormalizeCamera makes them orthogonal again.
+				viewDir.TransformCoordinate(my);
+				viewDir.TransformCoordinate(mx);
 				this.camX.TransformCoordinate(my);
 				this.camY.TransformCoordinate(mx);
 
-				this.camPos = this.camTarget - f;
+				this.camPos = this.camTarget - viewDir;
 				NormalizeCamera();
 			}
 

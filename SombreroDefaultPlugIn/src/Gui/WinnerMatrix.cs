@@ -732,10 +732,10 @@ namespace Sombrero.DefaultPlugIn.Gui
       {
           // Re-orthogonalises the camera axes after rotation so accumulated rounding does not skew
           // the view; camY is negated to keep it pointing up in the left-handed system.
-          Vector3 dirY = camTarget - camPos;
-          camY = Vector3.Cross(camX, dirY);
+          Vector3 dirR = camTarget - camPos;
+          camY = Vector3.Cross(camX, dirR);
           camY *= -1 / camY.Length();
-          camX = Vector3.Cross(camY, dirY);
+          camX = Vector3.Cross(camY, dirR);
           camX *= 1 / camX.Length();
       }
  
