@@ -53,7 +53,7 @@ namespace Sombrero.DefaultPlugIn.Gui {
 		}
 
 		public Mesh CreateWireMesh(Device device, ITopology topology) {
-			Mesh m;
+			Mesh mesh;
 			int numNeurons = topology.NumNeurons;
 			int numLines = 0;
 			// Create buffers
@@ -62,8 +62,8 @@ namespace Sombrero.DefaultPlugIn.Gui {
 			// Get all neurons
 			for(int i = 0; i < topology.NumNeurons; i++) {
 				// Get all neighbors
-				int[] n = topology.GetNeighbors(i, false);
-				foreach(int x in n) {
+				int[] neighbors = topology.GetNeighbors(i, false);
+				foreach(int x in neighbors) {
 					// Draw only upper triangle matrix
 					if(x > i) {
 						// Save vertices in buffer
@@ -75,11 +75,11 @@ namespace Sombrero.DefaultPlugIn.Gui {
 			// Convert indices to ushort array
 			ushort[] indices = (ushort[])iList.ToArray(typeof(ushort));
 			// Create mesh
-			m = new Mesh(numLines, numNeurons, MeshFlags.SystemMemory | MeshFlags.Managed |
+			mesh = new Mesh(numLines, numNeurons, MeshFlags.SystemMemory | MeshFlags.Managed |
 				MeshFlags.WriteOnly, VertexFormats.Position | VertexFormats.Diffuse, device);
-			m.SetVertexBufferData(vertices, LockFlags.Discard);
-			m.SetIndexBufferData(indices, LockFlags.Discard);
-			return m;
+			mesh.SetVertexBufferData(vertices, LockFlags.Discard);
+			mesh.SetIndexBufferData(indices, LockFlags.Discard);
+			return mesh;
 		}
 
 		/// <summary>
@@ -96,8 +96,8 @@ namespace Sombrero.DefaultPlugIn.Gui {
 			// Get all neurons
 			for(int i = 0; i < topology.NumNeurons; i++) {
 				// Get all neighbors
-				int[] n = topology.GetNeighbors(i, false);
-				foreach(int x in n) {
+				int[] neighbors = topology.GetNeighbors(i, false);
+				foreach(int x in neighbors) {
 					// Draw only upper triangle matrix
 					if(x > i) {
 						// Save vertices in buffer
@@ -299,18 +299,18 @@ namespace Sombrero.DefaultPlugIn.Gui {
 				(CustomVertex.PositionColored[])vBuf.Lock(0, LockFlags.None);
 			// First row
 			Vector3 offset = new Vector3((float)(width + 1) / -2, 0f, (float)(height + 1) / 2);
-			int num = 0;
+			int index = 0;
 			for(int i = 0; i < height + 1; i++) {
-				vertices[num].Position = new Vector3(0, 0, -i) + offset;
-				vertices[num++].Color = color;
-				vertices[num].Position = new Vector3(width, 0, -i) + offset;
-				vertices[num++].Color = color;
+				vertices[index].Position = new Vector3(0, 0, -i) + offset;
+				vertices[index++].Color = color;
+				vertices[index].Position = new Vector3(width, 0, -i) + offset;
+				vertices[index++].Color = color;
 			}
 			for(int i = 0; i < width + 1; i++) {
-				vertices[num].Position = new Vector3(i, 0, 0) + offset;
-				vertices[num++].Color = color;
-				vertices[num].Position = new Vector3(i, 0, -height) + offset;
-				vertices[num++].Color = color;
+				vertices[index].Position = new Vector3(i, 0, 0) + offset;
+				vertices[index++].Color = color;
+				vertices[index].Position = new Vector3(i, 0, -height) + offset;
+				vertices[index++].Color = color;
 			}
 			vBuf.Unlock();
 			return vBuf;
