@@ -131,7 +131,7 @@ namespace Sombrero.DefaultPlugIn.Gui
         // Scales the map so its width spans 20 world units regardless of neuron count, e.g. 10
         // columns give 2 units per column; the same factor is used for vertex positions in
         // CalculateDisplay.
-        float xsize = (20.0f / mapSize.Width);
+        float sizeFactor = (20.0f / mapSize.Width);
         double[] loc0 = topology.GetLocation(0);
         double[] loc1 = topology.GetLocation(topology.Dimensions[0] - 1);
         double[] loc2 = topology.GetLocation(topology.NumNeurons - 1);
@@ -142,7 +142,7 @@ namespace Sombrero.DefaultPlugIn.Gui
         // without overlap.
         sizeX += sizeX / (mapSize.Width - 1);
         sizeY += sizeY / (mapSize.Height - 1);
-        meshSize = new SizeF(xsize * sizeX, xsize * sizeY);
+        meshSize = new SizeF(sizeFactor * sizeX, sizeFactor * sizeY);
 
         mesh = meshCreator.CreateMatrixMesh(device, topology);
       }
