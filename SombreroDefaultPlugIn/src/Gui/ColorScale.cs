@@ -24,7 +24,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 		public Color GetColorForValue(float val)
 		{
 			int col = 0;
-			int col1 = 1;
+			int nextCol = 1;
 			float lastCol = colors.Length - 1;
 			for (int i=1; i<colors.Length; i++)
 			{
@@ -33,7 +33,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 				if (val <= (i / lastCol) || i == colors.Length-1)
 				{
 					col = i-1;
-					col1 = i;
+					nextCol = i;
 					break;
 				}
 			}
@@ -41,7 +41,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 			// to 3, and percent is (0.6-0.5)*4 = 0.4.
 			float percent = (val - (col/lastCol)) * lastCol;
 			Color start = colors[col];
-			Color end = colors[col1];
+			Color end = colors[nextCol];
 			int r = start.R + (int)(percent*(end.R - start.R));
 			int g = start.G + (int)(percent*(end.G - start.G));
 			int b = start.B + (int)(percent*(end.B - start.B));
