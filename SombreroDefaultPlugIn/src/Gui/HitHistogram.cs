@@ -85,7 +85,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 		/// </returns>
 		public override bool IsSupported(IVisualizationInfo info)
 		{
-			// ...take nominal data as it is.
+			// ...take a missing info as supported.
 			if(info == null)
 				return true;
 
@@ -741,7 +741,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 			// screen y grows downward. Example: x/w = 0 on a 256-pixel panel gives pixel 128.
 			float nY = (1.0f - p.Y / p.W) / 2;
 
-			// Calculate aspect ratio.
+			// Scale to the panel's pixels.
 			int width  = pnlDisplay.Width;
 			int height = pnlDisplay.Height;
 
