@@ -661,9 +661,9 @@ namespace Sombrero.DefaultPlugIn.Gui
 
 			labels.Begin(SpriteFlags.AlphaBlend | SpriteFlags.SortTexture);
 
-			Hashtable h = LabelList;
+			Hashtable list = LabelList;
 
-			foreach(DictionaryEntry entry in h)
+			foreach(DictionaryEntry entry in list)
 			{
 				String name    = (String)entry.Key;
 				Vector4 coords = (Vector4)entry.Value;
@@ -894,7 +894,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 		{
 			get
 			{
-				Hashtable l = null;
+				Hashtable list = null;
 
 				try
 				{
@@ -903,7 +903,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 
 					try
 					{
-						l = labelList;
+						list = labelList;
 					}
 					finally
 					{
@@ -915,7 +915,7 @@ namespace Sombrero.DefaultPlugIn.Gui
 					Context.ErrorLog.WriteLine("A timeout occured while trying to read from MatrixInInputSpace.labelList.\r\nMessage: {0}\r\nTrace: {1}", ex.Message, ex.StackTrace);
 				}
 
-				return l;
+				return list;
 			}
 			set
 			{

@@ -801,13 +801,13 @@ namespace Sombrero.DefaultPlugIn.Gui
         /// </summary>
         private Point TransformCoords(Vector4 vec)
         {
-            Vector4 vecTemp = Multiply(vec, matrix);
+            Vector4 projected = Multiply(vec, matrix);
 
-            if (vecTemp.Z <= 0f)
+            if (projected.Z <= 0f)
                 return Point.Empty;
 
-            float x = (vecTemp.X / vecTemp.W + 1f) / 2f;
-            float y = (1f - vecTemp.Y / vecTemp.W) / 2f;
+            float x = (projected.X / projected.W + 1f) / 2f;
+            float y = (1f - projected.Y / projected.W) / 2f;
 
             int width = pnlDisplay.Width;
             int height = pnlDisplay.Height;

@@ -627,15 +627,15 @@ namespace Sombrero.DefaultPlugIn.Gui {
         }
 
         private Point TransformCoords(Vector4 vec) {
-            Vector4 temp = Multiply(vec, matrix);
+            Vector4 projected = Multiply(vec, matrix);
             // Points at or behind the eye are dropped; Point.Empty is the "hidden" marker, so a
             // label projecting exactly to pixel (0,0) is also skipped.
-            if(temp.Z <= 0)
+            if(projected.Z <= 0)
                 return Point.Empty;
             // Maps clip space -1..1 to 0..1; y is flipped because screen y grows downwards, e.g.
             // clip (0,0) lands in the middle of the panel.
-            float x      = (temp.X / temp.W + 1) / 2f;
-            float y      = (1 - temp.Y / temp.W) / 2f;
+            float x      = (projected.X / projected.W + 1) / 2f;
+            float y      = (1 - projected.Y / projected.W) / 2f;
             int width    = pnlDisplay.Width;
             int height   = pnlDisplay.Height;
             Point p      = new Point();
